@@ -1,0 +1,4 @@
+/// <summary>
+/// The camera view choices.
+/// </summary>
+public enum CameraViewMode { Overwatch, Spectator };

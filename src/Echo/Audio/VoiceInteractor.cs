@@ -1,0 +1,68 @@
+using Photon.Voice.Unity;
+using UnityEngine;
+
+namespace Echo.Audio
+{
+    public partial class VoiceInteractor
+    {
+       private const string DEVICE_NAME_PLAYER_PREF_KEY = "AudioDeviceName";
+       private const string MICROPHONE_SENSITIVITY_PLAYER_PREF_KEY = "AudioDeviceSensitivity";
+       
+        private readonly Recorder _recorder;
+        private readonly AudioDeviceProvider _deviceProvider;
+        
+        public VoiceInteractor(AudioDeviceProvider deviceProvider, Recorder recorder)
+        {
+            _deviceProvider = deviceProvider;
+            _recorder = recorder;
+        }
+
+        /// <summary>
+        /// A saved name wins. Otherwise the recorder's current device name is stored, which may be
+        /// null when not found.
+        /// </summary>
+        public void InitializeDeviceName()
+        {
+            string savedDevice = PlayerPrefs.GetString(DEVICE_NAME_PLAYER_PREF_KEY, string.Empty);
+            if (!string.IsNullOrEmpty(savedDevice))
+            {
+                SetAudioDevice(savedDevice);
+            }
+            else
+            {
+                var currentCameraDevice = _deviceProvider.GetDevice(_recorder);
+                PlayerPrefs.SetString(DEVICE_NAME_PLAYER_PREF_KEY, currentCameraDevice.displayName);
+            }
+        }
+        
+        public void InitializeMicrophoneSensitivity()
+        {
+            // -1 means unset. A saved value of exactly -1 is also treated as unset.
+            float savedValue = PlayerPrefs.GetFloat(MICROPHONE_SENSITIVITY_PLAYER_PREF_KEY, -1);
+            if (savedValue != -1)
+            {
+                SetMicrophoneSensitivity(savedValue);
+            }
+            else
+            {
+                float currentValue = _recorder.VoiceDetectionThreshold;
+                PlayerPrefs.SetFloat(MICROPHONE_SENSITIVITY_PLAYER_PREF_KEY, currentValue);
+            }
+        }
+
+        public AudioDeviceInfo GetCurrentDevice()
+        {
+            return _deviceProvider.GetDevice(_recorder);
+        }
+        
+        /// <summary>
+        /// The setting applies to the recorder and persists across sessions.
+        /// </summary>
+        public void SetMicrophoneSensitivity(float newValue)
+        {
+            _recorder.VoiceDetectionThreshold = newValue;
+            
+            PlayerPrefs.SetFloat(MICROPHONE_SENSITIVITY_PLAYER_PREF_KEY, newValue);
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Echo {
+    /// <summary>
+    /// Only one member, so default(VideoType) is UserUploadedVideo.
+    /// </summary>
+    public enum VideoType {
+        //explore
+        UserUploadedVideo,
+
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class OrganisationDataCompareOperation : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    void Update()
+    {
+        
+    }
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Declared outside any namespace, so it needs no using directive.
+/// </summary>
+public enum RotationSpace {
+    World, Local
+}
