@@ -4,14 +4,6 @@ using UnityEngine;
 
 namespace Echo
 {
-    public enum EchoAppType
-    {
-        GUIDE,
-        CREATE,
-        EXPLORE,
-        UNKNOWN
-    }
-
     /// <summary>
     /// Only one instance may exist; later ones log an error and destroy their own component in
     /// Awake.
