@@ -1,5 +1,4 @@
 using UnityEngine;
-using Echo.Content;
 
 /// <summary>
 /// Turns this object to face the main camera every frame, optionally keeping one world axis out of
@@ -51,7 +50,7 @@ public class BillboardObject : MonoBehaviour
             {
                 // Calculate the target rotation using the appropriate rotation space
                 Quaternion targetRotation;
-                if (rotationSpace == RotationSpace.WorldSpace)
+                if (rotationSpace == RotationSpace.World)
                 {
                     // The world-space branch ignores the object's own up and uses world up.
                     targetRotation = Quaternion.LookRotation(directionToCameraInWorldSpace);
@@ -62,7 +61,7 @@ public class BillboardObject : MonoBehaviour
                 }
 
                 // Apply the calculated rotation
-                if (rotationSpace == RotationSpace.WorldSpace)
+                if (rotationSpace == RotationSpace.World)
                 {
                     transform.rotation = targetRotation; // Apply in world space
                 }

@@ -2,6 +2,7 @@ using ExitGames.Client.Photon;
 using Photon.Pun;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using Echo;
 using Echo.Shared.Player;
 
 /// <summary>

@@ -39,10 +39,10 @@ public class GuideScenarioInteractablesList : ScenarioInteractablesList
         // references itself once it is done.
         if(_creatingInteractableTileLayout) return;
 
-        // This check depends on the enum order: only states from Recovering to Completing,
-        // inclusive, get through.
-        if (newState < ScenarioState.Recovering || 
-            newState > ScenarioState.Completing) return;
+        // This check depends on the enum order: only states from INITIALIZING_DEFAULT_VALUES to
+        // STOPPED, inclusive, get through.
+        if (newState < ScenarioState.INITIALIZING_DEFAULT_VALUES || 
+            newState > ScenarioState.STOPPED) return;
         
         var interactableListForScenario = EchoGuide.scenarios.SelectedScenario.scenarioContent.interactables;
         SetInteractableComponentReferencesForEntries(interactableListForScenario);
@@ -50,8 +50,9 @@ public class GuideScenarioInteractablesList : ScenarioInteractablesList
 
     void SetInteractableComponentReferencesForEntries(List<InteractableData> interactableListForScenario)
     {
-        // Component references can only be found once the scenario has reached Recovering.
-        if (EchoGuide.scenarioPlaying.CurrentState < ScenarioState.Recovering) return;
+        // Component references can only be found once the scenario has reached
+        // INITIALIZING_DEFAULT_VALUES.
+        if (EchoGuide.scenarioPlaying.CurrentState < ScenarioState.INITIALIZING_DEFAULT_VALUES) return;
 
         if (interactableListForScenario == null || interactableListForScenario.Count == 0) return;
         

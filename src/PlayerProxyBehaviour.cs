@@ -1,6 +1,7 @@
 using ExitGames.Client.Photon;
 using Photon.Pun;
 using UnityEngine;
+using Echo;
 using Echo.Shared.Player;
 
 /// <summary>
@@ -272,7 +273,7 @@ public class PlayerProxyBehaviour : MonoBehaviour, IPunInstantiateMagicCallback,
         {
             EchoExplore.multiplayer.DisablePlayerEnabledStateIfIndividualPlayMode();
         }
-        else if(EchoGuide.IsGuideApplication && EchoGuide.scenarioPlaying.CurrentPlayMode == Scenario.ScenarioPlayMode.INDIVIDUAL)
+        else if(EchoGuide.IsGuideApplication && EchoGuide.scenarioPlaying.CurrentPlayMode == Echo.Scenario.ScenarioPlayMode.INDIVIDUAL)
         {
             var focusedClientNr = EchoGuide.spectating.FocusedClientNr;
             // A value of -1 means no client is focused, so the first occupied view's actor is used

@@ -23,7 +23,7 @@ public class ScenarioConditionTester : MonoBehaviour {
                 interactableIdentifier = "064f2d8ba3a39874ab7dfdd4a14f6208",
                 parameterTitle = "Parameter (1)",
                 comparison = "equals",
-                fieldValue = 3
+                fieldValue = new JValue(3)
             }),
         }
     };
@@ -33,7 +33,7 @@ public class ScenarioConditionTester : MonoBehaviour {
                 interactableIdentifier = "064f2d8ba3a39874ab7dfdd4a14f6208",
                 parameterTitle = "Parameter (1)",
                 comparison = "less_than",
-                fieldValue = 5
+                fieldValue = new JValue(5)
             }),
         }
     };
@@ -43,7 +43,7 @@ public class ScenarioConditionTester : MonoBehaviour {
                 interactableIdentifier = "064f2d8ba3a39874ab7dfdd4a14f6208",
                 parameterTitle = "Parameter (1)",
                 comparison = "greater_than",
-                fieldValue = 1
+                fieldValue = new JValue(1)
             }),
         }
     };
@@ -53,7 +53,7 @@ public class ScenarioConditionTester : MonoBehaviour {
                 interactableIdentifier = "064f2d8ba3a39874ab7dfdd4a14f6208",
                 parameterTitle = "Parameter (1)",
                 comparison = "not_equals",
-                fieldValue = 4
+                fieldValue = new JValue(4)
             }),
         }
     };
@@ -68,16 +68,16 @@ public class ScenarioConditionTester : MonoBehaviour {
             // inside an explicit "and", so their two results can be compared. Read as a range, the
             // pair bounds parameter1 between 0 and 5 exclusive.
             conditions = new JArray{
-                JObject.FromObject(new ConditionContent { interactableIdentifier = "1", parameterTitle = "parameter1", comparison = "less_than", fieldValue = 5 }),
-                JObject.FromObject(new ConditionContent { interactableIdentifier = "1", parameterTitle = "parameter1", comparison = "greater_than", fieldValue = 0 }),
+                JObject.FromObject(new ConditionContent { interactableIdentifier = "1", parameterTitle = "parameter1", comparison = "less_than", fieldValue = new JValue(5) }),
+                JObject.FromObject(new ConditionContent { interactableIdentifier = "1", parameterTitle = "parameter1", comparison = "greater_than", fieldValue = new JValue(0) }),
             },
         },
         new RelationData {
             conditions = new JObject{
                 ["conditional"] = "and",
                 ["conditions"] = new JArray{
-                    JObject.FromObject(new ConditionContent { interactableIdentifier = "1", parameterTitle = "parameter1", comparison = "less_than", fieldValue = 5 }),
-                    JObject.FromObject(new ConditionContent { interactableIdentifier = "1", parameterTitle = "parameter1", comparison = "greater_than", fieldValue = 0 }),
+                    JObject.FromObject(new ConditionContent { interactableIdentifier = "1", parameterTitle = "parameter1", comparison = "less_than", fieldValue = new JValue(5) }),
+                    JObject.FromObject(new ConditionContent { interactableIdentifier = "1", parameterTitle = "parameter1", comparison = "greater_than", fieldValue = new JValue(0) }),
                 }
             },
         },
@@ -85,7 +85,7 @@ public class ScenarioConditionTester : MonoBehaviour {
             conditions = new JObject{
                 ["conditional"] = "and",
                 ["conditions"] = new JArray{
-                    JObject.FromObject(new ConditionContent { interactableIdentifier = "1", parameterTitle = "parameter1", comparison = "equals", fieldValue = 3}),
+                    JObject.FromObject(new ConditionContent { interactableIdentifier = "1", parameterTitle = "parameter1", comparison = "equals", fieldValue = new JValue(3)}),
                 }
             },
         },
@@ -93,8 +93,8 @@ public class ScenarioConditionTester : MonoBehaviour {
             conditions = new JObject{
                 ["conditional"] = "or",
                 ["conditions"] = new JArray{
-                    JObject.FromObject(new ConditionContent { interactableIdentifier = "1", parameterTitle = "parameter1", comparison = "equals", fieldValue = 3}),
-                    JObject.FromObject(new ConditionContent { interactableIdentifier = "1", parameterTitle = "parameter1", comparison = "equals", fieldValue = 0}),
+                    JObject.FromObject(new ConditionContent { interactableIdentifier = "1", parameterTitle = "parameter1", comparison = "equals", fieldValue = new JValue(3)}),
+                    JObject.FromObject(new ConditionContent { interactableIdentifier = "1", parameterTitle = "parameter1", comparison = "equals", fieldValue = new JValue(0)}),
                 }
             },
         },
@@ -106,8 +106,8 @@ public class ScenarioConditionTester : MonoBehaviour {
                         // This group's only child is another group, which tests nesting.
                         ["conditional"] = "and",
                         ["conditions"] = new JArray {
-                            JObject.FromObject(new ConditionContent { interactableIdentifier = "1", parameterTitle = "parameter1", comparison = "equals", fieldValue = 3}),
-                            JObject.FromObject(new ConditionContent { interactableIdentifier = "1", parameterTitle = "parameter1", comparison = "equals", fieldValue = 3}),
+                            JObject.FromObject(new ConditionContent { interactableIdentifier = "1", parameterTitle = "parameter1", comparison = "equals", fieldValue = new JValue(3)}),
+                            JObject.FromObject(new ConditionContent { interactableIdentifier = "1", parameterTitle = "parameter1", comparison = "equals", fieldValue = new JValue(3)}),
                         }
                     }
                 }
@@ -117,7 +117,7 @@ public class ScenarioConditionTester : MonoBehaviour {
             conditions = new JObject{
                 ["conditional"] = "and",
                 ["conditions"] = new JArray{
-                    JObject.FromObject(new ConditionContent { interactableIdentifier = "2", parameterTitle = "parameter2", comparison = "equals", fieldValue = true}),
+                    JObject.FromObject(new ConditionContent { interactableIdentifier = "2", parameterTitle = "parameter2", comparison = "equals", fieldValue = new JValue(true)}),
                 }
             },
         },
@@ -130,11 +130,11 @@ public class ScenarioConditionTester : MonoBehaviour {
                         // evaluation must handle both shapes at the same level.
                         ["conditional"] = "and",
                         ["conditions"] = new JArray {
-                            JObject.FromObject(new ConditionContent { interactableIdentifier = "1", parameterTitle = "parameter1", comparison = "equals", fieldValue = 3}),
-                            JObject.FromObject(new ConditionContent { interactableIdentifier = "1", parameterTitle = "parameter1", comparison = "equals", fieldValue = 3}),
+                            JObject.FromObject(new ConditionContent { interactableIdentifier = "1", parameterTitle = "parameter1", comparison = "equals", fieldValue = new JValue(3)}),
+                            JObject.FromObject(new ConditionContent { interactableIdentifier = "1", parameterTitle = "parameter1", comparison = "equals", fieldValue = new JValue(3)}),
                         }
                     },
-                    JObject.FromObject(new ConditionContent { interactableIdentifier = "2", parameterTitle = "parameter2", comparison = "equals", fieldValue = true}),
+                    JObject.FromObject(new ConditionContent { interactableIdentifier = "2", parameterTitle = "parameter2", comparison = "equals", fieldValue = new JValue(true)}),
                 }
             },
         },

@@ -5,7 +5,6 @@ using UnityEngine.Localization;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
 using Echo.Scenario;
-using Echo.UI;
 
 /// <summary>
 /// Switches between the scenario tile list and the info panel for one selected scenario, and resets

@@ -2,6 +2,7 @@ using Photon.Pun;
 using ExitGames.Client.Photon;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using Echo;
 using Echo.Shared.Player;
 
 /// <summary>

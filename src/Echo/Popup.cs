@@ -70,7 +70,7 @@ namespace Echo
             OpenPopup(true);
         }
 
-        public void OpenWithLocalizedText(LocalizedString title, LocalizedString text, bool hasCancelButton)
+        public void OpenWithLocalizedText(LocalizedString title, LocalizedString text, bool hasCancelButton = true)
         {
             cancelButton.SetActive(hasCancelButton);
             confirmButton.SetActive(true);
@@ -82,7 +82,7 @@ namespace Echo
             StartCoroutine(OpenWithLocalizedTextRoutine(title, text, hasCancelButton));
         }
 
-        public void OpenWithLocalizedText(LocalizedString title, string text, bool hasCancelButton)
+        public void OpenWithLocalizedText(LocalizedString title, string text, bool hasCancelButton = false)
         {
             cancelButton.SetActive(hasCancelButton);
             confirmButton.SetActive(true);

@@ -217,7 +217,7 @@ namespace Echo
         /// publishedOnly selects the endpoint; both results go into loadedScenarios and replace the
         /// previous list.
         /// </summary>
-        public IEnumerator DownloadScenariosRoutine(UserInOrganization user, bool publishedOnly, Action<DataRequestResult<ScenarioData[]>> callback = null)
+        public IEnumerator DownloadScenariosRoutine(UserInOrganization user, bool publishedOnly = false, Action<DataRequestResult<ScenarioData[]>> callback = null)
         {
             string functionName = publishedOnly ? "GetPublishedScenarioList" : "GetScenarioList";
             using (UnityWebRequest request = ScenarioWebRequest.Get(user, functionName))

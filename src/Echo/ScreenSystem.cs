@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Echo.Shared.Irep.Networking;
 
 namespace Echo
 {

@@ -281,7 +281,7 @@ namespace Echo
         {
             Scenario.ScenarioData selectedScenario = EchoGuide.scenarios.SelectedScenario;
 
-            string modelOverwatchLocation = GetSpectatorLocation(FindModelOfScenario(EchoGuide.models.loadedModels, selectedScenario));
+            string modelOverwatchLocation = FindModelOfScenario(EchoGuide.models.loadedModels, selectedScenario).GetSpectatorLocation();
             string scenarioOverwatchLocation = selectedScenario.scenarioContent.meta.spectatorLocation;
 
             // A location set on the scenario wins over one set on the model; an empty or null

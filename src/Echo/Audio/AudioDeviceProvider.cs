@@ -61,6 +61,23 @@ namespace Echo.Audio
             return new AudioDeviceInfo();
         }
 
+        /// <summary>
+        /// The entry of the recorder's current microphone type and device, or the default value
+        /// (failing IsValid) when it is not listed.
+        /// </summary>
+        public AudioDeviceInfo GetDevice(Recorder recorder)
+        {
+            foreach (var device in devices)
+            {
+                if (device.type == recorder.MicrophoneType && device.device.Equals(recorder.MicrophoneDevice))
+                {
+                    return device;
+                }
+            }
+
+            return new AudioDeviceInfo();
+        }
+
         public void RefreshDevices()
         {
             _unityDevices.Refresh();

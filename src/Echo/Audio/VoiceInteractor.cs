@@ -50,6 +50,25 @@ namespace Echo.Audio
             }
         }
 
+        /// <summary>
+        /// Switches the recorder to the listed device of that name and saves the name; an unknown
+        /// name leaves the recorder and the saved name as they are.
+        /// </summary>
+        public void SetAudioDevice(string displayName)
+        {
+            AudioDeviceInfo device = _deviceProvider.GetDevice(displayName);
+            if (!device.IsValid())
+            {
+                Debug.LogWarning($"[Voice] Audio device {displayName} not found.");
+                return;
+            }
+
+            _recorder.MicrophoneType = device.type;
+            _recorder.MicrophoneDevice = device.device;
+
+            PlayerPrefs.SetString(DEVICE_NAME_PLAYER_PREF_KEY, device.displayName);
+        }
+
         public AudioDeviceInfo GetCurrentDevice()
         {
             return _deviceProvider.GetDevice(_recorder);

@@ -33,9 +33,10 @@ namespace Echo.Networking
         /// Serializes the object to a JSON string.
         /// </summary>
         /// <param name="encrypt">Whether to encrypt the JSON when serializing.</param>
-        public string ToJson(bool encrypt)
+        /// <param name="prettyPrint">Whether to indent the JSON.</param>
+        public string ToJson(bool encrypt = true, bool prettyPrint = false)
         {
-            string jsonString = JsonConvert.SerializeObject(this);
+            string jsonString = JsonConvert.SerializeObject(this, prettyPrint ? Formatting.Indented : Formatting.None);
 
             if (encrypt)
             {

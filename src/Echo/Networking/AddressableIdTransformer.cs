@@ -45,7 +45,7 @@ namespace Echo.Networking
                 {
                     // Get the specific Sas token based on the application we're currently on.
                     string sasToken = GetSasTokenForApp();
-                    return location.InternalId + Uri.EscapeDataString(sasToken);
+                    return location.InternalId + sasToken;
                 }
             }
 

@@ -315,7 +315,7 @@ namespace Echo.Networking
         {
             var changes = JsonConvert.DeserializeObject<List<string>>(Encoding.UTF8.GetString(changeBytes))
                 .Select(JsonConvert.DeserializeObject<ChangeInfo>).ToArray();
-            // One list is chosen for the whole batch: if any change is GENERATED_VALUE, all
+            // One list is chosen for the whole batch: if any change is INITIALIZATION_VALUE, all
             // changes in it are looked up among every interactable.
             var instances = GetInteractableListForReceivingChanges(changes);
             for (var i = 0; i < changes.Length; i++)
@@ -433,7 +433,7 @@ namespace Echo.Networking
         {
             for (var i = 0; i < changes.Length; i++)
             {
-                if (changes[i].changeType == ChangeType.GENERATED_VALUE)
+                if (changes[i].changeType == ChangeType.INITIALIZATION_VALUE)
                 {
                     return _allInteractableInstances;
                 }

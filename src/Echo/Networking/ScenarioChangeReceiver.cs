@@ -5,8 +5,8 @@ using Echo.Scenario;
 namespace Echo.Networking
 {
     /// <summary>
-    /// Treats initialization as finished once the last batch received ends with a generated value
-    /// and no further batch arrives for 1 second; then it calls the callback once.
+    /// Treats initialization as finished once the last batch received ends with an initialization
+    /// value and no further batch arrives for 1 second; then it calls the callback once.
     /// </summary>
     public class ScenarioChangeReceiver
     {
@@ -43,7 +43,7 @@ namespace Echo.Networking
         {
             if (!_isReceivingChanges ||
                 FinishedInitialization ||
-                _lastReceivedChangeType != ChangeType.GENERATED_VALUE)
+                _lastReceivedChangeType != ChangeType.INITIALIZATION_VALUE)
             {
                 return;
             }

@@ -3,6 +3,7 @@ using Echo.Shared;
 using Echo.Shared.Api;
 using UnityEngine;
 using UnityEngine.Networking;
+using DatabaseConnectionParameters = Echo.Shared.Settings.EditorUserLogin.DatabaseCredentials;
 
 namespace Echo.Networking
 {

@@ -18,7 +18,7 @@ namespace Echo.Scenario
         /// Assigns the value and refreshes the component state first, then optionally broadcasts.
         /// Pass false when the value came from the network, to avoid echoing it back.
         /// </summary>
-        public void SetValue(BooleanValue value, bool signalChange) 
+        public void SetValue(BooleanValue value, bool signalChange = true) 
         {
             currentValue = value.value;
             RequestStateChange();

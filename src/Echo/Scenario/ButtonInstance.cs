@@ -88,7 +88,7 @@ namespace Echo.Scenario
             string newEndValue = ParameterUtility.GetNewEndValue<string>(action.data);
             // Local condition actions are tagged separately so receivers can tell a self-owned
             // change apart.
-            ChangeType changeType = action.isLocal ? ChangeType.CONDITION_VALUE_SELF : ChangeType.CONDITION_VALUE;
+            ChangeType changeType = action.isLocal ? ChangeType.LOCAL_CONDITION_VALUE : ChangeType.CONDITION_VALUE;
             ButtonValue value = ButtonValue.Current(newEndValue, changeType, action.ownerActorNumber);
             
             SetValue(value, true);
@@ -140,7 +140,7 @@ namespace Echo.Scenario
             
             json[DEFAULT_VALUE_FIELD_NAME] = defaultValue;
             // Buttons export as a plain enum data type.
-            json[DATA_TYPE_FIELD_NAME] = (int)ProtoPropertyType.PLAIN_ENUM;
+            json[DATA_TYPE_FIELD_NAME] = (int)ParameterDataType.STRING;
         }
 
         protected override void OnUpdateDefaultBehaviourForGuide(JValue newValue)

@@ -75,7 +75,7 @@ namespace Echo.Scenario
             string newEndValue = ParameterUtility.GetNewEndValue<string>(action.data);
             // Local condition actions get their own change type so a self-originated change can be
             // recognised.
-            ChangeType changeType = action.isLocal ? ChangeType.CONDITION_VALUE_SELF : ChangeType.CONDITION_VALUE;
+            ChangeType changeType = action.isLocal ? ChangeType.LOCAL_CONDITION_VALUE : ChangeType.CONDITION_VALUE;
             StringValue value = StringValue.Current(newEndValue, changeType, action.ownerActorNumber);
             
             SetValue(value, true);
@@ -125,7 +125,7 @@ namespace Echo.Scenario
             base.AddFieldsToJson(json);
             
             json[DEFAULT_VALUE_FIELD_NAME] = defaultValue;
-            json[DATA_TYPE_FIELD_NAME] = (int)ProtoPropertyType.PLAIN_ENUM;
+            json[DATA_TYPE_FIELD_NAME] = (int)ParameterDataType.STRING;
             // Collision values are exported as not configurable, unlike the other string
             // parameters here.
             json[CONFIGURABLE_FIELD_NAME] = false;

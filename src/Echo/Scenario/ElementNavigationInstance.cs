@@ -26,7 +26,7 @@ namespace Echo.Scenario
         /// <summary>
         /// Repeated values are dropped without signalling.
         /// </summary>
-        public void SetValue(StringValue value, bool signalChange)
+        public void SetValue(StringValue value, bool signalChange = true)
         {
             if (value.value == currentValue)
             {
@@ -83,7 +83,7 @@ namespace Echo.Scenario
             base.OnUpdateFromCondition(action);
             
             string newEndValue = ParameterUtility.GetNewEndValue<string>(action.data);
-            ChangeType changeType = action.isLocal ? ChangeType.CONDITION_VALUE_SELF : ChangeType.CONDITION_VALUE;
+            ChangeType changeType = action.isLocal ? ChangeType.LOCAL_CONDITION_VALUE : ChangeType.CONDITION_VALUE;
             
             // Raised for both local and remote condition actions.
             ManuallyChanged?.Invoke(newEndValue);
@@ -142,7 +142,7 @@ namespace Echo.Scenario
             base.AddFieldsToJson(json);
             
             json[DEFAULT_VALUE_FIELD_NAME] = defaultValue;
-            json[DATA_TYPE_FIELD_NAME] = (int)ProtoPropertyType.PLAIN_ENUM;
+            json[DATA_TYPE_FIELD_NAME] = (int)ParameterDataType.STRING;
         }
 
         protected override void OnUpdateDefaultBehaviourForGuide(JValue newValue)

@@ -174,7 +174,7 @@ namespace Echo.Scenario
             json[DEFAULT_VALUE_FIELD_NAME] = defaultValue;
             json[MIN_VALUE_FIELD_NAME] = minValue;
             json[MAX_VALUE_FIELD_NAME] = maxValue;
-            json[DATA_TYPE_FIELD_NAME] = (int)ProtoPropertyType.NUMERIC_REAL;
+            json[DATA_TYPE_FIELD_NAME] = (int)ParameterDataType.FLOAT;
         }
 
         protected override void OnUpdateDefaultBehaviourForGuide(JValue newValue)

@@ -4,6 +4,16 @@ using UnityEngine;
 
 namespace Echo.Scenario
 {
+    [Serializable]
+    public struct InstanceGraphicValuePair
+    {
+        /// <summary>
+        /// Both fields are floats and default to zero in an unset pair.
+        /// </summary>
+        public float instanceValue; 
+        public float graphicValue;
+    }
+
     /// <summary>
     /// Holds one list of value pairs, so a parameter can be mapped in segments.
     /// </summary>

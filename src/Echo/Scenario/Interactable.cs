@@ -308,7 +308,7 @@ namespace Echo.Scenario
             }
             
             // Time progression.
-            if (actionData.progressType == ProgressType.TIME)
+            if (actionData.progressType == (int)ParameterProgressType.SPEED_BASED)
             {
                 // Adjust duration based on time slider speed.
                 ScenarioUtility.BaseActionDurationOnSpeed(currentJValue, ref actionData);
@@ -342,7 +342,7 @@ namespace Echo.Scenario
             }
             
             // Time progression or immediate response to the user.
-            if (actionData.progressType == ProgressType.TIME || context.isUserAction)
+            if (actionData.progressType == (int)ParameterProgressType.SPEED_BASED || context.isUserAction)
             {
                 // Adjust duration based on time slider speed.
                 ScenarioUtility.BaseActionDurationOnSpeed(currentJValue, ref actionData);

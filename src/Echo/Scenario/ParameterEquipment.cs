@@ -1,7 +1,7 @@
 using System;
 using Newtonsoft.Json.Linq;
 using Echo.Shared.Player;
-using Echo.Shared.TaggedGameObjects;
+using static Echo.Shared.TaggedGameObjects;
 using UnityEngine;
 
 namespace Echo.Scenario

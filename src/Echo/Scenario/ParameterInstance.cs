@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Echo.Shared;
-using Echo.UI;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 
@@ -87,7 +86,7 @@ namespace Echo.Scenario
         /// Update does nothing while there is no controller, or while the setting is paused or
         /// stopped. A stopped setting stays stopped, because no shown code clears IsStopped.
         /// </summary>
-        public bool IsUpdateReady => Controller != ParameterController.NONE && !IsPaused && !IsStopped;
+        public bool IsUpdateReady => Controller != ParameterController.UNDETIRMINED && !IsPaused && !IsStopped;
         
 
         #region Lifecycle Methods
@@ -273,7 +272,7 @@ namespace Echo.Scenario
         protected virtual void OnScenarioStarting(ScenarioAction action) { }
         public void SignalConditionActionLoad(ConditionActionData data, ActionLoadContext context) 
         {
-            ChangeType type = context.isUserAction ? ChangeType.USER_ACTION : ChangeType.LOCAL_ACTION;
+            ChangeType type = context.isUserAction ? ChangeType.USER_ACTION : ChangeType.CONDITION_ACTION;
             ConditionActionValue value = ConditionActionValue.Current(data, type, context.ownerActorNumber); 
             SignalChange(value);
         }
@@ -475,7 +474,7 @@ namespace Echo.Scenario
         #region (Live Performance only?)
         protected void SignalChange(string fieldName, ChangeType type, object value) 
         {
-            if (Controller == ParameterController.NONE) 
+            if (Controller == ParameterController.UNDETIRMINED) 
             {
                 return;
             }
@@ -492,7 +491,7 @@ namespace Echo.Scenario
 
         protected void SignalChange<T>(IParameterValue<T> value) 
         {
-            if (Controller == ParameterController.NONE) 
+            if (Controller == ParameterController.UNDETIRMINED) 
             {
                 return;
             }
@@ -577,8 +576,8 @@ namespace Echo.Scenario
 
         private bool IsConstrainedByChange(ChangeType type)
         {
-            // Local and world values are never checked against the constraint.
-            if (type == ChangeType.LOCAL_VALUE || type == ChangeType.WORLD_VALUE) 
+            // Local and initialization values are never checked against the constraint.
+            if (type == ChangeType.LOCAL_VALUE || type == ChangeType.INITIALIZATION_VALUE) 
             {
                 return false;
             }
@@ -629,9 +628,9 @@ namespace Echo.Scenario
 
         public virtual void OnValueUpdateReceivedForExplore(ChangeInfo change) 
         {
-            // Only a world-level default update moves the cached default. It also resets the last
-            // accepted value to that default, so a later constraint rollback lands on it.
-            if (change.changeType == ChangeType.WORLD_VALUE && change.fieldName == DEFAULT_VALUE_FIELD_NAME) 
+            // Only the default the guide initializes moves the cached default. It also resets the
+            // last accepted value to that default, so a later constraint rollback lands on it.
+            if (change.changeType == ChangeType.INITIALIZATION_VALUE && change.fieldName == DEFAULT_VALUE_FIELD_NAME) 
             {
                 _cachedDefaultJValue = (JValue)change.value;
                 _lastSignaledValue = new JValue(_cachedDefaultJValue);

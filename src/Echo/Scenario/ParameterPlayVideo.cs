@@ -3,10 +3,9 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.Video;
-using Echo.Scenario.LayoutEditor;
 using Echo.Shared;
 using Echo.Shared.Content;
-using Echo.Shared.TaggedGameObjects;
+using static Echo.Shared.TaggedGameObjects;
 
 namespace Echo.Scenario {
 
@@ -36,7 +35,7 @@ namespace Echo.Scenario {
 		public override void AddFieldsToJson(JObject json) {
 			base.AddFieldsToJson(json);
 			
-			json["mediaUsage"] = (int) MediaDisplayType.VIDEO;
+			json["mediaUsage"] = (int) ParameterMediaUsage.VIDEO;
 			// This exports "None" while PlayVideo also accepts "Geen"; both reset the player.
 			AddEnumValueToJson(json, "None");
 			AddEnumValueToJson(json, "Ingebouwd");

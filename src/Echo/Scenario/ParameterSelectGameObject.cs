@@ -46,7 +46,7 @@ namespace Echo.Scenario {
 		/// </summary>
 		private void OnValidate() {
 			// This runs only during play and after the instance is linked to a controller.
-			if (Application.isPlaying && Instance.Controller != ParameterController.None) {
+			if (Application.isPlaying && Instance.Controller != ParameterController.UNDETIRMINED) {
 				OnChangeStateRequest();
 			}
 		}

@@ -3,10 +3,9 @@ using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using Echo.Scenario.LayoutEditor;
 using Echo.Shared;
 using Echo.Shared.Content;
-using Echo.Shared.TaggedGameObjects;
+using static Echo.Shared.TaggedGameObjects;
 
 namespace Echo.Scenario {
 
@@ -46,7 +45,7 @@ namespace Echo.Scenario {
 		public override void AddFieldsToJson(JObject json) {
 			base.AddFieldsToJson(json);
 			
-			json["mediaUsage"] = (int) MediaDisplayType.IMAGE;
+			json["mediaUsage"] = (int) ParameterMediaUsage.IMAGE;
 			AddEnumValueToJson(json, "Geen");
 			AddEnumValueToJson(json, "Ingebouwd");
 			foreach(Sprite sprite in _sprites) {

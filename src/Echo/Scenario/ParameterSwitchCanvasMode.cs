@@ -67,9 +67,9 @@ namespace Echo.Scenario
 
         private void OnValidate()
         {
-            // In play mode outside the editor controller, an Inspector edit only reapplies the
-            // value, and the option array is not checked.
-            if (Application.isPlaying && Instance.Controller != VersionManager.VersionMode.UNITY_EDITOR)
+            // In play mode, once the instance is linked to a controller, an Inspector edit only
+            // reapplies the value, and the option array is not checked.
+            if (Application.isPlaying && Instance.Controller != ParameterController.UNDETIRMINED)
             {
                 OnChangeStateRequest();
                 return;

@@ -24,9 +24,9 @@ namespace Echo.Scenario
 
         private void OnValidate()
         {
-            // Inspector edits reapply the value only in play mode and only when the controller is
-            // not the editor.
-            if (Application.isPlaying && Instance.Controller != VersionManager.VersionMode.UNITY_EDITOR)
+            // Inspector edits reapply the value only in play mode and only once the instance is
+            // linked to a controller.
+            if (Application.isPlaying && Instance.Controller != ParameterController.UNDETIRMINED)
             {
                 OnChangeStateRequest();
             }

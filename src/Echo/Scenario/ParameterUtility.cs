@@ -20,11 +20,13 @@ namespace Echo.Scenario
 
         public static bool IsValueChangeType(this ChangeType type)
         {
-            return type is ChangeType.NONE
+            return type is ChangeType.INITIALIZATION_VALUE
                 or ChangeType.SCENARIO_VALUE
                 or ChangeType.USER_VALUE
                 or ChangeType.INTERPOLATION_VALUE
-                or ChangeType.LOCAL_VALUE;
+                or ChangeType.LOCAL_VALUE
+                or ChangeType.CONDITION_VALUE
+                or ChangeType.LOCAL_CONDITION_VALUE;
         }
 
         public static bool IsActionChangeType(this ChangeType type)
@@ -38,14 +40,17 @@ namespace Echo.Scenario
         public static bool IsLocalChange(this ChangeType type)
         {
             return type is ChangeType.LOCAL_VALUE
-                or ChangeType.INTERPOLATION_VALUE;
+                or ChangeType.INTERPOLATION_VALUE
+                or ChangeType.LOCAL_CONDITION_VALUE;
         }
 
         public static bool IsEvaluatableChange(this ChangeType type)
         {
             return type is ChangeType.SCENARIO_VALUE
                 or ChangeType.USER_VALUE
-                or ChangeType.INTERPOLATION_VALUE;
+                or ChangeType.INTERPOLATION_VALUE
+                or ChangeType.CONDITION_VALUE
+                or ChangeType.LOCAL_CONDITION_VALUE;
         }
 
         /// <summary>
@@ -519,7 +524,7 @@ namespace Echo.Scenario
         /// Absolute value is taken before formatting. A custom format overrides decimals and
         /// removeDecimalDot entirely.
         /// </summary>
-        public static string GetFloatText(float value, FloatTextOptions options)
+        public static string GetFloatText(this float value, FloatTextOptions options)
         {
             if (options.useAbsoluteValue && value < 0f)
             {
@@ -544,7 +549,7 @@ namespace Echo.Scenario
             return result;
         }
 
-        public static bool CompareFloatValues(float lhs, float rhs, ComparisonOperator comparisonOperator)
+        public static bool CompareFloatValues(this float lhs, float rhs, ComparisonOperator comparisonOperator)
         {
             switch (comparisonOperator)
             {
@@ -570,7 +575,7 @@ namespace Echo.Scenario
         /// <summary>
         /// Maps the instance value onto the component range; an unknown method yields 0.
         /// </summary>
-        public static float ScaleFloat(FloatInstance instance, ScalingMethod method, float componentMin, float componentMax)
+        public static float ScaleFloat(FloatInstance instance, ScalingMethod method, float componentMin = 0f, float componentMax = 1f)
         {
             return method switch
             {

@@ -49,7 +49,7 @@ namespace Echo.Scenario
         /// Current and User both write "currentValue"; only Current lets the caller choose the
         /// change type.
         /// </summary>
-        public static FloatValue Current(float value, ChangeType type, int ownerActorNumber)
+        public static FloatValue Current(float value, ChangeType type, int ownerActorNumber = 1)
         {
             return new FloatValue()
             {
@@ -115,7 +115,7 @@ namespace Echo.Scenario
                 ownerActorNumber = 1
             };
         }
-        public static IntValue Current(int value, ChangeType type, int ownerActorNumber)
+        public static IntValue Current(int value, ChangeType type, int ownerActorNumber = 1)
         {
             return new IntValue()
             {

@@ -34,7 +34,7 @@ namespace Echo.Scenario {
         /// <summary>
         /// An equal state is ignored, so a repeated state is neither stored nor signalled twice.
         /// </summary>
-        public void SetValue(StringValue value, bool signalChange) {
+        public void SetValue(StringValue value, bool signalChange = true) {
             if (value.value == currentValue)
                 return;
 

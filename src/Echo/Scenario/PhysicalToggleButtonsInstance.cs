@@ -142,7 +142,7 @@ namespace Echo.Scenario
       base.AddFieldsToJson(json);
 
       json[DEFAULT_VALUE_FIELD_NAME] = defaultValue;
-      json[DATA_TYPE_FIELD_NAME] = (int)DataType.STRING;
+      json[DATA_TYPE_FIELD_NAME] = (int)ParameterDataType.STRING;
     }
 
     protected override void OnUpdateDefaultBehaviourForGuide(JValue newValue)

@@ -57,7 +57,7 @@ namespace Echo.Scenario
         }
 
         /// <summary>
-        /// Converts a raw action into a time-based action with no delay and a 1 second fallback
+        /// Converts a raw action into a speed-based action with no delay and a 1 second fallback
         /// duration; the interactable title is left empty.
         /// </summary>
         public static ConditionActionData ToConditionActionData(this RawActionData actionData)
@@ -71,7 +71,7 @@ namespace Echo.Scenario
                 interactableTitle = string.Empty,
                 interactableIdentifier = id,
                 parameterTitle = title,
-                progressType = ProgressType.TIME,
+                progressType = (int)ParameterProgressType.SPEED_BASED,
                 duration = actionData.duration,
                 delay = 0,
                 speed = actionData.speed,

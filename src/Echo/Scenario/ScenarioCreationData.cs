@@ -142,8 +142,8 @@ namespace Echo.Scenario
         }
 
         /// <summary>
-        /// Adds one STATIC entry per parameter in the given order, with start and end set to 1. For
-        /// example, three parameters give three entries.
+        /// Adds one duration-based entry per parameter in the given order, with start and end set to
+        /// 1. For example, three parameters give three entries.
         /// </summary>
         public static InteractableCreationContent CreateDefault(string nodePosition, List<ParameterData> parameters)
         {
@@ -158,7 +158,7 @@ namespace Echo.Scenario
                 content.parameters.Add(new ParameterCreationData()
                 {
                     title = parameters[i].title,
-                    progressType = (int)ProgressType.STATIC,
+                    progressType = (int)ParameterProgressType.DURATION_BASED,
                     wildcardConfiguration = new ParameterWildcardConfiguration()
                     {
                         startValue = 1,

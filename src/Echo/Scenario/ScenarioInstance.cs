@@ -1,4 +1,3 @@
-using Echo.Database;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

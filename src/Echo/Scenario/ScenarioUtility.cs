@@ -346,7 +346,7 @@ namespace Echo.Scenario
         /// <summary>
         /// Conditions are checked first; the actions are scanned only when no condition matches.
         /// </summary>
-        public static bool IsInteractablePartOfRelation(RelationData relationData, string interactableIdentifier)
+        public static bool IsInteractablePartOfRelation(this RelationData relationData, string interactableIdentifier)
         {
             return ContainsConditionForInteractable(relationData, interactableIdentifier) ||
                    ContainsActionForInteractable(relationData, interactableIdentifier);

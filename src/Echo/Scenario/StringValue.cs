@@ -28,7 +28,7 @@ namespace Echo.Scenario
     public static StringValue Current(
       string value,
       ChangeType type,
-      int ownerActorNumber)
+      int ownerActorNumber = 1)
     => new()
     {
       fieldName = "currentValue",

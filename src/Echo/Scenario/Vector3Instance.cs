@@ -156,7 +156,7 @@ namespace Echo.Scenario
 
       json[DEFAULT_VALUE_FIELD_NAME] = ParameterUtility.Vector3ToString(defaultValue);
       // The position is saved as a string, so its data type is recorded as STRING.
-      json[DATA_TYPE_FIELD_NAME] = (int)DataType.STRING;
+      json[DATA_TYPE_FIELD_NAME] = (int)ParameterDataType.STRING;
     }
 
     protected override void OnUpdateDefaultBehaviourForGuide(JValue newValue)

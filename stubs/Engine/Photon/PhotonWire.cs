@@ -13,7 +13,7 @@ namespace ExitGames.Client.Photon
 {
     /// <summary>
     /// A value is null, a bool, a string, or [tag, payload]: b/h/i/l/f/d numbers, B byte[], A typed array,
-    /// O object[], H Hashtable, D typed dictionary, v2/v3/q vectors. Other types throw, as Photon's serializer does.
+    /// O object[], H Hashtable, D typed dictionary, v2/v3/q vectors; an enum goes as its underlying integer. Other types throw, as Photon's serializer does.
     /// </summary>
     public static class PhotonWire
     {
@@ -83,6 +83,9 @@ namespace ExitGames.Client.Photon
                     return new JValue(s);
                 case bool b:
                     return new JValue(b);
+                case Enum _:
+                    // Photon writes an enum by its type code, which is that of its underlying integer.
+                    return Encode(Convert.ChangeType(value, Enum.GetUnderlyingType(value.GetType())));
                 case byte[] bytes:
                     return new JArray("B", Convert.ToBase64String(bytes));
                 case object[] objects when value.GetType() == typeof(object[]):

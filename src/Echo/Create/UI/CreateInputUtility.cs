@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using Echo.Create.UI.ScenarioEditing;
 using Echo.Scenario;
 using Newtonsoft.Json.Linq;
 using TMPro;

@@ -1,4 +1,4 @@
-using Echo.Shared.Popup;
+using Echo.Scenario;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Localization;

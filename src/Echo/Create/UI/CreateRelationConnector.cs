@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Echo.Scenario;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Collections;
 using System;
-using Echo.Assets;
 using Echo.Scenario;
 using UnityEngine.UI;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TMPro;
-using Echo.Assets;
 using UnityEngine;
 using UnityEngine.UI;
 

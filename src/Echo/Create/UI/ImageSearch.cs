@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -42,7 +43,7 @@ namespace Echo.Create.UI
         public void ReloadHighlights()
         {
             ClearHighlights();
-            foreach (var interactableCreateDataEntry in _libraryBrowser.createDataEntries)
+            foreach (var interactableCreateDataEntry in _libraryBrowser.createDataEntries.OfType<InteractableCreateDataEntry>())
             {
                 var highlight = Instantiate(_highlightPrefab, _imageSearchImage.transform);
                 highlight.name = "Highlight - " + interactableCreateDataEntry.title;

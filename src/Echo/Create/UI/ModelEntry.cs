@@ -9,7 +9,7 @@ namespace Echo.Create.UI
 	[Serializable]
 	public class ModelEntry
 	{
-		public Echo.Scenario.ModelData data = null;
+		public Echo.Scenario.ModelData data = default;
 		public Texture2D thumbnail = null;
 	}
 }

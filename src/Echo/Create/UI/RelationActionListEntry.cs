@@ -134,9 +134,9 @@ namespace Echo.Create.UI
             // Rebuilds the field for the selected parameter before the wildcard state and stored
             // value are applied on top.
             InitializeValueInputFieldConfiguration();
-            ParameterDataType parameterType = GetParameterDataType(_selectedParameter);
+            ParameterDataType parameterType = _selectedParameter.GetParameterDataType();
 
-            if (UsesWildcardConfiguration(_selectedParameter))
+            if (_selectedParameter.UsesWildcardConfiguration())
             {
                 bool usesWildcardValue = CreateInputUtility.UsesWildcardValue(actionData, _selectedParameter, parameterType);
                 // The toggle is set to the opposite of the wildcard flag, so it reads on when a
@@ -182,22 +182,22 @@ namespace Echo.Create.UI
         /// </summary>
         private void InitializeValueInputFieldConfiguration()
         {
-            ParameterDataType dataType = GetParameterDataType(_selectedParameter);
+            ParameterDataType dataType = _selectedParameter.GetParameterDataType();
             // Sets the field up for the parameter's data type, then seeds it with the parameter's
             // default value.
             _inputEndValue.Initialize(_selectedParameter, dataType);
 
-            string text = CreateInputUtility.GetTextForFieldValue(_selectedParameter, nameof(ParameterData.defaultValue), dataType);
+            string text = CreateInputUtility.GetTextForFieldValue(_selectedParameter, "defaultValue", dataType);
             _inputEndValue.SetupInitialValue(text);
         }
 
         private void InitializeValueInputFieldDefaultValue()
         {
-            ParameterDataType parameterType = GetParameterDataType(_selectedParameter);
-            string text = CreateInputUtility.GetTextForFieldValue(_selectedParameter, nameof(_selectedParameter.defaultValue), parameterType);
+            ParameterDataType parameterType = _selectedParameter.GetParameterDataType();
+            string text = CreateInputUtility.GetTextForFieldValue(_selectedParameter, "defaultValue", parameterType);
             _inputEndValue.SetTextWithoutNotify(text);
             // Keeps the stored end value in step with the default text just shown.
-            _actionData.newEndValue = GetDefaultJValue(_selectedParameter, parameterType);
+            _actionData.newEndValue = _selectedParameter.GetDefaultJValue(parameterType);
         }
 
         /// <summary>
@@ -362,14 +362,14 @@ namespace Echo.Create.UI
         /// </summary>
         public void OnEndValueChanged(string text)
         {
-            ParameterDataType parameterType = GetParameterDataType(_selectedParameter);
+            ParameterDataType parameterType = _selectedParameter.GetParameterDataType();
             switch (parameterType)
             {
                 case ParameterDataType.FLOAT:
                 {
                     // Wildcard-capable floats are stored as float, others as decimal, so the JSON
                     // number type differs between the two.
-                    if (UsesWildcardConfiguration(_selectedParameter))
+                    if (_selectedParameter.UsesWildcardConfiguration())
                     {
                         float val = ParseFloatText(text);
                         _actionData.newEndValue = new JValue(val);
@@ -393,7 +393,7 @@ namespace Echo.Create.UI
                 case ParameterDataType.BOOLEAN:
                 {
                     // Boolean text is mapped through the parameter's own true or false labels.
-                    bool val = GetBooleanRepresentationOfString(_selectedParameter, text);
+                    bool val = _selectedParameter.GetBooleanRepresentationOfString(text);
                     _actionData.newEndValue = new JValue(val);
                     break;
                 }
@@ -466,8 +466,8 @@ namespace Echo.Create.UI
             _actionData.delay = 0f;
             _actionData.speed = 1f;
             _actionData.updatesDefaultBehaviour = false;
-            ParameterDataType dataType = GetParameterDataType(defaultData);
-            _actionData.newEndValue = GetDefaultJValue(defaultData, dataType);
+            ParameterDataType dataType = defaultData.GetParameterDataType();
+            _actionData.newEndValue = defaultData.GetDefaultJValue(dataType);
             // Fallback duration depends only on the parameter's data type.
             _actionData.fallbackDuration = GetDefaultFallbackDuration(dataType);
         }

@@ -187,7 +187,7 @@ namespace Echo.Create.UI
 
         private void InitializeValueInputFieldConfiguration()
         {
-            var parameterDataType = GetParameterDataType(_selectedParameter);
+            var parameterDataType = _selectedParameter.GetParameterDataType();
             _valueInputField.Initialize(_selectedParameter, parameterDataType);
 
             var text = CreateInputUtility.GetTextForFieldValue(_selectedParameter, "defaultValue", parameterDataType);
@@ -197,11 +197,11 @@ namespace Echo.Create.UI
 
         private void InitializeValueInputFieldDefaultValue()
         {
-            var parameterDataType = GetParameterDataType(_selectedParameter);
+            var parameterDataType = _selectedParameter.GetParameterDataType();
             var text = CreateInputUtility.GetTextForFieldValue(_selectedParameter, "defaultValue", parameterDataType);
             _valueInputField.SetTextWithoutNotify(text);
 
-            _content.fieldValue = GetDefaultJValue(_selectedParameter, parameterDataType);
+            _content.fieldValue = _selectedParameter.GetDefaultJValue(parameterDataType);
         }
 
 
@@ -261,7 +261,7 @@ namespace Echo.Create.UI
         /// </summary>
         public void OnConditionValueChanged(string text)
         {
-            var parameterDataType = GetParameterDataType(_selectedParameter);
+            var parameterDataType = _selectedParameter.GetParameterDataType();
             switch (parameterDataType)
             {
                 case ParameterDataType.FLOAT:
@@ -273,7 +273,7 @@ namespace Echo.Create.UI
                     _content.fieldValue = new JValue(intValue);
                     break;
                 case ParameterDataType.BOOLEAN:
-                    var boolValue = GetBooleanRepresentationOfString(_selectedParameter, text);
+                    var boolValue = _selectedParameter.GetBooleanRepresentationOfString(text);
                     _content.fieldValue = new JValue(boolValue);
                     break;
                 case ParameterDataType.STRING:
@@ -338,8 +338,8 @@ namespace Echo.Create.UI
         {
             _content.parameterTitle = data.title;
             _content.comparison = ScenarioUtility.ToComparisonString(ComparisonOperator.EQUALS);
-            var parameterDataType = GetParameterDataType(data);
-            _content.fieldValue = GetDefaultJValue(data, parameterDataType);
+            var parameterDataType = data.GetParameterDataType();
+            _content.fieldValue = data.GetDefaultJValue(parameterDataType);
         }
 
 

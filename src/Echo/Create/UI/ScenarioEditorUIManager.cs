@@ -1,8 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Echo.AssetManagement.Images;
-using Echo.AssetManagement.Structure;
-using Echo.Saving;
 using Echo.Scenario;
 using Echo.Shared.Api;
 using TMPro;
@@ -122,7 +119,7 @@ namespace Echo.Create.UI
         {
             switch (tool)
             {
-                case ScenarioTool.SPIDER:
+                case ScenarioTool.Spider:
                     return _scenarioToolDataEntries.Find((entry) => entry.Identifier == "1f0cdd48fe104c74b75e3f227e205c87");
                 default:
                     return null;

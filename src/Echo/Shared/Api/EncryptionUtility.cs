@@ -20,6 +20,7 @@ namespace Echo.Shared.Api
                 {
                     KeySize = 192, // Triple DES uses 192-bit keys
                     Key = Encoding.UTF8.GetBytes(ENCRYPTION_KEY),
+                    IV = new byte[8], // A fixed IV, so the same text always encrypts the same way and decrypts back
                     Mode = CipherMode.CBC, // Set the cipher mode to CBC (Cipher Block Chaining)
                     Padding = PaddingMode.PKCS7 // Set the padding mode to PKCS7
                 };
@@ -70,6 +71,7 @@ namespace Echo.Shared.Api
                 {
                     KeySize = 192, // Triple DES uses 192-bit keys
                     Key = Encoding.UTF8.GetBytes(ENCRYPTION_KEY),
+                    IV = new byte[8], // A fixed IV, so the same text always encrypts the same way and decrypts back
                     Mode = CipherMode.CBC, // Set the cipher mode to CBC (Cipher Block Chaining)
                     Padding = PaddingMode.PKCS7 // Set the padding mode to PKCS7
                 };

@@ -4,6 +4,7 @@ using UnityEngine.InputSystem;
 namespace Echo.Shared.Player {
     public interface IPlayerController {
         public IPlayerProxy Proxy { get; }
+        public Transform transform { get; }
         /// <summary>
         /// Pairs with ResetMenuAction to replace, then restore, the menu input binding.
         /// </summary>
