@@ -177,7 +177,7 @@ public class LicenseUIManager : MonoBehaviour
                 // Each call adds another handler to onButtonConfirm, and nothing here removes it.
                 manager.defaultPopup.onButtonConfirm += manager.PreviousPage;
                 break;
-            case "EXPIRED":
+            case "Current license is not active.":
                 manager.defaultPopup.OpenWithLocalizedText(licensePopupExpiredTitle, licensePopupExpiredText, false);
                 manager.defaultPopup.onButtonConfirm += ShowLicenseActivation;
                 break;

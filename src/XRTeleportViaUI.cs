@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using UnityEngine.XR.Interaction.Toolkit;
 using Echo.Shared.Player;
@@ -5,12 +6,13 @@ using Echo.Shared.Player;
 public class XRTeleportViaUI : MonoBehaviour
 {
     private TeleportationProvider teleportationProvider;
-    private SharedFirstPersonDesktopController desktopPlayer;
+    private IDesktopPlayerController desktopPlayer;
     // Start is called before the first frame update
     private void Start()
     {
         teleportationProvider = FindObjectOfType<TeleportationProvider>();
-        desktopPlayer = FindObjectOfType<SharedFirstPersonDesktopController>();
+        // Either desktop controller: Explore's rig or the shared first person one.
+        desktopPlayer = FindObjectsOfType<MonoBehaviour>().OfType<IDesktopPlayerController>().FirstOrDefault();
     }
 
     // Teleport the player to this position

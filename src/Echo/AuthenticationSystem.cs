@@ -266,6 +266,8 @@ namespace Echo
             }
             else
             {
+                // A wrong password leaves no user signed in.
+                currentUser = null;
                 string errorMsg = "Gebruikersgegevens ontbreken. Error code 103";
                 OnAuthFail?.Invoke(errorMsg);
             }

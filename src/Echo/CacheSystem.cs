@@ -56,9 +56,8 @@ namespace Echo
             // An empty result is handed back as it is, so callers get an empty array, never null.
             if (files.Length == 0) return files;
 
-            // Extensions are dropped, so files that differ only by extension come back as
-            // duplicate names.
-            return files.Select(Path.GetFileNameWithoutExtension).ToArray();
+            // The names keep their extensions, so they can be read back as they were stored.
+            return files.Select(Path.GetFileName).ToArray();
         }
         #endregion
         

@@ -299,7 +299,8 @@ namespace Echo {
             var size = contentSizeRetrievalHandle.Result;
             if (size > 0)
             {
-                _contentCheckResult = ContentCheckResult.NEEDS_UPDATE;
+                // A missing list cache keeps the update mandatory.
+                if (_contentCheckResult != ContentCheckResult.MISSING_CACHE) _contentCheckResult = ContentCheckResult.NEEDS_UPDATE;
                 LatestContentDownloadSize = size;
             }
         }

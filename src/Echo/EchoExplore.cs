@@ -80,6 +80,8 @@ namespace Echo
         protected override void Awake()
         {
             base.Awake();
+            // A duplicate destroys itself in base.Awake and must not take over the static systems.
+            if (Instance != this) return;
 
             connection = GetComponent<ConnectionSystem>();
             content = GetComponent<ContentSystem>();

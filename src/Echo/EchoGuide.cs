@@ -167,8 +167,12 @@ namespace Echo
         protected override void Awake()
         {
             base.Awake();
+            // A duplicate destroys itself in base.Awake and must not take over the static systems.
+            if (Instance != this) return;
             connection = GetComponent<ConnectionSystem>();
             authentication = GetComponent<AuthenticationSystem>();
+            // Logging out ends the session the user hosts.
+            authentication.LoggedOut += EndSession;
             licensing = GetComponent<LicenseSystem>();
             scenarios = GetComponent<ScenarioSystem>();
             logging = GetComponent<LogSystem>();

@@ -54,7 +54,7 @@ namespace Echo
             }
             string cachePath = cache.GetCachePathForUser(user, CACHE_FILE_NAME);
             string fileText = cache.ReadTextFromCache(cachePath);
-            if (fileText == null)
+            if (string.IsNullOrEmpty(fileText))
             {
                 return;
             }

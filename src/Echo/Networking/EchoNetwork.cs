@@ -120,11 +120,12 @@ namespace Echo.Networking
         public static void RaiseSynchronizationReady() => Raise(MultiplayerEvent.CLIENT_SYNCHRONIZATION_READY, null, _toGuide);
 
         /// <summary>
-        /// Cached in the room, so clients that join later also parent the player proxy.
+        /// Cached in the room, so clients that join later also parent the player proxy; the sender gets it
+        /// too, so its player controller takes the proxy as its own.
         /// </summary>
         public static void RaiseInstantiation(int viewId)
         {
-            var options = new RaiseEventOptions { Receivers = ReceiverGroup.Others, CachingOption = EventCaching.AddToRoomCache };
+            var options = new RaiseEventOptions { Receivers = ReceiverGroup.All, CachingOption = EventCaching.AddToRoomCache };
             Raise(MultiplayerEvent.INSTANTIATION, viewId, options);
         }
 

@@ -242,9 +242,9 @@ namespace Echo.Networking
 
             _sharedScenarioInstanceIndex = scenarioInstanceIndex;
 
-            // Only the component list is cleared here. The instance list is handed to the same
-            // helper without clearing.
+            // Both lists are cleared, so only this scenario's interactables are in them.
             _scenarioInteractableComponents.Clear();
+            _scenarioInteractableInstances.Clear();
 
             InteractableUtility.InitializeScenarioInteractableList(
                 interactableNames, _allInteractableComponents,

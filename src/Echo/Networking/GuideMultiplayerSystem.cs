@@ -398,7 +398,7 @@ namespace Echo.Networking
 
             roomOptions.MaxPlayers = (byte)maxPlayers;
             roomOptions.CustomRoomProperties = customProperties;
-            roomOptions.CustomRoomPropertiesForLobby = new[] { "ScenarioIsStarted", "VoiceChatReady", "OrganisationColor", "Language", "SessionId", "AppVersion" };
+            roomOptions.CustomRoomPropertiesForLobby = new[] { "ScenarioIsStarted", "VoiceChatReady", "OrganisationColor", "Language", "SessionId", "AppVersion", "AddressableContentInfo", "FileContentInfo" };
 
             return roomOptions;
         }

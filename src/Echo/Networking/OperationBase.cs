@@ -150,7 +150,7 @@ namespace Echo.Networking
 
         private void SignalPercentageChange()
         {
-            float percentage = (_operationCount - (_operationQueue.Count - 1f)) / _operationCount;
+            float percentage = (_operationCount - (float)_operationQueue.Count) / _operationCount;
             PercentageChanged?.Invoke(percentage);
         }
         

@@ -63,7 +63,7 @@ namespace Echo.Networking
             {
                 sessionId = GenerateRandomSessionId(SESSION_ID_FIELD_LENGTH);
             } 
-            while (FindRoomWithCustomProperty(GuidePUNSession.SESSION_ID_PROPERTY, sessionId) != null);
+            while (FindRoomWithCustomProperty(GuidePUNSession.SESSION_ID_PROPERTY, EncryptionUtility.EncryptString(sessionId)) != null);
 
             return sessionId;
         }

@@ -84,7 +84,7 @@ namespace Echo.Scenario
         
         /// <summary>
         /// Update does nothing while there is no controller, or while the setting is paused or
-        /// stopped. A stopped setting stays stopped, because no shown code clears IsStopped.
+        /// stopped. A stopped setting stays stopped until its default values are loaded again.
         /// </summary>
         public bool IsUpdateReady => Controller != ParameterController.UNDETIRMINED && !IsPaused && !IsStopped;
         
@@ -243,6 +243,7 @@ namespace Echo.Scenario
             // Guide initialisation always sets the owner to actor 1, the same actor number the
             // guide-side value signals use.
             ControllerActorNumber = 1;
+            IsStopped = false;
             // Throws if the data has no defaultValue field. If the value is not a JValue, the cast
             // yields null and SetDefaultValue then throws.
             JValue defaultJValue = data.fields.Property(DEFAULT_VALUE_FIELD_NAME).Value as JValue;

@@ -86,6 +86,7 @@ namespace Echo.Scenario
 
         public override void OnLinkedToInstance(ParameterController controller)
         {
+            base.OnLinkedToInstance(controller);
             _requiresInitialization = true;
         }
 

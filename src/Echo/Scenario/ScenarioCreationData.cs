@@ -121,7 +121,7 @@ namespace Echo.Scenario
             return new InteractableCreationData()
             {
                 interactableIdentifier = interactableIdentifier,
-                interactableContent = interactableContent,
+                interactableContent = interactableContent.DeepCopy(),
             };
         }
     }

@@ -142,6 +142,8 @@ namespace UnityEngine.AddressableAssets
 
             if (!operation.IsDone)
             {
+                // The finished download shows its full status for a frame before the operation completes.
+                yield return null;
                 operation.Succeed(null);
             }
         }

@@ -343,8 +343,9 @@ namespace Echo.Create.UI
                     // the target, which keeps the rest.
                     ConvertToOr(0, indexInnerConditionsArray - 1, rootLevelIndex);
 
-                    // exclude conditional to merge
-                    var beginIndex = indexInnerConditionsArray + 1;
+                    // The target group now starts at the split item and keeps the rest, so this
+                    // range is empty and the group made from it is removed again.
+                    var beginIndex = innerConditionsArray.Count;
                     var endIndex = beginIndex + (innerConditionsArray.Count - (beginIndex + 1));
                     ConvertToOr(beginIndex, endIndex, rootLevelIndex + 1);
 

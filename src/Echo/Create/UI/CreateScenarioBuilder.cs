@@ -533,6 +533,8 @@ namespace Echo.Create.UI
             content.nodePosition = ParameterUtility.Vector2ToString(anchoredPosition);
             creationData.spiderContent = content;
             _spiderCreationData[dataIndex] = creationData;
+
+            SetHasChanges(true);
         }
 
         public void UpdateProgressType(string interactableIdentifier, string parameterTitle, ParameterProgressType type)

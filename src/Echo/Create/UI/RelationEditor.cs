@@ -255,9 +255,9 @@ namespace Echo.Create.UI
             string interactableId = _dataEntry.Identifier;
 
             var scenarioBuilder = _scenarioEditorUIManager.NodeEditor.builder;
-            // Maps the list position to the builder's index for this relation identifier and
-            // interactable, so _relations order must match the builder's order of relations.
-            int builderIndexToRemove = RelationUtility.FindRelationIndex(scenarioBuilder.GetRelationData(), relationIndexToRemove, relationIdentifier, interactableId);
+            // Maps the row's position among the rows of its relation identifier (zero-based) to the
+            // builder's index, so _relations order must match the builder's order of relations.
+            int builderIndexToRemove = RelationUtility.FindRelationIndex(scenarioBuilder.GetRelationData(), GetNumberInSameRelationList(_selectedRelationToRemove) - 1, relationIdentifier, interactableId);
             scenarioBuilder.RemoveRelation(builderIndexToRemove);
 
             // The builder entry is removed before the UI entry, keeping both indices valid while

@@ -279,10 +279,10 @@ namespace Echo.Create.UI
                         var innerConditionEntry = (JObject)innerConditionsArray[j];
                         var content = innerConditionEntry.ToObject<ConditionContent>();
                         var listEntry = AddConditionFromContent(content);
-                        // The first inner entry of the first nested group takes the operator that
-                        // joins it to the default entry; every later inner entry uses the group's
-                        // own operator.
-                        var currentConditionalOperator = (i == 1 && j == 0) ? conditionalOperator : newConditionalOperator;
+                        // The first inner entry of each nested group takes the root operator that
+                        // joins the group to what comes before it; every later inner entry uses the
+                        // group's own operator.
+                        var currentConditionalOperator = j == 0 ? conditionalOperator : newConditionalOperator;
                         listEntry.SetConditionalOperatorToggle(currentConditionalOperator);
                     }
                 }

@@ -148,10 +148,7 @@ namespace Echo.Create.UI
 			ScenarioData[] scenarios = EchoCreate.scenarios.loadedScenarios;
             ScenarioData[] templates = EchoCreate.scenarios.loadedScenarioTemplates;
             
-			if (scenarios.Length != 0)
-            {
-				ReloadScenarioEntries(scenarios,templates);
-			}
+			ReloadScenarioEntries(scenarios,templates);
 		}
 
         private void ReloadInteractableEntries(InteractableData[] loadedInteractableData)

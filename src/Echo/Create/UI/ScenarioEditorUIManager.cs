@@ -31,6 +31,7 @@ namespace Echo.Create.UI
         private readonly List<CreateDataEntry> _createDataEntries = new List<CreateDataEntry>();
         private readonly List<CreateDataEntry> _scenarioToolDataEntries = new List<CreateDataEntry>();
         private CreateMenuManager _createMenuManager;
+        private bool _saveFailed;
 
         [Header("Localization Strings")]
         [SerializeField]
@@ -133,6 +134,7 @@ namespace Echo.Create.UI
         private void ConfirmSaveScenario()
         {
             ScenarioBuildResult result = _createNodeEditor.builder.Build();
+            _saveFailed = false;
             IEnumerator routine = ScenarioSavingRoutine(result);
             Popup popup = _createMenuManager.defaultPopup;
             if (popup != null)
@@ -173,13 +175,16 @@ namespace Echo.Create.UI
 
         /// <summary>
         /// The change flag is cleared only once the refresh has completed, not when the upload
-        /// ends.
+        /// ends, and only when both uploads succeeded.
         /// </summary>
         private void OnScenariosRefreshedAfterSave(Popup popup)
         {
             popup.Close();
 
-            _createNodeEditor.builder.SetHasChanges(false);
+            if (!_saveFailed)
+            {
+                _createNodeEditor.builder.SetHasChanges(false);
+            }
             EchoCreate.scenarios.RefreshSelectedScenario();
         }
 
@@ -281,6 +286,7 @@ namespace Echo.Create.UI
                 return;
             }
             
+            _saveFailed = true;
             _createMenuManager.defaultPopup.OpenWithLocalizedText(_popupSaveErrorTitle, _popupSaveErrorText, false);
         }
 

@@ -1,0 +1,72 @@
+using System.Linq;
+using System.Text;
+using Echo.Networking;
+using Echo.Scenario;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Echo.Tests.Explore
+{
+    /// <summary>Playing the scenario with the guide (job 21).</summary>
+    public class ScenarioSyncTests : ExploreTests
+    {
+        private const string BUTTON = "5d1c8a3e-0b7f-4a8e-9c1d-2f6b7e9a4c10";
+        private const string VALVE = "a392a43c-1344-4fcd-94c7-3f25c799f184";
+        private const string PUMP = "e066c614-d33a-4bdf-bbd0-aec772f1b8d2";
+
+        /// <summary>A button of the model scene: an interactable whose parameter a UI button sets.</summary>
+        private static ParameterUIButton StartButton()
+        {
+            var interactable = new GameObject(BUTTON) { tag = InteractableComponent.TAG_NAME };
+            interactable.SetActive(false);
+            var component = interactable.AddComponent<InteractableComponent>();
+            ParameterUIButton button = Kit.Wire(interactable.AddComponent<ParameterUIButton>());
+            Kit.Set(component.Instance, "_interactableIdentifier", BUTTON);
+            Kit.Set(button.Instance, "title", "Start");
+            Kit.Set(component, "_parameterComponents", new ParameterComponentBase[] { button });
+            interactable.SetActive(true);
+            return button;
+        }
+
+        [Fact]
+        public void PressingAButtonRunsItsRelationAsksTheGuideAndShowsTheGuidesValues()
+        {
+            JoinSession();
+            ParameterUIButton button = StartButton();
+            ParameterFillImage valve = Kit.Interactable(VALVE, "Open");
+            ParameterFillImage pump = Kit.Interactable(PUMP, "Toerental");
+            // The guide's scenario: pressing the button opens the valve, a relation each explore evaluates itself.
+            string relations = "[{relationIdentifier:'r1',ownerIdentifier:'" + BUTTON + "',conditions:{conditional:'and',conditions:[{interactableIdentifier:'"
+                + BUTTON + "',parameterTitle:'Start',comparison:'equals',fieldValue:'Pressed'}]},actions:[{interactableIdentifier:'" + VALVE
+                + "',parameterTitle:'Open',progressType:0,duration:0.0,delay:0.0,speed:1.0,updatesDefaultBehaviour:true,fallbackDuration:0.0,newEndValue:1.0}]}]";
+            int synchronizer = Guide.Instantiate(PunPrefabs.SCENARIO_SYNCHRONIZER, true);
+            RunUntil(() => Guide.Got(MultiplayerEvent.CLIENT_SYNCHRONIZATION_READY));
+            Guide.Raise(MultiplayerEvent.GUIDE_INITIALIZING_SCENARIO_SCENE, Encoding.UTF8.GetBytes(JArray.Parse(relations).ToString(Formatting.None)));
+            Guide.Raise(MultiplayerEvent.GUIDE_INITIALIZED_SCENARIO_SCENE, new object[] { new[] { BUTTON, VALVE, PUMP }, 0 });
+            Guide.Raise(MultiplayerEvent.STARTED_SCENARIO);
+            RunUntil(() => EchoExplore.CurrentState == ExploreState.PLAYING_SCENARIO);
+
+            Kit.Get<Button>(button, "_button").Click();
+            RunUntil(() => Guide.Got(MultiplayerEvent.REQUEST_PARAMETER_UPDATE) && valve.Instance.currentValue == 1f);
+            // The guide evaluates the request and sends its changes: the pump runs up.
+            var change = new ChangeInfo
+            {
+                scenarioInstanceIndex = 0, ownerActorNumber = 1, interactableIdentifier = PUMP, parameterTitle = "Toerental",
+                fieldName = ParameterInstance.CURRENT_VALUE_FIELD_NAME, changeType = ChangeType.SCENARIO_VALUE, value = 1500f
+            };
+            string batch = JsonConvert.SerializeObject(new[] { JsonConvert.SerializeObject(change) });
+            Guide.Rpc(synchronizer, EchoNetwork.SynchronizeScenarioChangesForExplore, Encoding.UTF8.GetBytes(batch));
+            RunUntil(() => pump.Instance.currentValue == 1500f);
+
+            // The guide hears of the press and of the action it started here.
+            JObject[] requests = Guide.Received.Where(e => e.Code == (byte)MultiplayerEvent.REQUEST_PARAMETER_UPDATE)
+                .Select(e => JObject.Parse((string)e.CustomData)).ToArray();
+            Assert.Equal(new[] { (VALVE, ChangeType.CONDITION_ACTION), (BUTTON, ChangeType.USER_VALUE) },
+                requests.Select(r => ((string)r["interactableIdentifier"], (ChangeType)(int)r["changeType"])));
+            Assert.Equal("Pressed", (string)requests[1]["value"]);
+        }
+    }
+}

@@ -1,0 +1,197 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Echo.Create.UI;
+using Echo.Scenario;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Echo.Tests
+{
+    /// <summary>
+    /// Shared helpers: the server's seed data, and objects built as a scene or prefab holds them (the project's serialized
+    /// references wired), with access to their private fields.
+    /// </summary>
+    internal static class Kit
+    {
+        private const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+        /// <summary>The seed organisation's database (stubs/Server/data, copied next to the tests).</summary>
+        public static JObject Seed => JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerSeed", "databases", "echo_demo.json")));
+
+        /// <summary>The seed's first user in its organisation, as Authenticate answers it.</summary>
+        public static UserInOrganization DemoUser
+        {
+            get
+            {
+                JObject seed = Seed;
+                var user = seed.ToObject<UserInOrganization>();
+                JsonConvert.PopulateObject(seed["users"][0].ToString(), user);
+                return user;
+            }
+        }
+
+        /// <summary>
+        /// Fills the component's unset serialized references of the project's types as a scene would: with the component of
+        /// that type on its object or above it, else with a new child holding one (wired in turn); an unset object or empty
+        /// array gets a new child. Call it while the object is inactive.
+        /// </summary>
+        public static T Wire<T>(T component, int depth = 0) where T : Component
+        {
+            for (Type type = component.GetType(); type != null && type.Assembly == typeof(EchoApp).Assembly; type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(Fields | BindingFlags.DeclaredOnly))
+                {
+                    if (field.IsPublic || field.IsDefined(typeof(SerializeField)))
+                    {
+                        Type element = field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType;
+                        object value = field.GetValue(component);
+                        bool unset = value is Array array ? array.Length == 0 : value as UnityEngine.Object == null;
+                        if (unset && depth < 4 && (element == typeof(GameObject) || typeof(Component).IsAssignableFrom(element)))
+                        {
+                            object made = Make(component.transform, field.Name, element, depth);
+                            if (made != null)
+                            {
+                                field.SetValue(component, field.FieldType.IsArray ? MakeArray(element, made) : made);
+                            }
+                        }
+                    }
+                }
+            }
+
+            return component;
+        }
+
+        private static object Make(Transform parent, string name, Type type, int depth)
+        {
+            for (Transform above = parent; type != typeof(GameObject) && type.Assembly == typeof(EchoApp).Assembly && above != null; above = above.parent)
+            {
+                if (above.GetComponent(type) is Component existing && existing)
+                {
+                    return existing;
+                }
+            }
+
+            // An abstract type (TMP_Text) gets the first concrete one of its library (TextMeshProUGUI).
+            type = !type.IsAbstract ? type : type.Assembly == typeof(EchoApp).Assembly ? null : Array.Find(type.Assembly.GetTypes(), t => !t.IsAbstract && type.IsAssignableFrom(t));
+            if (type == null)
+            {
+                return null;
+            }
+
+            var child = new GameObject(name, typeof(RectTransform));
+            child.transform.SetParent(parent, false);
+            return type == typeof(GameObject) ? child : typeof(Transform).IsAssignableFrom(type) ? child.transform : Wire(child.AddComponent(type), depth + 1);
+        }
+
+        private static Array MakeArray(Type element, object item)
+        {
+            Array array = Array.CreateInstance(element, 1);
+            array.SetValue(item, 0);
+            return array;
+        }
+
+        /// <summary>
+        /// A new child (a UI object; parent null makes a root) holding a component of the type, wired while inactive and then
+        /// activated unless asked not to.
+        /// </summary>
+        public static T Add<T>(Component parent, string name = null, bool active = true) where T : Component
+        {
+            var child = new GameObject(name ?? typeof(T).Name, typeof(RectTransform));
+            child.SetActive(false);
+            child.transform.SetParent(parent ? parent.transform : null, false);
+            T component = child.GetComponent<T>() ?? Wire(child.AddComponent<T>());
+            child.SetActive(active);
+            return component;
+        }
+
+        /// <summary>A menu (left inactive) with its default popup and one page, its start page; the test puts its screen on the page.</summary>
+        public static TPage Menu<TMenu, TPage>(out TMenu menu) where TMenu : MenuManager<TPage> where TPage : MenuPage
+        {
+            menu = Add<TMenu>(null, active: false);
+            menu.defaultPopup = Popup(menu);
+            var page = Add<TPage>(menu, "Page");
+            Set(menu, "_pages", new System.Collections.Generic.List<TPage> { page });
+            return page;
+        }
+
+        /// <summary>
+        /// Echo Create's scenario editor on a menu page, opened on the selected scenario; its library information and relation
+        /// panels start closed, as in the scene.
+        /// </summary>
+        public static ScenarioEditorUIManager ScenarioEditor(out CreateMenuManager menu)
+        {
+            CreateMenuPage page = Menu<CreateMenuManager, CreateMenuPage>(out menu);
+            ScenarioEditorUIManager editor = Add<ScenarioEditorUIManager>(page, active: false);
+            editor.gameObject.AddComponent<ToggleGroup>();
+            editor.RelationEditor.gameObject.SetActive(false);
+            Get<CreateLibraryUIManager>(editor, "_libraryUIManager").Information.gameObject.SetActive(false);
+            editor.gameObject.SetActive(true);
+            menu.gameObject.SetActive(true);
+            return editor;
+        }
+
+        /// <summary>The relation row prefab: a condition and an action entry of its own, and prefabs of both for the entries it adds.</summary>
+        public static RelationListEntry RelationRow()
+        {
+            RelationListEntry row = Prefab<RelationListEntry>();
+            row.gameObject.AddComponent<LayoutElement>();
+            Add<RelationConditionListEntry>(Get<Transform>(row, "_conditionsList"));
+            Add<RelationActionListEntry>(Get<Transform>(row, "_actionsList"));
+            Set(row, "_conditionEntry", Prefab<RelationConditionListEntry>().gameObject);
+            Set(row, "_actionEntry", Prefab<RelationActionListEntry>().gameObject);
+            return row;
+        }
+
+        /// <summary>A prefab (a UI object outside the scene) holding a wired component of the type.</summary>
+        public static T Prefab<T>() where T : Component
+        {
+            GameObject prefab = Engine.CreatePrefab(typeof(T).Name);
+            prefab.AddComponent<RectTransform>();
+            return Wire(prefab.AddComponent<T>());
+        }
+
+        /// <summary>A popup that fades itself, as the scenes' popups do.</summary>
+        public static Popup Popup(Component parent)
+        {
+            var popup = new GameObject("Popup", typeof(RectTransform), typeof(CanvasGroup)).AddComponent<Popup>();
+            popup.transform.SetParent(parent.transform, false);
+            Set(popup, "popupObject", popup.gameObject);
+            return Wire(popup);
+        }
+
+        /// <summary>An interactable in the loaded scene, as a model scene holds it: one float setting shown by a fill image.</summary>
+        public static ParameterFillImage Interactable(string identifier, string setting)
+        {
+            var interactable = new GameObject(identifier) { tag = InteractableComponent.TAG_NAME };
+            interactable.SetActive(false);
+            InteractableComponent component = interactable.AddComponent<InteractableComponent>();
+            ParameterFillImage fill = Wire(interactable.AddComponent<ParameterFillImage>());
+            Set(component.Instance, "_interactableIdentifier", identifier);
+            Set(fill.Instance, "title", setting);
+            Set(component, "_parameterComponents", new ParameterComponentBase[] { fill });
+            interactable.SetActive(true);
+            return fill;
+        }
+
+        public static void Set(object target, string field, object value) => Field(target.GetType(), field).SetValue(target, value);
+
+        public static T Get<T>(object target, string field) => (T)Field(target.GetType(), field).GetValue(target);
+
+        private static FieldInfo Field(Type type, string name)
+        {
+            for (; type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, Fields | BindingFlags.DeclaredOnly);
+                if (field != null)
+                {
+                    return field;
+                }
+            }
+
+            throw new MissingFieldException(name);
+        }
+    }
+}
