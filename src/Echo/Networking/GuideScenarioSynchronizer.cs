@@ -86,8 +86,7 @@ namespace Echo.Networking
             switch (newScenarioState)
             {
                 case ScenarioState.INITIALIZING_DEFAULT_VALUES:
-                    // Handlers are attached each time the scenario enters this state, so entering
-                    // it again for the same instances attaches them a second time.
+                    // Entered on a load and on a reload; a reload's instances keep one handler.
                     ListenForScenarioInstanceChanges();
                     break;
 
@@ -113,6 +112,7 @@ namespace Echo.Networking
         {
             foreach (var instance in EchoGuide.scenarioPlaying.LoadedInstances)
             {
+                instance.Changed -= OnScenarioInstanceChangedForGuide;
                 instance.Changed += OnScenarioInstanceChangedForGuide;
             }
 

@@ -244,6 +244,7 @@ namespace Echo.Scenario
             // guide-side value signals use.
             ControllerActorNumber = 1;
             IsStopped = false;
+            IsPaused = false;
             // Throws if the data has no defaultValue field. If the value is not a JValue, the cast
             // yields null and SetDefaultValue then throws.
             JValue defaultJValue = data.fields.Property(DEFAULT_VALUE_FIELD_NAME).Value as JValue;
@@ -630,11 +631,14 @@ namespace Echo.Scenario
         public virtual void OnValueUpdateReceivedForExplore(ChangeInfo change) 
         {
             // Only the default the guide initializes moves the cached default. It also resets the
-            // last accepted value to that default, so a later constraint rollback lands on it.
+            // last accepted value to that default, so a later constraint rollback lands on it, and
+            // (the defaults being loaded again) lets a stopped or paused setting play again.
             if (change.changeType == ChangeType.INITIALIZATION_VALUE && change.fieldName == DEFAULT_VALUE_FIELD_NAME) 
             {
                 _cachedDefaultJValue = (JValue)change.value;
                 _lastSignaledValue = new JValue(_cachedDefaultJValue);
+                IsStopped = false;
+                IsPaused = false;
             }
         }
 

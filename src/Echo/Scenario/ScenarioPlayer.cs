@@ -322,12 +322,16 @@ namespace Echo.Scenario
                 return;
             }
 
+            // A reload passes through the loading states, so the scenario is announced and synchronized
+            // anew and the participants, stopped with it, follow the reload and the restart.
+            SetState(ScenarioState.INITIALIZING_DEFAULT_VALUES);
             foreach (ScenarioInstance instance in instances)
             {
                 instance.ReloadDefaultInteractableValues(_defaultInteractables);
                 instance.ReloadScenarioInteractableValues(_scenarioActions);
             }
 
+            SetState(ScenarioState.INITIALIZED_SCENARIO_VALUES);
             SetState(ScenarioState.RELOADED);
         }
 

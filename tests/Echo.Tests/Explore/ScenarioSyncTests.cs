@@ -31,6 +31,61 @@ namespace Echo.Tests.Explore
             return button;
         }
 
+        /// <summary>A batch of the guide's changes to the valve's Open, as its ScenarioSynchronizer sends them.</summary>
+        private void Send(int synchronizer, params (ChangeType type, string field, JToken value)[] changes)
+        {
+            string[] batch = changes.Select(c => JsonConvert.SerializeObject(new ChangeInfo
+            {
+                scenarioInstanceIndex = 0, ownerActorNumber = 1, interactableIdentifier = VALVE, parameterTitle = "Open", fieldName = c.field,
+                changeType = c.type, value = c.value
+            })).ToArray();
+            Guide.Rpc(synchronizer, EchoNetwork.SynchronizeScenarioChangesForExplore, Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(batch)));
+        }
+
+        /// <summary>The scenario announced as the guide's network player does on a load and on a reload, the valve's values set.</summary>
+        private void Announce(int synchronizer)
+        {
+            Guide.Raise(MultiplayerEvent.GUIDE_INITIALIZING_SCENARIO_SCENE, Encoding.UTF8.GetBytes("[]"));
+            Guide.Raise(MultiplayerEvent.GUIDE_INITIALIZED_SCENARIO_SCENE, new object[] { new[] { VALVE }, 0 });
+            Send(synchronizer, (ChangeType.INITIALIZATION_VALUE, ParameterInstance.DEFAULT_VALUE_FIELD_NAME, 0f),
+                (ChangeType.INITIALIZATION_VALUE, ParameterInstance.CURRENT_VALUE_FIELD_NAME, 0f));
+        }
+
+        /// <summary>The guide starts the scenario: its action opens the valve from 0 to 1 in a second, played out here.</summary>
+        private void Play(int synchronizer)
+        {
+            Guide.Raise(MultiplayerEvent.STARTED_SCENARIO);
+            var open = new ScenarioActionData
+            {
+                interactableIdentifier = VALVE, parameterTitle = "Open", startValue = new JValue(0f), endValue = new JValue(1f), duration = 1f, speed = 1f
+            };
+            Send(synchronizer, (ChangeType.SCENARIO_ACTION, ParameterInstance.CURRENT_VALUE_FIELD_NAME, JObject.FromObject(open)));
+        }
+
+        [Fact]
+        public void AScenarioTheGuideStopsReloadsAndRestartsPlaysHereAgain()
+        {
+            JoinSession();
+            ParameterFillImage valve = Kit.Interactable(VALVE, "Open");
+            int synchronizer = Guide.Instantiate(PunPrefabs.SCENARIO_SYNCHRONIZER, true);
+            RunUntil(() => Guide.Got(MultiplayerEvent.CLIENT_SYNCHRONIZATION_READY));
+            Announce(synchronizer);
+            Play(synchronizer);
+            RunUntil(() => valve.Instance.currentValue == 1f);
+            Guide.Raise(MultiplayerEvent.STOPPED_SCENARIO);
+            RunUntil(() => EchoExplore.CurrentState == ExploreState.STOPPED_SCENARIO);
+            Announce(synchronizer);
+            Guide.Raise(MultiplayerEvent.RELOADED_SCENARIO);
+            RunUntil(() => valve.Instance.currentValue == 0f);
+
+            Play(synchronizer);
+            RunUntil(() => valve.Instance.currentValue > 0f);
+            Engine.RunFrames(29);
+
+            // Half of the one-second opening has played here again.
+            Assert.InRange(valve.Instance.currentValue, 0.4f, 0.6f);
+        }
+
         [Fact]
         public void PressingAButtonRunsItsRelationAsksTheGuideAndShowsTheGuidesValues()
         {
