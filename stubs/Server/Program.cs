@@ -25,7 +25,6 @@ namespace EchoServer
             Console.WriteLine($"Echo stand-in server on {server.Url}, data in {server.DataFolder}");
             var relay = new PhotonRelay { Log = Console.WriteLine };
             relay.Start(int.TryParse(Environment.GetEnvironmentVariable("PHOTON_SERVER_PORT"), out int relayPort) ? relayPort : 8471);
-            Console.WriteLine($"Photon relay on 127.0.0.1:{relay.Port}");
             quit.Wait();
             relay.Stop();
         }
