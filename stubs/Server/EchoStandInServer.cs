@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
+using UnityEngine.Networking;
 
 namespace EchoServer
 {
@@ -16,8 +17,7 @@ namespace EchoServer
     /// </summary>
     public sealed class EchoStandInServer : IDisposable
     {
-        public const string HOST_HEADER = "X-Echo-Host";
-        public const string LICENCE_HOST = "api.licensespring.com";
+        private const string LICENCE_HOST = "api.licensespring.com";
         private static readonly string[] AssetHosts = { "assets.storage.example", "assets-dev.storage.example" };
 
         private readonly object _sync = new object();
@@ -83,7 +83,7 @@ namespace EchoServer
         private void Handle(HttpListenerContext context)
         {
             HttpListenerRequest request = context.Request;
-            string host = request.Headers[HOST_HEADER] ?? request.Url.Host;
+            string host = request.Headers[UnityWebRequest.EchoHostHeader] ?? request.Url.Host;
             Reply reply;
             try
             {

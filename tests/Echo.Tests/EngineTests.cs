@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using Echo;
 using EchoServer;
 using EchoStart;
@@ -21,6 +23,7 @@ namespace Echo.Tests
             Environment.SetEnvironmentVariable("PHOTON_SERVER", null);
             Application.persistentDataPath = DataPath;
             EchoGuide.IsGuideApplication = false;
+            ClearGuideStatics();
             EchoExplore.IsExploreApplication = false;
             EchoCreate.IsCreateApplication = false;
             Engine.LogToConsole = false;
@@ -54,7 +57,23 @@ namespace Echo.Tests
             return echoApp;
         }
 
-        protected static void RunUntil(Func<bool> condition, float maxSeconds = 10f)
+        /// <summary>EchoGuide's events and flags are static: drop what the apps of other tests leave on them.</summary>
+        private static void ClearGuideStatics()
+        {
+            const BindingFlags statics = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+            foreach (FieldInfo field in typeof(EchoGuide).GetFields(statics).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
+            {
+                field.SetValue(null, null);
+            }
+
+            foreach (PropertyInfo flag in typeof(EchoGuide).GetProperties(statics).Where(p => p.PropertyType == typeof(bool)))
+            {
+                flag.SetValue(null, false);
+            }
+        }
+
+        /// <summary>Ticks until the condition holds; throws when it does not in time.</summary>
+        public static void RunUntil(Func<bool> condition, float maxSeconds = 10f)
         {
             if (!Engine.RunUntil(condition, maxSeconds))
             {
@@ -65,6 +84,7 @@ namespace Echo.Tests
         public virtual void Dispose()
         {
             Engine.Reset("Test");
+            ClearGuideStatics();
             _server?.Dispose();
             Environment.SetEnvironmentVariable("ECHO_SERVER", null);
             try

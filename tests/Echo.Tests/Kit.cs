@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Echo.Create.UI;
 using Echo.Scenario;
@@ -17,6 +18,9 @@ namespace Echo.Tests
     internal static class Kit
     {
         private const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+        // The seed's pump, valve and display.
+        public const string Pump = "e066c614-d33a-4bdf-bbd0-aec772f1b8d2", Valve = "a392a43c-1344-4fcd-94c7-3f25c799f184", Display = "0f5aee35-3c97-481d-adf7-80f2c8c6ff04";
 
         /// <summary>The seed organisation's database (stubs/Server/data, copied next to the tests).</summary>
         public static JObject Seed => JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerSeed", "databases", "echo_demo.json")));
@@ -145,12 +149,25 @@ namespace Echo.Tests
             return row;
         }
 
-        /// <summary>A prefab (a UI object outside the scene) holding a wired component of the type.</summary>
-        public static T Prefab<T>() where T : Component
+        /// <summary>A prefab (a UI object outside the scene) holding a wired component of the type; the other components are added first.</summary>
+        public static T Prefab<T>(params Type[] others) where T : Component
         {
             GameObject prefab = Engine.CreatePrefab(typeof(T).Name);
             prefab.AddComponent<RectTransform>();
+            foreach (Type type in others)
+            {
+                prefab.AddComponent(type);
+            }
+
             return Wire(prefab.AddComponent<T>());
+        }
+
+        /// <summary>A scroll view whose content lays out its rows vertically.</summary>
+        public static ScrollRect Scroll(ScrollRect scroll)
+        {
+            scroll.content = Add<VerticalLayoutGroup>(scroll).GetComponent<RectTransform>();
+            scroll.viewport = (RectTransform)scroll.transform;
+            return scroll;
         }
 
         /// <summary>A popup that fades itself, as the scenes' popups do.</summary>
@@ -162,18 +179,43 @@ namespace Echo.Tests
             return Wire(popup);
         }
 
-        /// <summary>An interactable in the loaded scene, as a model scene holds it: one float setting shown by a fill image.</summary>
-        public static ParameterFillImage Interactable(string identifier, string setting)
+        /// <summary>An interactable in the loaded scene with one setting shown by a parameter component of the type.</summary>
+        public static T Interactable<T>(string identifier, string setting) where T : ParameterComponentBase =>
+            Interactable(identifier, identifier, null, (setting, typeof(T))).GetComponentInChildren<T>();
+
+        public static InteractableComponent Interactable(string identifier, string title, params (string setting, Type component)[] settings) =>
+            Interactable(identifier, title, null, settings);
+
+        /// <summary>
+        /// A tagged interactable as a model scene holds it, with one parameter component per child, wired as a scene would be;
+        /// prepare sets what the wiring leaves (an input provider of an abstract type) before the interactable wakes.
+        /// </summary>
+        public static InteractableComponent Interactable(string identifier, string title, Action<ParameterComponentBase> prepare,
+            params (string setting, Type component)[] settings)
         {
-            var interactable = new GameObject(identifier) { tag = InteractableComponent.TAG_NAME };
-            interactable.SetActive(false);
-            InteractableComponent component = interactable.AddComponent<InteractableComponent>();
-            ParameterFillImage fill = Wire(interactable.AddComponent<ParameterFillImage>());
-            Set(component.Instance, "_interactableIdentifier", identifier);
-            Set(fill.Instance, "title", setting);
-            Set(component, "_parameterComponents", new ParameterComponentBase[] { fill });
-            interactable.SetActive(true);
-            return fill;
+            var root = new GameObject(title) { tag = InteractableComponent.TAG_NAME };
+            root.SetActive(false);
+            var interactable = root.AddComponent<InteractableComponent>();
+            Set(interactable.Instance, "_interactableIdentifier", identifier);
+            Set(interactable.Instance, "_title", title);
+            ParameterComponentBase[] components = settings.Select(s =>
+            {
+                var child = new GameObject(s.setting);
+                child.transform.SetParent(root.transform, false);
+                var component = (ParameterComponentBase)child.AddComponent(s.component);
+                // A bare composite holds no children; wiring would hand it itself.
+                if (!s.component.IsGenericType)
+                {
+                    Wire(component);
+                }
+
+                Set(component.GetBaseInstance(), "title", s.setting);
+                prepare?.Invoke(component);
+                return component;
+            }).ToArray();
+            Set(interactable, "_parameterComponents", components);
+            root.SetActive(true);
+            return interactable;
         }
 
         public static void Set(object target, string field, object value) => Field(target.GetType(), field).SetValue(target, value);

@@ -139,7 +139,7 @@ namespace Echo.Scenario
             base.AddFieldsToJson(json);
             
             json[DEFAULT_VALUE_FIELD_NAME] = defaultValue;
-            // Buttons export as a plain enum data type.
+            // Buttons export their states as text.
             json[DATA_TYPE_FIELD_NAME] = (int)ParameterDataType.STRING;
         }
 

@@ -28,7 +28,6 @@ namespace UnityEngine.AddressableAssets
         public static Func<IResourceLocation, string> InternalIdTransformFunc { get; set; }
         public static Action<UnityWebRequest> WebRequestOverride { get; set; }
         public static IEnumerable<IResourceLocator> ResourceLocators => _catalogs;
-        public static ResourceManager ResourceManager { get; } = new ResourceManager();
 
         /// <summary>Cached catalogs and bundles live here: catalog_{id hash}.json and AssetBundles/{bundle}/{hash}.</summary>
         private static string CacheFolder => Path.Combine(Application.persistentDataPath, "com.unity.addressables");

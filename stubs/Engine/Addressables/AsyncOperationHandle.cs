@@ -15,9 +15,9 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 
     public struct DownloadStatus
     {
-        public long TotalBytes;
-        public long DownloadedBytes;
-        public bool IsDone;
+        internal long TotalBytes;
+        internal long DownloadedBytes;
+        internal bool IsDone;
 
         public float Percent => TotalBytes > 0 ? (float)DownloadedBytes / TotalBytes : IsDone ? 1f : 0f;
     }
@@ -36,7 +36,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         internal bool autoRelease;
 
         internal bool IsDone => status != AsyncOperationStatus.None;
-        internal abstract object ResultObject { get; }
 
         internal void AddCompleted(Delegate callback, Action invokeNow)
         {
@@ -123,8 +122,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
     {
         internal TObject result;
 
-        internal override object ResultObject => result;
-
         internal void Succeed(TObject value)
         {
             result = value;
@@ -165,8 +162,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public Exception OperationException => Operation.exception;
         public float PercentComplete => Operation.IsDone ? 1f : Operation.percent;
 
-        public DownloadStatus GetDownloadStatus() => Operation.GetDownloadStatus();
-
         public event Action<AsyncOperationHandle<TObject>> Completed
         {
             add
@@ -206,21 +201,9 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public bool IsValid() => _operation != null && _operation.version == _version;
         public bool IsDone => !IsValid() || _operation.IsDone;
         public AsyncOperationStatus Status => Operation.status;
-        public object Result => Operation.ResultObject;
         public Exception OperationException => Operation.exception;
-        public float PercentComplete => Operation.IsDone ? 1f : Operation.percent;
 
         public DownloadStatus GetDownloadStatus() => Operation.GetDownloadStatus();
-
-        public event Action<AsyncOperationHandle> Completed
-        {
-            add
-            {
-                AsyncOperationHandle self = this;
-                Operation.AddCompleted(value, () => value(self));
-            }
-            remove => Operation.RemoveCompleted(value);
-        }
 
         object IEnumerator.Current => null;
         bool IEnumerator.MoveNext() => !IsDone;

@@ -54,7 +54,6 @@ namespace UnityEngine.ResourceManagement.ResourceLocations
     {
         string InternalId { get; }
         Type ResourceType { get; }
-        string PrimaryKey { get; }
     }
 
     /// <summary>Where a bundle or a catalog is downloaded from (stand-in only).</summary>

@@ -11,15 +11,6 @@ namespace UnityEngine.InputSystem
         private bool _inProgress;
         private int _performedFrame = -1;
 
-        public InputAction()
-        {
-        }
-
-        public InputAction(string name)
-        {
-            m_Name = name ?? "";
-        }
-
         public event Action<CallbackContext> started;
         public event Action<CallbackContext> performed;
         public event Action<CallbackContext> canceled;
@@ -119,14 +110,6 @@ namespace UnityEngine.InputSystem
         [SerializeField] private InputAction m_Action;
 
         public InputAction action => m_Action;
-
-        public static InputActionReference Create(InputAction action)
-        {
-            var reference = CreateInstance<InputActionReference>();
-            reference.m_Action = action;
-            reference.name = action?.name ?? "";
-            return reference;
-        }
     }
 
     [Serializable]
@@ -135,20 +118,6 @@ namespace UnityEngine.InputSystem
         [SerializeField] private bool m_UseReference;
         [SerializeField] private InputAction m_Action;
         [SerializeField] private InputActionReference m_Reference;
-
-        public InputActionProperty(InputAction action)
-        {
-            m_UseReference = false;
-            m_Action = action;
-            m_Reference = null;
-        }
-
-        public InputActionProperty(InputActionReference reference)
-        {
-            m_UseReference = true;
-            m_Action = null;
-            m_Reference = reference;
-        }
 
         /// <summary>Without a reference, the embedded action, which Unity's serializer always creates.</summary>
         public InputAction action

@@ -122,7 +122,6 @@ namespace UnityEngine.InputSystem.Controls
 
         public bool isPressed { get; private set; }
         public bool wasPressedThisFrame => _pressFrame == Time.frameCount;
-        public bool wasReleasedThisFrame => _releaseFrame == Time.frameCount;
         public override float magnitude => isPressed ? 1f : 0f;
 
         /// <summary>Stand-in only: the button goes down at the start of the next frame (Unity's input update).</summary>

@@ -7,8 +7,6 @@ namespace UnityEngine
 {
     public enum AnimatorControllerParameterType
     {
-        Float = 1,
-        Int = 3,
         Bool = 4,
         Trigger = 9
     }
@@ -46,12 +44,6 @@ namespace UnityEngine
 
         public AnimatorControllerParameter[] parameters => m_Parameters.ToArray();
 
-        /// <summary>Stand-in only: declares a parameter of the animator's controller (what the controller asset holds in Unity).</summary>
-        public void AddParameter(string name, AnimatorControllerParameterType type)
-        {
-            m_Parameters.Add(new AnimatorControllerParameter { name = name, type = type });
-        }
-
         /// <summary>The CRC-32 of the name, as Unity hashes it.</summary>
         public static int StringToHash(string name)
         {
@@ -72,9 +64,6 @@ namespace UnityEngine
         public void SetBool(int id, bool value) => SetValue(id, value, "Hash " + id);
         public void SetFloat(string name, float value) => SetValue(StringToHash(name), value, name);
         public void SetTrigger(int id) => SetValue(id, true, "Hash " + id);
-
-        public bool GetBool(string name) => _values.TryGetValue(StringToHash(name), out object value) && value is bool set && set;
-        public float GetFloat(string name) => _values.TryGetValue(StringToHash(name), out object value) && value is float number ? number : 0f;
 
         private void SetValue(int id, object value, string label)
         {

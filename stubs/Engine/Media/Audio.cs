@@ -1,28 +1,17 @@
 // Stand-in for UnityEngine.AudioSource and AudioClip (audio module): a play state that lasts the clip's length; no sound is made.
-using System;
 
 namespace UnityEngine
 {
+    /// <summary>An audio asset: its length in seconds.</summary>
     public sealed class AudioClip : Object
     {
+        [SerializeField] private float m_Length;
+
         private AudioClip()
         {
         }
 
-        public int samples { get; private set; }
-        public int channels { get; private set; }
-        public int frequency { get; private set; }
-        public float length => samples / (float)frequency;
-
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-        {
-            if (lengthSamples <= 0 || channels <= 0 || frequency <= 0)
-            {
-                throw new ArgumentException("An audio clip needs samples, channels and a frequency above 0.");
-            }
-
-            return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
-        }
+        internal float length => m_Length;
     }
 
     public class AudioSource : Behaviour

@@ -6,8 +6,6 @@ namespace UnityEngine
     public enum ParticleSystemCurveMode
     {
         Constant = 0,
-        Curve = 1,
-        TwoCurves = 2,
         TwoConstants = 3
     }
 

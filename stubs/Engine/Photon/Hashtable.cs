@@ -5,14 +5,6 @@ namespace ExitGames.Client.Photon
 {
     public class Hashtable : Dictionary<object, object>
     {
-        public Hashtable()
-        {
-        }
-
-        public Hashtable(int capacity) : base(capacity)
-        {
-        }
-
         /// <summary>As Photon's: a missing key reads as null.</summary>
         public new object this[object key]
         {
@@ -43,11 +35,7 @@ namespace ExitGames.Client.Photon
 
     public struct SendOptions
     {
-        public static readonly SendOptions SendReliable = new SendOptions { Reliability = true };
-        public static readonly SendOptions SendUnreliable = new SendOptions { Reliability = false };
-
-        public bool Reliability { get; set; }
-        public byte Channel;
-        public bool Encrypt;
+        /// <summary>Every message on the relay is reliable.</summary>
+        public static readonly SendOptions SendReliable = new SendOptions();
     }
 }

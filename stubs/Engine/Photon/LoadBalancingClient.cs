@@ -53,12 +53,6 @@ namespace Photon.Realtime
         public bool InRoom => State == ClientState.Joined && CurrentRoom != null;
         public bool InLobby => State == ClientState.JoinedLobby;
 
-        public string NickName
-        {
-            get => LocalPlayer.NickName;
-            set => LocalPlayer.NickName = value;
-        }
-
         public void AddCallbackTarget(object target)
         {
             if (!_callbackTargets.Contains(target))
@@ -113,11 +107,6 @@ namespace Photon.Realtime
 
             State = ClientState.JoiningLobby;
             return Send(new Hashtable { { "op", "joinLobby" } });
-        }
-
-        public bool OpLeaveLobby()
-        {
-            return InLobby && Send(new Hashtable { { "op", "leaveLobby" } });
         }
 
         public bool OpCreateRoom(EnterRoomParams enterRoomParams) => EnterRoom("create", enterRoomParams);
@@ -183,7 +172,7 @@ namespace Photon.Realtime
             {
                 { "op", op }, { "room", enterRoomParams.RoomName }, { "maxPlayers", (int)options.MaxPlayers }, { "open", options.IsOpen },
                 { "visible", options.IsVisible }, { "props", options.CustomRoomProperties }, { "lobbyProps", options.CustomRoomPropertiesForLobby },
-                { "nick", NickName }, { "playerProps", LocalPlayer.CustomProperties }
+                { "nick", LocalPlayer.NickName }, { "playerProps", LocalPlayer.CustomProperties }
             });
         }
 
@@ -277,10 +266,6 @@ namespace Photon.Realtime
                 case "joinedLobby":
                     State = ClientState.JoinedLobby;
                     ForEachTarget<ILobbyCallbacks>(t => t.OnJoinedLobby());
-                    break;
-                case "leftLobby":
-                    State = ClientState.ConnectedToMasterServer;
-                    ForEachTarget<ILobbyCallbacks>(t => t.OnLeftLobby());
                     break;
                 case "roomList":
                     var rooms = new List<RoomInfo>();

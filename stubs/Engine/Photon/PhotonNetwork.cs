@@ -49,21 +49,11 @@ namespace Photon.Pun
         public static Player LocalPlayer => _client.LocalPlayer;
         public static Room CurrentRoom => _client.CurrentRoom;
         public static Player MasterClient => CurrentRoom?.GetPlayer(CurrentRoom.MasterClientId);
-        public static bool IsMasterClient => InRoom && CurrentRoom.MasterClientId == LocalPlayer.ActorNumber;
+        private static bool IsMasterClient => InRoom && CurrentRoom.MasterClientId == LocalPlayer.ActorNumber;
         public static bool InRoom => _client.InRoom;
         public static bool InLobby => _client.InLobby;
         public static bool IsConnected => _client.IsConnected;
         public static bool IsConnectedAndReady => _client.IsConnectedAndReady;
-        public static ClientState NetworkClientState => _client.State;
-        public static Player[] PlayerList => CurrentRoom?.Players.Values.OrderBy(p => p.ActorNumber).ToArray() ?? new Player[0];
-        public static Player[] PlayerListOthers => PlayerList.Where(p => !p.IsLocal).ToArray();
-        public static int ServerTimestamp => Environment.TickCount;
-
-        public static string NickName
-        {
-            get => _client.NickName;
-            set => _client.NickName = value;
-        }
 
         private static void CreateClient()
         {
@@ -78,11 +68,7 @@ namespace Photon.Pun
 
         public static void Disconnect() => _client.Disconnect();
 
-        public static bool JoinLobby() => JoinLobby(null);
-
-        public static bool JoinLobby(TypedLobby typedLobby) => _client.OpJoinLobby(typedLobby ?? TypedLobby.Default);
-
-        public static bool LeaveLobby() => _client.OpLeaveLobby();
+        public static bool JoinLobby() => _client.OpJoinLobby(TypedLobby.Default);
 
         public static bool CreateRoom(string roomName, RoomOptions roomOptions = null, TypedLobby typedLobby = null, string[] expectedUsers = null)
         {
@@ -120,8 +106,6 @@ namespace Photon.Pun
 
             return NetworkInstantiate(prefabName, position, rotation, group, data, true);
         }
-
-        public static void Destroy(PhotonView targetView) => Destroy(targetView != null ? targetView.gameObject : null);
 
         public static void Destroy(GameObject targetGo)
         {
@@ -173,14 +157,14 @@ namespace Photon.Pun
             }
         }
 
-        internal static void Rpc(PhotonView view, string methodName, RpcTarget target, Player targetPlayer, object[] parameters)
+        internal static void Rpc(PhotonView view, string methodName, RpcTarget target, object[] parameters)
         {
             parameters ??= new object[0];
             bool toAll = target == RpcTarget.All || target == RpcTarget.AllBuffered || target == RpcTarget.AllViaServer || target == RpcTarget.AllBufferedViaServer;
             if (!InRoom)
             {
                 Debug.LogWarning($"RPCs can only be sent in rooms. Call of \"{methodName}\" gets executed locally only, if at all.");
-                if (targetPlayer == null ? toAll : targetPlayer.IsLocal)
+                if (toAll)
                 {
                     ExecuteRpc(view, methodName, parameters, LocalPlayer);
                 }
@@ -189,20 +173,6 @@ namespace Photon.Pun
             }
 
             var content = new Hashtable { { "v", view.ViewID }, { "m", methodName }, { "p", parameters } };
-            if (targetPlayer != null)
-            {
-                if (targetPlayer.IsLocal)
-                {
-                    ExecuteRpc(view, methodName, parameters, LocalPlayer);
-                }
-                else
-                {
-                    _client.RaiseEvent(RpcEvent, content, ReceiverGroup.Others, new[] { targetPlayer.ActorNumber }, EventCaching.DoNotCache, null);
-                }
-
-                return;
-            }
-
             bool buffered = target == RpcTarget.AllBuffered || target == RpcTarget.OthersBuffered || target == RpcTarget.AllBufferedViaServer;
             bool viaServer = target == RpcTarget.AllViaServer || target == RpcTarget.AllBufferedViaServer;
             EventCaching caching = buffered ? EventCaching.AddToRoomCache : EventCaching.DoNotCache;
@@ -230,7 +200,7 @@ namespace Photon.Pun
 
         private static void ExecuteRpc(PhotonView view, string methodName, object[] parameters, Player sender)
         {
-            var info = new PhotonMessageInfo(sender, ServerTimestamp, view);
+            var info = new PhotonMessageInfo(sender, view);
             bool found = false;
             foreach (MonoBehaviour behaviour in view.GetComponents<MonoBehaviour>())
             {
@@ -290,7 +260,7 @@ namespace Photon.Pun
         {
             if (!InRoom)
             {
-                Debug.LogError($"Failed to Instantiate prefab: {prefabName}. Client should be in a room. Current connectionStateDetailed: {NetworkClientState}");
+                Debug.LogError($"Failed to Instantiate prefab: {prefabName}. Client should be in a room. Current connectionStateDetailed: {_client.State}");
                 return null;
             }
 
@@ -353,7 +323,7 @@ namespace Photon.Pun
 
             _instantiated[viewIds[0]] = instance;
             instance.SetActive(wasActive);
-            var info = new PhotonMessageInfo(sender, ServerTimestamp, views[0]);
+            var info = new PhotonMessageInfo(sender, views[0]);
             foreach (IPunInstantiateMagicCallback callback in instance.GetComponents<IPunInstantiateMagicCallback>())
             {
                 try

@@ -89,10 +89,6 @@ namespace Photon.Realtime
                         peer.send(Message("joinedLobby"));
                         peer.send(Message("roomList", "rooms", _rooms.Values.Where(r => r.app == peer.app && r.visible).Select(r => (object)Info(r, false)).ToArray()));
                         break;
-                    case "leaveLobby":
-                        peer.inLobby = false;
-                        peer.send(Message("leftLobby"));
-                        break;
                     case "create":
                         Create(peer, message);
                         break;

@@ -36,21 +36,16 @@ namespace Photon.Pun
 
     public readonly struct PhotonMessageInfo
     {
-        private readonly int _timeInt;
         public readonly Player Sender;
         public readonly PhotonView photonView;
 
-        public PhotonMessageInfo(Player player, int timestamp, PhotonView view)
+        internal PhotonMessageInfo(Player player, PhotonView view)
         {
             Sender = player;
-            _timeInt = timestamp;
             photonView = view;
         }
 
-        public int SentServerTimestamp => _timeInt;
-        public double SentServerTime => (uint)_timeInt / 1000.0;
-
-        public override string ToString() => $"[PhotonMessageInfo: Sender='{Sender}' Senttime={SentServerTime}]";
+        public override string ToString() => $"[PhotonMessageInfo: Sender='{Sender}']";
     }
 
     public class PhotonView : MonoBehaviour
@@ -79,8 +74,6 @@ namespace Photon.Pun
         }
 
         public int OwnerActorNr => ownerActorNr;
-        public bool IsRoomView => ownerActorNr == 0;
-        public Player Owner => PhotonNetwork.CurrentRoom?.GetPlayer(ownerActorNr);
 
         /// <summary>The owner while it is in the room, else (room objects, owners who left) the master client.</summary>
         public int ControllerActorNr
@@ -97,19 +90,13 @@ namespace Photon.Pun
             }
         }
 
-        public Player Controller => PhotonNetwork.CurrentRoom?.GetPlayer(ControllerActorNr);
         public bool IsMine => !PhotonNetwork.InRoom || ControllerActorNr == PhotonNetwork.LocalPlayer.ActorNumber;
 
         public static PhotonView Find(int viewID) => PhotonNetwork.FindView(viewID);
 
         public void RPC(string methodName, RpcTarget target, params object[] parameters)
         {
-            PhotonNetwork.Rpc(this, methodName, target, null, parameters);
-        }
-
-        public void RPC(string methodName, Player targetPlayer, params object[] parameters)
-        {
-            PhotonNetwork.Rpc(this, methodName, RpcTarget.Others, targetPlayer, parameters);
+            PhotonNetwork.Rpc(this, methodName, target, parameters);
         }
 
         private void Awake()
@@ -125,7 +112,7 @@ namespace Photon.Pun
             PhotonNetwork.UnregisterView(this, viewIdField);
         }
 
-        public override string ToString() => $"View {ViewID} on {(gameObject != null ? gameObject.name : "GO==null")} {(IsRoomView ? "(scene)" : "")}";
+        public override string ToString() => $"View {ViewID} on {(gameObject != null ? gameObject.name : "GO==null")} {(ownerActorNr == 0 ? "(scene)" : "")}";
     }
 }
 

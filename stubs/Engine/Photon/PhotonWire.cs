@@ -73,7 +73,7 @@ namespace ExitGames.Client.Photon
 
         private static string Tag(Type type) => _types.FirstOrDefault(p => p.Value == type).Key;
 
-        public static JToken Encode(object value)
+        private static JToken Encode(object value)
         {
             switch (value)
             {
@@ -125,7 +125,7 @@ namespace ExitGames.Client.Photon
             return new JArray(tag, new JValue(value));
         }
 
-        public static object Decode(JToken token)
+        private static object Decode(JToken token)
         {
             if (token.Type == JTokenType.Null)
             {

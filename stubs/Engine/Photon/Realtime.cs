@@ -48,7 +48,6 @@ namespace Photon.Realtime
         public static readonly RaiseEventOptions Default = new RaiseEventOptions();
 
         public EventCaching CachingOption;
-        public byte InterestGroup;
         public int[] TargetActors;
         public ReceiverGroup Receivers;
     }
@@ -56,14 +55,10 @@ namespace Photon.Realtime
     public class TypedLobby
     {
         public static readonly TypedLobby Default = new TypedLobby();
-
-        public string Name = "";
     }
 
     public class TypedLobbyInfo : TypedLobby
     {
-        public int PlayerCount;
-        public int RoomCount;
     }
 
     public class RoomOptions
@@ -88,9 +83,6 @@ namespace Photon.Realtime
 
     public class FriendInfo
     {
-        public string UserId;
-        public bool IsOnline;
-        public string Room;
     }
 
     public class Player

@@ -8,69 +8,44 @@ using UnityEngine;
 
 namespace Photon.Voice
 {
+    /// <summary>Where Photon Voice logs; the project only hands it to the device enumerators.</summary>
     public interface ILogger
     {
-        void LogError(string fmt, params object[] args);
-        void LogWarning(string fmt, params object[] args);
-        void LogInfo(string fmt, params object[] args);
-        void LogDebug(string fmt, params object[] args);
     }
 
     public struct DeviceInfo
     {
-        public static readonly DeviceInfo Default = new DeviceInfo(true, -128, "", "[Default]");
+        public static readonly DeviceInfo Default = new DeviceInfo("[Default]");
+        private readonly string _name;
 
-        private DeviceInfo(bool isDefault, int idInt, string idString, string name)
+        private DeviceInfo(string name)
         {
-            IsDefault = isDefault;
-            IDInt = idInt;
-            IDString = idString;
-            Name = name;
+            _name = name;
         }
 
-        public DeviceInfo(int id, string name) : this(false, id, "", name)
-        {
-        }
-
-        public DeviceInfo(string id, string name) : this(false, 0, id, name)
-        {
-        }
-
-        public bool IsDefault { get; }
-        public int IDInt { get; }
-        public string IDString { get; }
-        public string Name { get; }
-
-        public override string ToString() => Name;
+        public override string ToString() => _name;
     }
 
     public interface IDeviceEnumerator : IEnumerable<DeviceInfo>, IDisposable
     {
-        bool IsSupported { get; }
-        string Error { get; }
         void Refresh();
     }
 
     /// <summary>Lists the audio inputs of this machine: the stand-in has none.</summary>
     public abstract class DeviceEnumeratorBase : IDeviceEnumerator
     {
-        protected readonly List<DeviceInfo> devices = new List<DeviceInfo>();
-        protected readonly ILogger logger;
+        private readonly List<DeviceInfo> _devices = new List<DeviceInfo>();
 
         protected DeviceEnumeratorBase(ILogger logger)
         {
-            this.logger = logger;
         }
-
-        public virtual bool IsSupported => true;
-        public string Error { get; protected set; }
 
         public virtual void Refresh()
         {
-            devices.Clear();
+            _devices.Clear();
         }
 
-        public IEnumerator<DeviceInfo> GetEnumerator() => devices.GetEnumerator();
+        public IEnumerator<DeviceInfo> GetEnumerator() => _devices.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
@@ -96,13 +71,10 @@ namespace Photon.Voice
         public class LevelMeter
         {
             public float CurrentPeakAmp { get; internal set; }
-            public float CurrentAvgAmp { get; internal set; }
         }
 
         public class VoiceDetector
         {
-            public bool On { get; set; } = true;
-            public float Threshold { get; set; } = 0.01f;
             public bool Detected { get; internal set; }
         }
     }
@@ -121,24 +93,13 @@ namespace Photon.Voice.Unity
 {
     public class VoiceLogger : Photon.Voice.ILogger
     {
-        private readonly string _tag;
-
-        public VoiceLogger(string tag)
-        {
-            _tag = tag;
-        }
-
-        public void LogError(string fmt, params object[] args) => Debug.LogError($"[{_tag}] " + string.Format(fmt, args));
-        public void LogWarning(string fmt, params object[] args) => Debug.LogWarning($"[{_tag}] " + string.Format(fmt, args));
-        public void LogInfo(string fmt, params object[] args) => Debug.Log($"[{_tag}] " + string.Format(fmt, args));
-        public void LogDebug(string fmt, params object[] args) => Debug.Log($"[{_tag}] " + string.Format(fmt, args));
     }
 
     public class VoiceComponent : MonoBehaviour
     {
         private VoiceLogger _logger;
 
-        public VoiceLogger Logger => _logger ??= new VoiceLogger(GetType().Name);
+        public VoiceLogger Logger => _logger ??= new VoiceLogger();
 
         protected virtual void Awake()
         {
@@ -222,7 +183,7 @@ namespace Photon.Voice.Unity
         }
 
         /// <summary>True while a voice goes out: recording, transmitting and (with detection on) speech detected.</summary>
-        public bool IsCurrentlyTransmitting => recordingEnabled && transmitEnabled && VoiceDetector.Detected;
+        internal bool IsCurrentlyTransmitting => recordingEnabled && transmitEnabled && VoiceDetector.Detected;
 
         /// <summary>Stand-in only: the microphone hears speech (a level of 0.5) or silence.</summary>
         public void SimulateSpeaking(bool speaking)
@@ -237,24 +198,20 @@ namespace Photon.Voice.Unity
         {
             float level = recordingEnabled ? _inputLevel : 0f;
             _levelMeter.CurrentPeakAmp = level;
-            _levelMeter.CurrentAvgAmp = level;
-            _voiceDetector.Threshold = voiceDetectionThreshold;
-            _voiceDetector.Detected = recordingEnabled && (!_voiceDetector.On || level > voiceDetectionThreshold);
+            _voiceDetector.Detected = recordingEnabled && level > voiceDetectionThreshold;
         }
     }
 
     public class RemoteVoiceLink
     {
-        public RemoteVoiceLink(int playerId, int voiceId)
+        internal RemoteVoiceLink(int playerId)
         {
             PlayerId = playerId;
-            VoiceId = voiceId;
         }
 
         public int PlayerId { get; }
-        public int VoiceId { get; }
 
-        public override string ToString() => $"Remote voice #{VoiceId} of player {PlayerId}";
+        public override string ToString() => $"Remote voice of player {PlayerId}";
     }
 
     public class Speaker : VoiceComponent
@@ -262,7 +219,7 @@ namespace Photon.Voice.Unity
         internal bool remoteTransmitting;
 
         public RemoteVoiceLink RemoteVoice { get; internal set; }
-        public bool IsLinked { get; internal set; }
+        internal bool IsLinked { get; set; }
 
         /// <summary>True while the linked remote voice sends (the remote records, transmits and speaks).</summary>
         public bool IsPlaying => IsLinked && remoteTransmitting;
@@ -293,11 +250,7 @@ namespace Photon.Voice.Unity
             }
         }
 
-        public Recorder PrimaryRecorder
-        {
-            get => primaryRecorder != null ? primaryRecorder : primaryRecorder = GetComponentInChildren<Recorder>(true);
-            set => primaryRecorder = value;
-        }
+        private Recorder PrimaryRecorder => primaryRecorder != null ? primaryRecorder : primaryRecorder = GetComponentInChildren<Recorder>(true);
 
         public bool ConnectUsingSettings() => Client.ConnectToMasterServer();
 
@@ -345,7 +298,7 @@ namespace Photon.Voice.Unity
                 var speakerObject = new GameObject($"Speaker {data.Sender}");
                 speakerObject.transform.SetParent(transform, false);
                 speaker = speakerObject.AddComponent<Speaker>();
-                speaker.RemoteVoice = new RemoteVoiceLink(data.Sender, 1);
+                speaker.RemoteVoice = new RemoteVoiceLink(data.Sender);
                 _speakers[data.Sender] = speaker;
             }
 

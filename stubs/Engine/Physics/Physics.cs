@@ -6,8 +6,6 @@ namespace UnityEngine
     public enum CollisionFlags
     {
         None = 0,
-        Sides = 1,
-        Above = 2,
         Below = 4
     }
 
@@ -24,30 +22,11 @@ namespace UnityEngine
 
     public class Collider : Component
     {
-        [SerializeField] private bool m_Enabled = true;
-        [SerializeField] private bool m_IsTrigger;
-
-        public bool enabled
-        {
-            get => m_Enabled;
-            set => m_Enabled = value;
-        }
-
-        public bool isTrigger
-        {
-            get => m_IsTrigger;
-            set => m_IsTrigger = value;
-        }
     }
 
+    /// <summary>No contact is simulated, so the engine makes none.</summary>
     public class Collision
     {
-        /// <summary>Stand-in only: a contact with this collider, for a test to pass to OnCollisionEnter / Exit.</summary>
-        public Collision(Collider collider)
-        {
-            this.collider = collider;
-        }
-
         public Collider collider { get; }
         public GameObject gameObject => collider.gameObject;
         public Transform transform => collider.transform;
@@ -104,12 +83,6 @@ namespace UnityEngine
         [SerializeField] private JointMotor m_Motor;
         private Quaternion _rest = Quaternion.identity;
 
-        public Vector3 axis
-        {
-            get => m_Axis;
-            set => m_Axis = value;
-        }
-
         public JointLimits limits
         {
             get => m_Limits;
@@ -155,8 +128,6 @@ namespace UnityEngine
 
             _ignoredLayerPairs[layer1, layer2] = _ignoredLayerPairs[layer2, layer1] = ignore;
         }
-
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => _ignoredLayerPairs[layer1, layer2];
     }
 
     public struct LayerMask
@@ -166,8 +137,6 @@ namespace UnityEngine
         {
             "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "Player", "InteractableCollision", "ModelCollision"
         };
-
-        public int value { get; set; }
 
         public static int NameToLayer(string layerName)
         {

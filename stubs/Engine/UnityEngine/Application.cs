@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Application and RuntimePlatform: settings from the environment, the log event, quitting.
+// Stand-in for UnityEngine.Application and RuntimePlatform: the data folder (ECHO_DATA_PATH), the log event, quitting.
 using System;
 using System.IO;
 
@@ -6,8 +6,6 @@ namespace UnityEngine
 {
     public enum RuntimePlatform
     {
-        WindowsPlayer = 2,
-        WindowsEditor = 7,
         LinuxPlayer = 13,
         WebGLPlayer = 17
     }
@@ -24,7 +22,7 @@ namespace UnityEngine
         public static bool isEditor => false;
         public static bool isPlaying => true;
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static string version => Environment.GetEnvironmentVariable("ECHO_APP_VERSION") ?? "1.0.0";
+        public static string version => "1.0.0";
 
         /// <summary>The setting ECHO_DATA_PATH, else a folder of its own in the temp folder; the start and tests may set it.</summary>
         public static string persistentDataPath

@@ -105,7 +105,6 @@ namespace UnityEngine
     {
         public string menuName { get; set; }
         public string fileName { get; set; }
-        public int order { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -124,26 +123,10 @@ namespace UnityEngine
         }
     }
 
-    public enum RuntimeInitializeLoadType
-    {
-        AfterSceneLoad,
-        BeforeSceneLoad
-    }
-
     /// <summary>The start calls such static methods once, as Unity does when the player starts.</summary>
     [AttributeUsage(AttributeTargets.Method)]
     public class RuntimeInitializeOnLoadMethodAttribute : Attribute
     {
-        public RuntimeInitializeLoadType loadType { get; }
-
-        public RuntimeInitializeOnLoadMethodAttribute() : this(RuntimeInitializeLoadType.AfterSceneLoad)
-        {
-        }
-
-        public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType)
-        {
-            this.loadType = loadType;
-        }
     }
 }
 
@@ -166,8 +149,5 @@ namespace UnityEngine.Scripting.APIUpdating
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Enum | AttributeTargets.Interface | AttributeTargets.Delegate)]
     public class MovedFromAttribute : Attribute
     {
-        public MovedFromAttribute(string sourceNamespace)
-        {
-        }
     }
 }

@@ -26,12 +26,6 @@ namespace UnityEngine
             }
         }
 
-        public string tag
-        {
-            get => owner.tag;
-            set => owner.tag = value;
-        }
-
         public bool CompareTag(string tag) => owner.CompareTag(tag);
         public T GetComponent<T>() => owner.GetComponent<T>();
         public Component GetComponent(Type type) => owner.GetComponent(type);
@@ -44,7 +38,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive) => owner.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => owner.GetComponentInParent<T>();
         public T GetComponentInParent<T>(bool includeInactive) => owner.GetComponentInParent<T>(includeInactive);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => owner.GetComponentsInParent<T>(includeInactive);
     }
 
     public class Behaviour : Component
@@ -90,28 +83,8 @@ namespace UnityEngine
             return Engine.StartCoroutine(this, routine);
         }
 
-        public Coroutine StartCoroutine(string methodName)
-        {
-            object result = Engine.SendMessage(this, methodName);
-            return result is IEnumerator routine ? StartCoroutine(routine) : null;
-        }
-
         public void StopCoroutine(Coroutine routine) => Engine.StopCoroutine(this, routine);
 
-        public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutine(this, routine);
-
-        public void StopAllCoroutines() => Engine.StopCoroutines(this);
-
-        public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time, -1f);
-
         public void InvokeRepeating(string methodName, float time, float repeatRate) => Engine.AddInvoke(this, methodName, time, repeatRate);
-
-        public void CancelInvoke() => Engine.CancelInvoke(this, null);
-
-        public void CancelInvoke(string methodName) => Engine.CancelInvoke(this, methodName);
-
-        public bool IsInvoking(string methodName) => Engine.IsInvoking(this, methodName);
-
-        public static void print(object message) => Debug.Log(message);
     }
 }

@@ -67,33 +67,8 @@ namespace UnityEngine
         public override bool keepWaiting => !_predicate();
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            _predicate = predicate;
-        }
-
-        public override bool keepWaiting => _predicate();
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        private readonly float _until;
-
-        public WaitForSecondsRealtime(float time)
-        {
-            _until = Time.realtimeSinceStartup + time;
-        }
-
-        public override bool keepWaiting => Time.realtimeSinceStartup < _until;
-    }
-
     public class AsyncOperation : YieldInstruction
     {
-        private Action<AsyncOperation> _completed;
         private float _progress;
 
         public bool isDone { get; private set; }
@@ -104,34 +79,8 @@ namespace UnityEngine
         }
 
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
 
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (isDone)
-                {
-                    value(this);
-                }
-                else
-                {
-                    _completed += value;
-                }
-            }
-            remove => _completed -= value;
-        }
-
-        /// <summary>Stand-in only: finishes the operation and raises completed (on the engine's thread).</summary>
-        public void SetDone()
-        {
-            if (isDone)
-            {
-                return;
-            }
-
-            isDone = true;
-            _completed?.Invoke(this);
-        }
+        /// <summary>Stand-in only: finishes the operation (on the engine's thread).</summary>
+        public void SetDone() => isDone = true;
     }
 }

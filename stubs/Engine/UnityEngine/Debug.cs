@@ -15,23 +15,15 @@ namespace UnityEngine
     public interface ILogger
     {
         LogType filterLogType { get; set; }
-        bool logEnabled { get; set; }
-        bool IsLogTypeAllowed(LogType logType);
         void Log(LogType logType, object message);
     }
 
     public class Logger : ILogger
     {
         public LogType filterLogType { get; set; } = LogType.Log;
-        public bool logEnabled { get; set; } = true;
 
-        public bool IsLogTypeAllowed(LogType logType)
+        private bool IsLogTypeAllowed(LogType logType)
         {
-            if (!logEnabled)
-            {
-                return false;
-            }
-
             if (filterLogType == LogType.Exception || logType == LogType.Exception)
             {
                 return true;
@@ -62,13 +54,9 @@ namespace UnityEngine
         public static ILogger unityLogger { get; internal set; } = new Logger();
 
         public static void Log(object message) => unityLogger.Log(LogType.Log, message);
-        public static void Log(object message, Object context) => Log(message);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => unityLogger.Log(LogType.Warning, message);
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => unityLogger.Log(LogType.Error, message);
         public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception exception) => unityLogger.Log(LogType.Exception, exception);
-        public static void LogException(Exception exception, Object context) => LogException(exception);
     }
 }

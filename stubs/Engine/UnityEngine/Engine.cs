@@ -464,22 +464,6 @@ namespace UnityEngine
             }
         }
 
-        internal static void StopCoroutine(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine coroutine in _coroutines.Where(c => c.owner == owner && c.routine == routine).ToList())
-            {
-                StopCoroutine(owner, coroutine);
-            }
-        }
-
-        internal static void StopCoroutines(MonoBehaviour owner)
-        {
-            foreach (Coroutine coroutine in _coroutines.Where(c => c.owner == owner).ToList())
-            {
-                StopCoroutine(owner, coroutine);
-            }
-        }
-
         private enum Phase
         {
             FixedUpdate,
@@ -581,13 +565,6 @@ namespace UnityEngine
         {
             _invokes.Add(new InvokeTimer { owner = owner, method = method, due = Time.time + time, repeat = repeat });
         }
-
-        internal static void CancelInvoke(MonoBehaviour owner, string method)
-        {
-            _invokes.RemoveAll(i => i.owner == owner && (method == null || i.method == method));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method) => _invokes.Any(i => i.owner == owner && i.method == method);
 
         private static void RunInvokes()
         {

@@ -15,10 +15,6 @@ namespace UnityEngine
         [SerializeField] private string m_Tag = "Untagged";
         [SerializeField] private int m_Layer;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name) : this(name, false)
         {
         }
@@ -182,35 +178,12 @@ namespace UnityEngine
             return default;
         }
 
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var found = new List<T>();
-            for (Transform current = transform; current != null; current = current.parent)
-            {
-                if (includeInactive || current.gameObject.activeInHierarchy)
-                {
-                    found.AddRange(current.gameObject.GetComponents<T>());
-                }
-            }
-
-            return found.ToArray();
-        }
-
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {
             return SceneManager.AllRootObjects()
                 .SelectMany(r => r.SelfAndDescendants())
                 .Where(g => g.activeInHierarchy && g.CompareTag(tag))
                 .ToArray();
-        }
-
-        public static GameObject FindWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-
-        public static GameObject Find(string name)
-        {
-            return SceneManager.AllRootObjects()
-                .SelectMany(r => r.SelfAndDescendants())
-                .FirstOrDefault(g => g.activeInHierarchy && g.name == name);
         }
 
         internal IEnumerable<GameObject> SelfAndDescendants()

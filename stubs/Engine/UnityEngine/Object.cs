@@ -19,8 +19,6 @@ namespace UnityEngine
             set => m_Name = value;
         }
 
-        public int GetInstanceID() => _instanceId;
-
         public override string ToString() => $"{name} ({GetType().FullName})";
 
         public override int GetHashCode() => _instanceId;
@@ -71,15 +69,6 @@ namespace UnityEngine
             }
         }
 
-        public static void DontDestroyOnLoad(Object target)
-        {
-            GameObject gameObject = target as GameObject ?? (target as Component)?.gameObject;
-            if (gameObject != null)
-            {
-                gameObject.transform.root.gameObject.SetScene(SceneManagement.SceneManager.DontDestroyOnLoadScene);
-            }
-        }
-
         public static T Instantiate<T>(T original) where T : Object => (T)Engine.Clone(original, null, false, null, null);
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
@@ -98,8 +87,6 @@ namespace UnityEngine
         {
             return (T)Engine.Clone(original, parent, false, position, rotation);
         }
-
-        public static Object Instantiate(Object original) => Engine.Clone(original, null, false, null, null);
 
         public static T FindObjectOfType<T>() where T : Object => FindObjectOfType<T>(false);
 

@@ -22,10 +22,6 @@ namespace UnityEngine.SceneManagement
 
         public string name => SceneManager.Find(handle)?.name;
         public bool isLoaded => SceneManager.Find(handle)?.loaded ?? false;
-        public int rootCount => GetRootGameObjects().Length;
-        public int buildIndex => -1;
-
-        public bool IsValid() => SceneManager.Find(handle) != null;
 
         public GameObject[] GetRootGameObjects() => SceneManager.RootsOf(this).ToArray();
 
@@ -52,16 +48,11 @@ namespace UnityEngine.SceneManagement
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static event Action<Scene> sceneUnloaded;
 
-        public static int sceneCount => _scenes.Count(s => s.loaded && s.handle != DontDestroyOnLoadScene.handle);
-
-        internal static Scene DontDestroyOnLoadScene { get; private set; }
-
         internal static SceneRecord Find(int handle) => _scenes.FirstOrDefault(s => s.handle == handle);
 
         internal static void Reset(string firstSceneName)
         {
             _scenes.Clear();
-            DontDestroyOnLoadScene = CreateScene("DontDestroyOnLoad");
             _activeHandle = CreateScene(firstSceneName).handle;
         }
 
@@ -89,7 +80,7 @@ namespace UnityEngine.SceneManagement
 
         public static bool SetActiveScene(Scene scene)
         {
-            if (!scene.isLoaded || scene == DontDestroyOnLoadScene)
+            if (!scene.isLoaded)
             {
                 return false;
             }
@@ -100,15 +91,8 @@ namespace UnityEngine.SceneManagement
 
         public static Scene GetSceneByName(string name)
         {
-            SceneRecord record = _scenes.FirstOrDefault(s => s.loaded && s.name == name && s.handle != DontDestroyOnLoadScene.handle);
+            SceneRecord record = _scenes.FirstOrDefault(s => s.loaded && s.name == name);
             return new Scene(record?.handle ?? 0);
-        }
-
-        public static Scene GetSceneAt(int index) => new Scene(_scenes.Where(s => s.loaded && s.handle != DontDestroyOnLoadScene.handle).ElementAt(index).handle);
-
-        public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
-        {
-            FinishLoad(sceneName, mode);
         }
 
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
@@ -133,7 +117,7 @@ namespace UnityEngine.SceneManagement
         {
             if (mode == LoadSceneMode.Single)
             {
-                foreach (SceneRecord record in _scenes.Where(s => s.loaded && s.handle != DontDestroyOnLoadScene.handle).ToList())
+                foreach (SceneRecord record in _scenes.Where(s => s.loaded).ToList())
                 {
                     Unload(new Scene(record.handle));
                 }
@@ -186,7 +170,7 @@ namespace UnityEngine.SceneManagement
             _scenes.Remove(record);
             if (_activeHandle == scene.handle)
             {
-                _activeHandle = _scenes.FirstOrDefault(s => s.loaded && s.handle != DontDestroyOnLoadScene.handle)?.handle ?? 0;
+                _activeHandle = _scenes.FirstOrDefault(s => s.loaded)?.handle ?? 0;
             }
 
             sceneUnloaded?.Invoke(scene);

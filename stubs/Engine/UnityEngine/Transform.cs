@@ -4,12 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space
-    {
-        World,
-        Self
-    }
-
     public class Transform : Component, IEnumerable
     {
         internal readonly List<Transform> children = new List<Transform>();
@@ -45,7 +39,7 @@ namespace UnityEngine
             set => m_LocalScale = value;
         }
 
-        public Vector3 lossyScale => _parent == null ? m_LocalScale : Vector3.Scale(_parent.lossyScale, m_LocalScale);
+        internal Vector3 lossyScale => _parent == null ? m_LocalScale : Vector3.Scale(_parent.lossyScale, m_LocalScale);
 
         public Vector3 position
         {
@@ -77,9 +71,8 @@ namespace UnityEngine
             get => rotation * Vector3.up;
             set => rotation = Quaternion.FromToRotation(Vector3.up, value);
         }
-        public Vector3 right => rotation * Vector3.right;
 
-        public Vector3 TransformPoint(Vector3 point) => position + rotation * Vector3.Scale(lossyScale, point);
+        internal Vector3 TransformPoint(Vector3 point) => position + rotation * Vector3.Scale(lossyScale, point);
 
         public Vector3 InverseTransformPoint(Vector3 point)
         {
@@ -96,22 +89,10 @@ namespace UnityEngine
             this.rotation = rotation;
         }
 
-        public void Rotate(Vector3 eulers) => Rotate(eulers, Space.Self);
+        /// <summary>Turns about the object's own axes.</summary>
+        public void Rotate(Vector3 eulers) => m_LocalRotation = m_LocalRotation * Quaternion.Euler(eulers);
 
-        public void Rotate(float xAngle, float yAngle, float zAngle) => Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self);
-
-        public void Rotate(Vector3 eulers, Space relativeTo)
-        {
-            Quaternion delta = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self)
-            {
-                m_LocalRotation = m_LocalRotation * delta;
-            }
-            else
-            {
-                rotation = delta * rotation;
-            }
-        }
+        public void Rotate(float xAngle, float yAngle, float zAngle) => Rotate(new Vector3(xAngle, yAngle, zAngle));
 
         public void SetParent(Transform parent) => SetParent(parent, true);
 
@@ -200,8 +181,6 @@ namespace UnityEngine
         }
 
         public void SetAsFirstSibling() => SetSiblingIndex(0);
-
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
         public bool IsChildOf(Transform parent)
         {

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.SystemInfo (Unity): a device id that is stable per machine and user (or the setting ECHO_DEVICE_ID).
+// Stand-in for UnityEngine.SystemInfo (Unity): a device id that is stable per machine and user.
 using System;
 using System.Security.Cryptography;
 using System.Text;
@@ -11,12 +11,6 @@ namespace UnityEngine
         {
             get
             {
-                string setting = Environment.GetEnvironmentVariable("ECHO_DEVICE_ID");
-                if (!string.IsNullOrEmpty(setting))
-                {
-                    return setting;
-                }
-
                 byte[] hash = SHA1.HashData(Encoding.UTF8.GetBytes(Environment.MachineName + "/" + Environment.UserName));
                 return Convert.ToHexString(hash).ToLowerInvariant();
             }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Networking.UnityWebRequest (Unity): real HTTP through one HttpClient; ECHO_SERVER redirects every request to the stand-in server.
+// Stand-in for UnityEngine.Networking.UnityWebRequest (Unity): real HTTP through one HttpClient, every request sent to the stand-in server (ECHO_SERVER, else http://127.0.0.1:8470); nothing leaves the machine.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,12 +18,13 @@ namespace UnityEngine.Networking
             InProgress,
             Success,
             ConnectionError,
-            ProtocolError,
-            DataProcessingError
+            ProtocolError
         }
 
-        /// <summary>The header that carries the host the code named when the request goes to ECHO_SERVER.</summary>
-        internal const string EchoHostHeader = "X-Echo-Host";
+        /// <summary>Stand-in only: the header that carries the host the code named to the stand-in server.</summary>
+        public const string EchoHostHeader = "X-Echo-Host";
+
+        private const string DefaultEchoServer = "http://127.0.0.1:8470";
 
         private static readonly HttpClient _client = new HttpClient(new HttpClientHandler
         {
@@ -67,12 +68,6 @@ namespace UnityEngine.Networking
         public static UnityWebRequest Post(string uri, WWWForm formData)
         {
             var request = new UnityWebRequest(uri, "POST") { downloadHandler = new DownloadHandlerBuffer() };
-            byte[] data = formData?.data;
-            if (data != null && data.Length > 0)
-            {
-                request.uploadHandler = new UploadHandlerRaw(data);
-            }
-
             if (formData != null)
             {
                 foreach (KeyValuePair<string, string> header in formData.headers)
@@ -129,7 +124,7 @@ namespace UnityEngine.Networking
             uploadHandler?.Dispose();
         }
 
-        /// <summary>The message as it leaves: to ECHO_SERVER with X-Echo-Host when that is set, else where the url says; null for a malformed url.</summary>
+        /// <summary>The message as it leaves: to the stand-in server with the url's host in X-Echo-Host; null for a malformed url.</summary>
         private HttpRequestMessage CreateMessage()
         {
             if (!Uri.TryCreate(url, UriKind.Absolute, out Uri target) || (target.Scheme != Uri.UriSchemeHttp && target.Scheme != Uri.UriSchemeHttps))
@@ -138,16 +133,17 @@ namespace UnityEngine.Networking
             }
 
             string echoServer = Environment.GetEnvironmentVariable("ECHO_SERVER");
-            var message = new HttpRequestMessage(new HttpMethod(method), target);
-            if (!string.IsNullOrEmpty(echoServer))
+            if (string.IsNullOrEmpty(echoServer))
             {
-                // Keep the path and query exactly as the code wrote them; only scheme, host and port change.
-                int authorityStart = url.IndexOf("//", StringComparison.Ordinal) + 2;
-                int pathStart = url.IndexOfAny(new[] { '/', '?', '#' }, authorityStart);
-                string rest = pathStart < 0 ? "/" : url.Substring(pathStart);
-                message.RequestUri = new Uri(echoServer.TrimEnd('/') + (rest.StartsWith("/") ? rest : "/" + rest));
-                message.Headers.TryAddWithoutValidation(EchoHostHeader, target.Host);
+                echoServer = DefaultEchoServer;
             }
+
+            // Keep the path and query exactly as the code wrote them; only scheme, host and port change.
+            int authorityStart = url.IndexOf("//", StringComparison.Ordinal) + 2;
+            int pathStart = url.IndexOfAny(new[] { '/', '?', '#' }, authorityStart);
+            string rest = pathStart < 0 ? "/" : url.Substring(pathStart);
+            var message = new HttpRequestMessage(new HttpMethod(method), new Uri(echoServer.TrimEnd('/') + (rest.StartsWith("/") ? rest : "/" + rest)));
+            message.Headers.TryAddWithoutValidation(EchoHostHeader, target.Host);
 
             if (uploadHandler != null)
             {

@@ -6,9 +6,6 @@ namespace Unity.XR.CoreUtils.Bindings
 {
     public interface IEventBinding
     {
-        bool IsBound { get; }
-        void Bind();
-        void Unbind();
         void ClearBinding();
     }
 
@@ -23,29 +20,25 @@ namespace Unity.XR.CoreUtils.Bindings
             _unbind = unbind;
         }
 
-        public bool IsBound { get; private set; }
+        private bool _bound;
 
         public void Bind()
         {
-            if (!IsBound && _bind != null)
+            if (!_bound && _bind != null)
             {
                 _bind();
-                IsBound = true;
-            }
-        }
-
-        public void Unbind()
-        {
-            if (IsBound)
-            {
-                _unbind();
-                IsBound = false;
+                _bound = true;
             }
         }
 
         public void ClearBinding()
         {
-            Unbind();
+            if (_bound)
+            {
+                _unbind();
+                _bound = false;
+            }
+
             _bind = null;
             _unbind = null;
         }
@@ -75,7 +68,6 @@ namespace Unity.XR.CoreUtils.Bindings.Variables
     public interface IReadOnlyBindableVariable<T>
     {
         T Value { get; }
-        IEventBinding Subscribe(Action<T> callback);
         IEventBinding SubscribeAndUpdate(Action<T> callback);
     }
 

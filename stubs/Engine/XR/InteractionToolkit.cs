@@ -10,7 +10,6 @@ namespace UnityEngine.XR.Interaction.Toolkit
 
     public interface IXRSelectInteractor
     {
-        Transform transform { get; }
     }
 
     public class SelectEnterEventArgs
@@ -20,7 +19,6 @@ namespace UnityEngine.XR.Interaction.Toolkit
 
     public class SelectExitEventArgs
     {
-        public IXRSelectInteractor interactorObject { get; set; }
     }
 
     [Serializable]

@@ -7,7 +7,7 @@ namespace UnityEngine.XR.OpenXR.Features.Interactions
     {
         public class OculusTouchController : InputDevice
         {
-            public OculusTouchController() : base("OculusTouchController")
+            private OculusTouchController() : base("OculusTouchController")
             {
             }
         }
@@ -17,7 +17,7 @@ namespace UnityEngine.XR.OpenXR.Features.Interactions
     {
         public class ValveIndexController : InputDevice
         {
-            public ValveIndexController() : base("ValveIndexController")
+            private ValveIndexController() : base("ValveIndexController")
             {
             }
         }

@@ -17,6 +17,22 @@ namespace Echo.Tests
 
         public static T CreateScreen<T>(out Popup popup, Action<T> build = null) where T : Component => Screen<T, CreateMenuManager, CreateMenuPage>(out popup, build);
 
+        /// <summary>The app's (guide or create) licence screen on its menu, its panels fading; build adds what the scene holds besides.</summary>
+        public static LicenseUIManager LicenceScreen(string app, out Popup popup, Action<LicenseUIManager> build = null)
+        {
+            Action<LicenseUIManager> panels = screen =>
+            {
+                foreach (GameObject panel in new[] { screen.licenseCheckObject, screen.licenseActivationObject })
+                {
+                    panel.AddComponent<CanvasGroup>();
+                    panel.AddComponent<FadeableElement>();
+                }
+
+                build?.Invoke(screen);
+            };
+            return app == "guide" ? GuideScreen(out popup, panels) : CreateScreen(out popup, panels);
+        }
+
         /// <summary>
         /// The screen on the menu's start page. Its localized texts read as their field names (a scene sets a key each),
         /// so a text shows which one the code chose. <paramref name="build"/> adds what the scene holds besides.
@@ -32,10 +48,10 @@ namespace Echo.Tests
             return screen;
         }
 
-        /// <summary>Gives each localized text of the component the key of its field's name.</summary>
+        /// <summary>Gives each localized text of the component (of the project's types) the key of its field's name.</summary>
         public static T Keys<T>(T screen) where T : Component
         {
-            for (Type type = screen.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+            for (Type type = screen.GetType(); type != null && type.Assembly == typeof(EchoApp).Assembly; type = type.BaseType)
             {
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {

@@ -1,4 +1,3 @@
-using System;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -18,15 +17,7 @@ namespace Echo.Tests.Auth
             _ = Server;
             StartApp(app);
             AppTestUtility.LogIn(username, password);
-            Action<LicenseUIManager> panels = screen =>
-            {
-                foreach (GameObject panel in new[] { screen.licenseCheckObject, screen.licenseActivationObject })
-                {
-                    panel.AddComponent<CanvasGroup>();
-                    panel.AddComponent<FadeableElement>();
-                }
-            };
-            _licence = app == "guide" ? AppTestUtility.GuideScreen(out _popup, panels) : AppTestUtility.CreateScreen(out _popup, panels);
+            _licence = AppTestUtility.LicenceScreen(app, out _popup);
             _licence.onLicenseCheckFail.AddListener(() => _failed++);
         }
 

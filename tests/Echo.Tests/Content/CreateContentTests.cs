@@ -31,7 +31,7 @@ namespace Echo.Tests.Content
             RunUntil(() => _loaded == 1);
 
             Assert.Equal("_contentLoadSuccessText", AppTestUtility.Text(_screen, "_contentLoadStatusText"));
-            Assert.True(Kit.Get<Image>(_screen, "_contentLoadStatusBarProgress").fillAmount > 0f);
+            Assert.Equal(1f, Kit.Get<Image>(_screen, "_contentLoadStatusBarProgress").fillAmount);
             Assert.Equal(new[] { (string)Kit.Seed["models"][0]["modelIdentifier"] }, EchoCreate.models.GetLoadedModelIdentifiers());
             Assert.False(_popup.IsOpened);
         }

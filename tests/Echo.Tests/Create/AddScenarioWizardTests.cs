@@ -24,11 +24,11 @@ namespace Echo.Tests
             AddScenarioModelPage models = Kit.Get<AddScenarioModelPage>(_wizard, "_modelPage");
             Kit.Set(models, "_fullListCount", 0);
             Kit.Set(models, "_modelTileObject", Kit.Prefab<CreateModelTile>().gameObject);
-            Scroll(Kit.Get<ScrollRect>(models, "_modelScrollview"));
+            Kit.Scroll(Kit.Get<ScrollRect>(models, "_modelScrollview"));
             AddScenarioTemplatePage templates = Kit.Add<AddScenarioTemplatePage>(_wizard, active: false);
             Kit.Set(templates, "fullListCount", 0);
             Kit.Set(templates, "scenarioListEntryObject", Row());
-            Scroll(Kit.Get<ScrollRect>(templates, "scenarioScrollview"));
+            Kit.Scroll(Kit.Get<ScrollRect>(templates, "scenarioScrollview"));
             AddScenarioDescriptionPage description = Kit.Add<AddScenarioDescriptionPage>(_wizard, active: false);
             Kit.Get<TMP_InputField>(description, "_titleInput").onValueChanged.AddListener(_wizard.UpdateScenarioTitle);
             Kit.Get<TMP_InputField>(description, "_descriptionInput").onValueChanged.AddListener(_wizard.UpdateScenarioDescription);
@@ -91,7 +91,7 @@ namespace Echo.Tests
 
             Assert.Equal("_popupWarningTitle: " + warning, Shown());
             Popup.Confirm();
-            Engine.RunFrames(60);
+            Assert.DoesNotContain(RequestsUpToAReload(), request => request.Contains("/Upload"));
             Assert.Equal(new[] { "Pomp opstarten", "Klep afstellen" }, StoredRows("scenarios").Select(Title));
         }
 

@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -23,7 +24,6 @@ namespace Echo.Tests
     {
         // The seed's draft (valve and display, linked by one relation) and template.
         protected const string Draft = "968101ac-d494-4fd9-a002-c2e4aa0d6eee", Template = "63bacb21-4fe7-4e44-91ae-bd74aa7d3207";
-        protected const string Pump = "e066c614-d33a-4bdf-bbd0-aec772f1b8d2", Valve = "a392a43c-1344-4fcd-94c7-3f25c799f184", Display = "0f5aee35-3c97-481d-adf7-80f2c8c6ff04";
 
         protected readonly CreateMenuManager Menu;
         protected readonly Popup Popup;
@@ -31,16 +31,14 @@ namespace Echo.Tests
         protected readonly CreateScenarioList ScenarioList;
         protected readonly ScenarioEditorUIManager Editor;
         protected readonly CreateLibraryUIManager Library;
+        private readonly ConcurrentQueue<string> _requests = new ConcurrentQueue<string>();
 
         protected CreateScreens()
         {
-            _ = Server;
+            Server.Log = _requests.Enqueue;
             StartApp("create");
             AppTestUtility.LogIn("create.demo", "create-demo-1");
-            ContentLoadOperation load = EchoCreate.content.DownloadContentForCreate(EchoCreate.authentication.currentUser);
-            load.Localize(new LocalizedStringTable());
-            load.Start();
-            RunUntil(() => load.IsDone);
+            LoadContent();
 
             Kit.Add<EventSystem>(null);
             CreateMenuPage page = Kit.Menu<CreateMenuManager, CreateMenuPage>(out Menu);
@@ -71,13 +69,32 @@ namespace Echo.Tests
             Engine.Tick();
         }
 
+        /// <summary>The organisation's content loaded as the content screen loads it.</summary>
+        private static void LoadContent()
+        {
+            ContentLoadOperation load = EchoCreate.content.DownloadContentForCreate(EchoCreate.authentication.currentUser);
+            load.Localize(new LocalizedStringTable());
+            load.Start();
+            RunUntil(() => load.IsDone);
+        }
+
+        /// <summary>
+        /// The requests the server has handled ("POST host/path -> status") once the app has loaded its content again: one sent
+        /// before, as an upload, is in by then.
+        /// </summary>
+        protected string[] RequestsUpToAReload()
+        {
+            LoadContent();
+            return _requests.ToArray();
+        }
+
         /// <summary>The list with its row prefab and no padding rows; the info panel on its summary tab.</summary>
         private void BuildBrowser()
         {
             Kit.Set(ScenarioList, "fullListCount", 0);
             ScenarioList.gameObject.AddComponent<ToggleGroup>();
             Kit.Set(ScenarioList, "scenarioListEntryObject", Row());
-            Scroll(Kit.Get<ScrollRect>(ScenarioList, "scenarioScrollview"));
+            Kit.Scroll(Kit.Get<ScrollRect>(ScenarioList, "scenarioScrollview"));
             Browser.scenarioInfo.scenarioInteractablesList.gameObject.SetActive(false);
             Kit.Wire(Kit.Get<GameObject>(Browser.scenarioInfo, "_conceptButtons").AddComponent<ScenarioConceptButtonLayout>());
             // The filter tabs, one on at a time, each filtering the list as it turns on.
@@ -105,7 +122,7 @@ namespace Echo.Tests
         {
             Editor.gameObject.AddComponent<ToggleGroup>().allowSwitchOff = true;
             Kit.Set(Editor.RelationEditor, "_relationListEntry", Kit.RelationRow().gameObject);
-            Scroll(Kit.Get<ScrollRect>(Editor.RelationEditor, "_scrollRect"));
+            Kit.Scroll(Kit.Get<ScrollRect>(Editor.RelationEditor, "_scrollRect"));
             Editor.RelationEditor.gameObject.SetActive(false);
             Library.Information.gameObject.SetActive(false);
             Library.Browser.gameObject.SetActive(false);
@@ -115,7 +132,7 @@ namespace Echo.Tests
             Object.DestroyImmediate(Kit.Get<ImageSearch>(Library.Browser, "_imageSearch").gameObject);
             Kit.Set(search, "_libraryBrowser", Library.Browser);
             Kit.Set(Library.Browser, "_imageSearch", search);
-            Scroll(Kit.Get<ScrollRect>(search, "_imageSearchScrollview"));
+            Kit.Scroll(Kit.Get<ScrollRect>(search, "_imageSearchScrollview"));
             search.gameObject.SetActive(false);
             // The information panel's fields hand their edits to it; its relation toggle opens the relation editor.
             CreateLibraryInformation info = Library.Information;
@@ -158,14 +175,6 @@ namespace Echo.Tests
             }
 
             return node.gameObject;
-        }
-
-        /// <summary>A scroll view whose content lays out its rows.</summary>
-        protected static ScrollRect Scroll(ScrollRect scroll)
-        {
-            scroll.content = Kit.Add<VerticalLayoutGroup>(scroll).GetComponent<RectTransform>();
-            scroll.viewport = (RectTransform)scroll.transform;
-            return scroll;
         }
 
         /// <summary>The browser lists the loaded content, as the menu does when the content is loaded.</summary>

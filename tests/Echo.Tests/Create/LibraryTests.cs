@@ -22,7 +22,7 @@ namespace Echo.Tests
             DraggableLibraryListEntry item = Kit.Prefab<DraggableLibraryListEntry>();
             Kit.Set(item, "_thumbnailPrefab", Thumbnail());
             Kit.Set(_library, "_interactableLibraryListEntryPrefab", item.gameObject);
-            Scroll(Kit.Get<ScrollRect>(_library, "_scrollView"));
+            Kit.Scroll(Kit.Get<ScrollRect>(_library, "_scrollView"));
             Kit.Get<Toggle>(_library, "_imageSearchToggle").onValueChanged.AddListener(_search.TogglePopup);
             Kit.Set(_search, "_highlightPrefab", Kit.Prefab<ImageSearchHighlight>().gameObject);
             Edit();
@@ -61,8 +61,8 @@ namespace Echo.Tests
             Rows<InteractableGroupListEntry>()[0].SelectInteractableGroup();
             Drag("Spider");
 
-            Assert.True(Editor.NodeEditor.builder.HasInteractable(Pump));
-            Assert.Equal(new Vector2(300, 200), (Vector2)Editor.NodeEditor.GetNode(Pump).transform.position);
+            Assert.True(Editor.NodeEditor.builder.HasInteractable(Kit.Pump));
+            Assert.Equal(new Vector2(300, 200), (Vector2)Editor.NodeEditor.GetNode(Kit.Pump).transform.position);
             Assert.Single(Editor.NodeEditor.builder.Build().creationData.scenarioContent.spiders);
         }
 

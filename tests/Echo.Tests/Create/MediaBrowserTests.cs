@@ -19,9 +19,9 @@ namespace Echo.Tests
             _media = Editor.MediaBrowser;
             Kit.Set(_media, "fullListCount", 0);
             Kit.Set(_media, "_mediaBrowserEntry", Kit.Prefab<MediaBrowserEntry>().gameObject);
-            Scroll(Kit.Get<ScrollRect>(_media, "_mediaBrowserScrollList"));
+            Kit.Scroll(Kit.Get<ScrollRect>(_media, "_mediaBrowserScrollList"));
             Kit.Set(_media, "_uploadPopup", Popup);
-            Click(Edit().GetNode(Display));
+            Click(Edit().GetNode(Kit.Display));
             Kit.Get<TMP_Dropdown>(Library.Information, "_parameterDropdown").value = 1;
             Kit.Get<Button>(Kit.Get<CreateDynamicInputField>(Library.Information, "_inputStartValue"), "_mediaBrowserButton").onClick.Invoke();
         }
@@ -81,6 +81,7 @@ namespace Echo.Tests
 
             Engine.Tick();
             Assert.Equal("_popupErrorTitle: _popupErrorText", Shown());
+            Assert.DoesNotContain(RequestsUpToAReload(), request => request.Contains("/UploadFile "));
             Assert.False(File.Exists(uploaded));
         }
     }

@@ -31,12 +31,12 @@ namespace Echo.Tests
         {
             _nodes = Edit();
 
-            Assert.Equal(new Vector2(-200, 0), Node(Valve).RectTransform.anchoredPosition);
-            Assert.Equal(new Vector2(200, 0), Node(Display).RectTransform.anchoredPosition);
-            Assert.Equal("Klep", AppTestUtility.Text(Node(Valve), "_header"));
-            CreateRelationLine line = Connector(Node(Valve), ConnectorSide.RIGHT).connectedLines.Single();
-            Assert.Equal(new[] { Node(Valve), Node(Display) }, line.connectedNodes);
-            Assert.Same(line, Connector(Node(Display), ConnectorSide.LEFT).connectedLines.Single());
+            Assert.Equal(new Vector2(-200, 0), Node(Kit.Valve).RectTransform.anchoredPosition);
+            Assert.Equal(new Vector2(200, 0), Node(Kit.Display).RectTransform.anchoredPosition);
+            Assert.Equal("Klep", AppTestUtility.Text(Node(Kit.Valve), "_header"));
+            CreateRelationLine line = Connector(Node(Kit.Valve), ConnectorSide.RIGHT).connectedLines.Single();
+            Assert.Equal(new[] { Node(Kit.Valve), Node(Kit.Display) }, line.connectedNodes);
+            Assert.Same(line, Connector(Node(Kit.Display), ConnectorSide.LEFT).connectedLines.Single());
         }
 
         [Theory]
@@ -47,7 +47,7 @@ namespace Echo.Tests
             _nodes = Edit();
             if (change)
             {
-                _nodes.builder.UpdateNodePosition(Node(Valve).DataEntry, Vector2.zero);
+                _nodes.builder.UpdateNodePosition(Node(Kit.Valve).DataEntry, Vector2.zero);
             }
 
             Menu.PreviousPage();
@@ -61,26 +61,26 @@ namespace Echo.Tests
         public void TheUserMovesZoomsLinksUnlinksAndRemovesNodes()
         {
             _nodes = Edit();
-            CreateNodeBase pump = Drop(Editor.GetDataEntry(Pump));
+            CreateNodeBase pump = Drop(Editor.GetDataEntry(Kit.Pump));
 
             PointerEventData pointer = Pointer();
             pointer.delta = new Vector2(30, -10);
-            Node(Valve).OnBeginDrag(pointer);
-            Node(Valve).OnDrag(pointer);
-            Node(Valve).OnEndDrag(pointer);
+            Node(Kit.Valve).OnBeginDrag(pointer);
+            Node(Kit.Valve).OnDrag(pointer);
+            Node(Kit.Valve).OnEndDrag(pointer);
             _nodes.ZoomGrid(2);
-            Link(Connector(pump, ConnectorSide.BOTTOM), Connector(Node(Valve), ConnectorSide.TOP));
-            Assert.Equal(Valve, _nodes.builder.GetRelationCreationDataForParent(Pump).Single().childIdentifier);
+            Link(Connector(pump, ConnectorSide.BOTTOM), Connector(Node(Kit.Valve), ConnectorSide.TOP));
+            Assert.Equal(Kit.Valve, _nodes.builder.GetRelationCreationDataForParent(Kit.Pump).Single().childIdentifier);
             Connector(pump, ConnectorSide.BOTTOM).connectedLines.Single().Remove();
             Confirm();
             pump.RemoveNode();
             Confirm();
 
-            Assert.Equal("-170,-10", _nodes.builder.Build().creationData.scenarioContent.interactables.First(i => i.interactableIdentifier == Valve).interactableContent.nodePosition);
+            Assert.Equal("-170,-10", _nodes.builder.Build().creationData.scenarioContent.interactables.First(i => i.interactableIdentifier == Kit.Valve).interactableContent.nodePosition);
             Assert.Equal(1.2f, _nodes.NodeGridTransform.localScale.x, 3);
-            Assert.Empty(_nodes.builder.GetRelationCreationData(Pump));
-            Assert.False(_nodes.builder.HasInteractable(Pump));
-            Assert.Null(Node(Pump));
+            Assert.Empty(_nodes.builder.GetRelationCreationData(Kit.Pump));
+            Assert.False(_nodes.builder.HasInteractable(Kit.Pump));
+            Assert.Null(Node(Kit.Pump));
         }
 
         [Theory]
@@ -91,7 +91,7 @@ namespace Echo.Tests
         {
             _nodes = Edit();
             CreateNodeBase[] spiders = { Spider(), Spider() };
-            CreateNodeBase Named(string name, int i) => name == "valve" ? Node(Valve) : name == "display" ? Node(Display) : spiders[i];
+            CreateNodeBase Named(string name, int i) => name == "valve" ? Node(Kit.Valve) : name == "display" ? Node(Kit.Display) : spiders[i];
 
             Link(Connector(Named(from, 0), ConnectorSide.TOP), Connector(Named(to, 1), ConnectorSide.BOTTOM));
             Engine.Tick();
@@ -106,7 +106,7 @@ namespace Echo.Tests
         {
             _nodes = Edit();
 
-            Connector(Node(Valve), ConnectorSide.RIGHT).connectedLines.Single().Remove();
+            Connector(Node(Kit.Valve), ConnectorSide.RIGHT).connectedLines.Single().Remove();
 
             Assert.Equal("_popupWarningLinkTitle: _popupWarningLinkText", Shown());
             Assert.Single(_nodes.builder.GetRelationCreationData());
@@ -117,7 +117,7 @@ namespace Echo.Tests
         {
             _nodes = Edit();
             CreateNodeBase spider = Spider();
-            Link(Connector(Node(Valve), ConnectorSide.BOTTOM), Connector(spider, ConnectorSide.TOP));
+            Link(Connector(Node(Kit.Valve), ConnectorSide.BOTTOM), Connector(spider, ConnectorSide.TOP));
 
             spider.RemoveNode();
 
@@ -129,13 +129,13 @@ namespace Echo.Tests
         public void SavingUploadsTheEditedScenarioAndItsCreationData()
         {
             _nodes = Edit();
-            Drop(Editor.GetDataEntry(Pump));
+            Drop(Editor.GetDataEntry(Kit.Pump));
 
             Editor.SaveScenario();
             Confirm();
 
-            Assert.Equal(new[] { Valve, Display, Pump }, Stored("scenarios", Draft)["scenarioContent"]["interactables"].Select(i => (string)i["interactableIdentifier"]));
-            Assert.Contains(Pump, Stored("scenarioCreationData", Draft)["scenarioContent"]["interactables"].Select(i => (string)i["interactableIdentifier"]));
+            Assert.Equal(new[] { Kit.Valve, Kit.Display, Kit.Pump }, Stored("scenarios", Draft)["scenarioContent"]["interactables"].Select(i => (string)i["interactableIdentifier"]));
+            Assert.Contains(Kit.Pump, Stored("scenarioCreationData", Draft)["scenarioContent"]["interactables"].Select(i => (string)i["interactableIdentifier"]));
             Assert.False(_nodes.builder.HasChanges);
         }
     }

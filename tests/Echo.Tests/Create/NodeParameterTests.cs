@@ -14,7 +14,7 @@ namespace Echo.Tests
         /// <summary>The user opens the draft and clicks the valve: the information panel shows its parameters.</summary>
         public NodeParameterTests()
         {
-            Click(Edit().GetNode(Valve));
+            Click(Edit().GetNode(Kit.Valve));
             _info = Library.Information;
         }
 
@@ -23,12 +23,12 @@ namespace Echo.Tests
         /// <summary>A field of the valve's parameter in the scenario being edited.</summary>
         private float Value(string parameter, string field)
         {
-            ParameterData data = Editor.NodeEditor.builder.GetInteractable(Valve).interactableContent.parameters.First(p => p.title == parameter);
+            ParameterData data = Editor.NodeEditor.builder.GetInteractable(Kit.Valve).interactableContent.parameters.First(p => p.title == parameter);
             return ParameterUtility.GetFieldValue<float>(data, field);
         }
 
         private ParameterCreationData Creation(string parameter) => Editor.NodeEditor.builder.Build().creationData.scenarioContent.interactables
-            .First(i => i.interactableIdentifier == Valve).interactableContent.parameters.First(p => p.title == parameter);
+            .First(i => i.interactableIdentifier == Kit.Valve).interactableContent.parameters.First(p => p.title == parameter);
 
         [Fact]
         public void TheUserSetsTheValuesOfTheValvesParameters()

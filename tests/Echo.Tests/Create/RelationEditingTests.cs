@@ -23,7 +23,7 @@ namespace Echo.Tests
         public void TheUserAddsARelationAndEditsItsConditionsAndActions()
         {
             CreateNodeEditor nodes = Edit();
-            RelationEditor relations = OpenRelations(nodes.GetNode(Valve));
+            RelationEditor relations = OpenRelations(nodes.GetNode(Kit.Valve));
             Assert.Single(Kit.Get<List<RelationListEntry>>(relations, "_relations"));
 
             relations.AddRelation();
@@ -45,12 +45,12 @@ namespace Echo.Tests
             row.RemoveAction(actions[0]);
             actions[0].OnDelayValueChanged("2");
 
-            RelationData added = nodes.builder.GetRelationData(Valve)[1];
+            RelationData added = nodes.builder.GetRelationData(Kit.Valve)[1];
             Assert.Equal("or", (string)added.conditions["conditional"]);
             Assert.Equal(new[] { "Open equals 0", "Druk greater_than 8" },
                 added.conditions["conditions"].Select(c => $"{c["parameterTitle"]} {c["comparison"]} {(float)c["fieldValue"]}"));
             Assert.Equal(2f, added.actions.Single().delay);
-            Assert.Equal(Valve, added.ownerIdentifier);
+            Assert.Equal(Kit.Valve, added.ownerIdentifier);
         }
 
         [Theory]
@@ -59,7 +59,7 @@ namespace Echo.Tests
         public void ANodeWithoutLinksGetsNoRelation(bool spider, string text)
         {
             Edit();
-            CreateNodeBase node = Drop(spider ? Editor.GetScenarioToolDataEntry(ScenarioTool.Spider) : Editor.GetDataEntry(Pump));
+            CreateNodeBase node = Drop(spider ? Editor.GetScenarioToolDataEntry(ScenarioTool.Spider) : Editor.GetDataEntry(Kit.Pump));
 
             OpenRelations(node).AddRelation();
 

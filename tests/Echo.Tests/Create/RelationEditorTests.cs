@@ -11,16 +11,13 @@ namespace Echo.Tests
 {
     public class RelationEditorTests : EngineTests
     {
-        // The seed's pump, valve and display.
-        private const string Pump = "e066c614-d33a-4bdf-bbd0-aec772f1b8d2", Valve = "a392a43c-1344-4fcd-94c7-3f25c799f184", Display = "0f5aee35-3c97-481d-adf7-80f2c8c6ff04";
-
         /// <summary>A condition on the pump's speed; the value tells the conditions apart.</summary>
-        private static string Speed(int value) => $"{{interactableTitle:'Pomp',interactableIdentifier:'{Pump}',parameterTitle:'Toerental',comparison:'equals',fieldValue:{value}.0}}";
+        private static string Speed(int value) => $"{{interactableTitle:'Pomp',interactableIdentifier:'{Kit.Pump}',parameterTitle:'Toerental',comparison:'equals',fieldValue:{value}.0}}";
 
         private static RelationData Relation(string id, string conditions) =>
-            JObject.Parse($"{{relationIdentifier:'{id}',ownerIdentifier:'{Pump}',conditions:{conditions},actions:[]}}").ToObject<RelationData>();
+            JObject.Parse($"{{relationIdentifier:'{id}',ownerIdentifier:'{Kit.Pump}',conditions:{conditions},actions:[]}}").ToObject<RelationData>();
 
-        private static RelationCreationData Link(string id, string child) => new RelationCreationData { relationIdentifier = id, parentIdentifier = Pump, childIdentifier = child };
+        private static RelationCreationData Link(string id, string child) => new RelationCreationData { relationIdentifier = id, parentIdentifier = Kit.Pump, childIdentifier = child };
 
         public RelationEditorTests()
         {
@@ -35,7 +32,7 @@ namespace Echo.Tests
             RelationListEntry row = Object.Instantiate(Kit.RelationRow());
 
             // 1 AND (2 OR 3) AND (4 OR 5)
-            row.Initialize(null, new[] { Link("r", Valve) },
+            row.Initialize(null, new[] { Link("r", Kit.Valve) },
                 Relation("r", $"{{conditional:'and',conditions:[{Speed(1)},{{conditional:'or',conditions:[{Speed(2)},{Speed(3)}]}},{{conditional:'or',conditions:[{Speed(4)},{Speed(5)}]}}]}}"));
 
             var operators = Kit.Get<List<RelationConditionListEntry>>(row, "_relationConditionEntries").Skip(1)
@@ -48,7 +45,7 @@ namespace Echo.Tests
         {
             // The pump owns a relation with the valve, then two with the display.
             ScenarioCreationData creation = ScenarioCreationData.CreateEmpty("s");
-            creation.scenarioContent.relations.AddRange(new[] { Link("r1", Valve), Link("r2", Display) });
+            creation.scenarioContent.relations.AddRange(new[] { Link("r1", Kit.Valve), Link("r2", Kit.Display) });
             EchoCreate.scenarios.loadedScenarioCreationData = new[] { creation };
             EchoCreate.scenarios.SetSelectedScenario(new ScenarioData
             {
@@ -61,7 +58,7 @@ namespace Echo.Tests
             });
             ScenarioEditorUIManager editor = Kit.ScenarioEditor(out CreateMenuManager menu);
             CreateInteractableNode node = Kit.Add<CreateInteractableNode>(editor.NodeEditor);
-            node.Initialize(editor.GetDataEntry(Pump), editor);
+            node.Initialize(editor.GetDataEntry(Kit.Pump), editor);
             editor.NodeEditor.SetSelectedNode(node);
             Kit.Set(editor.RelationEditor, "_relationListEntry", Kit.RelationRow().gameObject);
             Kit.Get<ScrollRect>(editor.RelationEditor, "_scrollRect").content = Kit.Add<RectTransform>(editor.RelationEditor);

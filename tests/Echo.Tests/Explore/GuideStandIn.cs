@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Echo.Networking;
 using Echo.Shared.Api;
 using ExitGames.Client.Photon;
+using Photon.Pun;
 using Photon.Realtime;
 using UnityEngine;
-using UnityEngine.Localization;
 
 namespace Echo.Tests.Explore
 {
@@ -20,8 +19,8 @@ namespace Echo.Tests.Explore
     {
         public const string SESSION_ID = "4821";
         public const string ROOM = GuidePUNSession.ROOM_NAME_PREFIX + "1";
-        private const byte PUN_RPC_EVENT = 200;
-        private const byte PUN_INSTANTIATION_EVENT = 202;
+        public const byte PUN_RPC_EVENT = 200;
+        public const byte PUN_INSTANTIATION_EVENT = 202;
 
         public readonly LoadBalancingClient Client = new LoadBalancingClient();
         public readonly List<EventData> Received = new List<EventData>();
@@ -72,9 +71,9 @@ namespace Echo.Tests.Explore
         private GuideStandIn Enter(Func<bool> enter)
         {
             Client.ConnectToMasterServer();
-            Until(() => Client.State == ClientState.ConnectedToMasterServer);
+            EngineTests.RunUntil(() => Client.State == ClientState.ConnectedToMasterServer);
             enter();
-            Until(() => Client.InRoom);
+            EngineTests.RunUntil(() => Client.InRoom);
             return this;
         }
 
@@ -87,13 +86,18 @@ namespace Echo.Tests.Explore
         /// <summary>PUN's instantiation of a registered prefab (a room object, else owned by this client); its view id.</summary>
         public int Instantiate(string prefab, bool roomObject)
         {
-            int owner = roomObject ? 0 : Client.LocalPlayer.ActorNumber;
-            int viewId = owner * 1000 + 1;
-            Raise(PUN_INSTANTIATION_EVENT, new Hashtable
+            Raise(PUN_INSTANTIATION_EVENT, Instantiation(prefab, roomObject ? 0 : Client.LocalPlayer.ActorNumber, out int viewId), EventCaching.AddToRoomCacheGlobal);
+            return viewId;
+        }
+
+        /// <summary>The content of PUN's instantiation event as the Photon stand-in sends it: the owner's first view id.</summary>
+        public static Hashtable Instantiation(string prefab, int owner, out int viewId)
+        {
+            viewId = owner * PhotonNetwork.MAX_VIEW_IDS + 1;
+            return new Hashtable
             {
                 { "n", prefab }, { "p", Vector3.zero }, { "r", Quaternion.identity }, { "g", (byte)0 }, { "v", new[] { viewId } }, { "d", null }, { "o", owner }
-            }, EventCaching.AddToRoomCacheGlobal);
-            return viewId;
+            };
         }
 
         /// <summary>An RPC to the others, as PUN sends one.</summary>
@@ -105,14 +109,6 @@ namespace Echo.Tests.Explore
         private void Raise(byte code, object content, EventCaching caching)
         {
             Client.OpRaiseEvent(code, content, new RaiseEventOptions { Receivers = ReceiverGroup.Others, CachingOption = caching }, SendOptions.SendReliable);
-        }
-
-        public static void Until(Func<bool> condition, float seconds = 10f)
-        {
-            if (!Engine.RunUntil(condition, seconds))
-            {
-                throw new TimeoutException("The condition did not hold in time.");
-            }
         }
     }
 
@@ -158,31 +154,13 @@ namespace Echo.Tests.Explore
         /// </summary>
         protected static T Screen<T>(out ExploreMenuManager menu) where T : Component
         {
-            menu = Kit.Add<ExploreMenuManager>(null, "Menu", false);
-            menu.defaultPopup = Kit.Popup(menu);
-            var page = Kit.Add<ExploreMenuPage>(menu, "Page");
-            Kit.Set(menu, "_pages", new List<ExploreMenuPage> { page });
-            T screen = Texts(Kit.Add<T>(page));
+            T screen = AppTestUtility.Keys(Kit.Add<T>(Kit.Menu<ExploreMenuManager, ExploreMenuPage>(out menu)));
             foreach (FadeableElement element in menu.GetComponentsInChildren<FadeableElement>(true))
             {
                 element.gameObject.AddComponent<CanvasGroup>();
             }
 
             return screen;
-        }
-
-        /// <summary>Each localized text of the component reads its field's name (no string tables ship).</summary>
-        private static T Texts<T>(T component) where T : Component
-        {
-            foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public))
-            {
-                if (field.FieldType == typeof(LocalizedString))
-                {
-                    field.SetValue(component, new LocalizedString("Explore", field.Name));
-                }
-            }
-
-            return component;
         }
     }
 }

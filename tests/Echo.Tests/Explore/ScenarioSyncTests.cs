@@ -14,29 +14,13 @@ namespace Echo.Tests.Explore
     public class ScenarioSyncTests : ExploreTests
     {
         private const string BUTTON = "5d1c8a3e-0b7f-4a8e-9c1d-2f6b7e9a4c10";
-        private const string VALVE = "a392a43c-1344-4fcd-94c7-3f25c799f184";
-        private const string PUMP = "e066c614-d33a-4bdf-bbd0-aec772f1b8d2";
-
-        /// <summary>A button of the model scene: an interactable whose parameter a UI button sets.</summary>
-        private static ParameterUIButton StartButton()
-        {
-            var interactable = new GameObject(BUTTON) { tag = InteractableComponent.TAG_NAME };
-            interactable.SetActive(false);
-            var component = interactable.AddComponent<InteractableComponent>();
-            ParameterUIButton button = Kit.Wire(interactable.AddComponent<ParameterUIButton>());
-            Kit.Set(component.Instance, "_interactableIdentifier", BUTTON);
-            Kit.Set(button.Instance, "title", "Start");
-            Kit.Set(component, "_parameterComponents", new ParameterComponentBase[] { button });
-            interactable.SetActive(true);
-            return button;
-        }
 
         /// <summary>A batch of the guide's changes to the valve's Open, as its ScenarioSynchronizer sends them.</summary>
         private void Send(int synchronizer, params (ChangeType type, string field, JToken value)[] changes)
         {
             string[] batch = changes.Select(c => JsonConvert.SerializeObject(new ChangeInfo
             {
-                scenarioInstanceIndex = 0, ownerActorNumber = 1, interactableIdentifier = VALVE, parameterTitle = "Open", fieldName = c.field,
+                scenarioInstanceIndex = 0, ownerActorNumber = 1, interactableIdentifier = Kit.Valve, parameterTitle = "Open", fieldName = c.field,
                 changeType = c.type, value = c.value
             })).ToArray();
             Guide.Rpc(synchronizer, EchoNetwork.SynchronizeScenarioChangesForExplore, Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(batch)));
@@ -46,7 +30,7 @@ namespace Echo.Tests.Explore
         private void Announce(int synchronizer)
         {
             Guide.Raise(MultiplayerEvent.GUIDE_INITIALIZING_SCENARIO_SCENE, Encoding.UTF8.GetBytes("[]"));
-            Guide.Raise(MultiplayerEvent.GUIDE_INITIALIZED_SCENARIO_SCENE, new object[] { new[] { VALVE }, 0 });
+            Guide.Raise(MultiplayerEvent.GUIDE_INITIALIZED_SCENARIO_SCENE, new object[] { new[] { Kit.Valve }, 0 });
             Send(synchronizer, (ChangeType.INITIALIZATION_VALUE, ParameterInstance.DEFAULT_VALUE_FIELD_NAME, 0f),
                 (ChangeType.INITIALIZATION_VALUE, ParameterInstance.CURRENT_VALUE_FIELD_NAME, 0f));
         }
@@ -57,7 +41,7 @@ namespace Echo.Tests.Explore
             Guide.Raise(MultiplayerEvent.STARTED_SCENARIO);
             var open = new ScenarioActionData
             {
-                interactableIdentifier = VALVE, parameterTitle = "Open", startValue = new JValue(0f), endValue = new JValue(1f), duration = 1f, speed = 1f
+                interactableIdentifier = Kit.Valve, parameterTitle = "Open", startValue = new JValue(0f), endValue = new JValue(1f), duration = 1f, speed = 1f
             };
             Send(synchronizer, (ChangeType.SCENARIO_ACTION, ParameterInstance.CURRENT_VALUE_FIELD_NAME, JObject.FromObject(open)));
         }
@@ -66,7 +50,7 @@ namespace Echo.Tests.Explore
         public void AScenarioTheGuideStopsReloadsAndRestartsPlaysHereAgain()
         {
             JoinSession();
-            ParameterFillImage valve = Kit.Interactable(VALVE, "Open");
+            ParameterFillImage valve = Kit.Interactable<ParameterFillImage>(Kit.Valve, "Open");
             int synchronizer = Guide.Instantiate(PunPrefabs.SCENARIO_SYNCHRONIZER, true);
             RunUntil(() => Guide.Got(MultiplayerEvent.CLIENT_SYNCHRONIZATION_READY));
             Announce(synchronizer);
@@ -90,17 +74,18 @@ namespace Echo.Tests.Explore
         public void PressingAButtonRunsItsRelationAsksTheGuideAndShowsTheGuidesValues()
         {
             JoinSession();
-            ParameterUIButton button = StartButton();
-            ParameterFillImage valve = Kit.Interactable(VALVE, "Open");
-            ParameterFillImage pump = Kit.Interactable(PUMP, "Toerental");
+            // A button of the model scene: an interactable whose parameter a UI button sets.
+            ParameterUIButton button = Kit.Interactable<ParameterUIButton>(BUTTON, "Start");
+            ParameterFillImage valve = Kit.Interactable<ParameterFillImage>(Kit.Valve, "Open");
+            ParameterFillImage pump = Kit.Interactable<ParameterFillImage>(Kit.Pump, "Toerental");
             // The guide's scenario: pressing the button opens the valve, a relation each explore evaluates itself.
             string relations = "[{relationIdentifier:'r1',ownerIdentifier:'" + BUTTON + "',conditions:{conditional:'and',conditions:[{interactableIdentifier:'"
-                + BUTTON + "',parameterTitle:'Start',comparison:'equals',fieldValue:'Pressed'}]},actions:[{interactableIdentifier:'" + VALVE
+                + BUTTON + "',parameterTitle:'Start',comparison:'equals',fieldValue:'Pressed'}]},actions:[{interactableIdentifier:'" + Kit.Valve
                 + "',parameterTitle:'Open',progressType:0,duration:0.0,delay:0.0,speed:1.0,updatesDefaultBehaviour:true,fallbackDuration:0.0,newEndValue:1.0}]}]";
             int synchronizer = Guide.Instantiate(PunPrefabs.SCENARIO_SYNCHRONIZER, true);
             RunUntil(() => Guide.Got(MultiplayerEvent.CLIENT_SYNCHRONIZATION_READY));
             Guide.Raise(MultiplayerEvent.GUIDE_INITIALIZING_SCENARIO_SCENE, Encoding.UTF8.GetBytes(JArray.Parse(relations).ToString(Formatting.None)));
-            Guide.Raise(MultiplayerEvent.GUIDE_INITIALIZED_SCENARIO_SCENE, new object[] { new[] { BUTTON, VALVE, PUMP }, 0 });
+            Guide.Raise(MultiplayerEvent.GUIDE_INITIALIZED_SCENARIO_SCENE, new object[] { new[] { BUTTON, Kit.Valve, Kit.Pump }, 0 });
             Guide.Raise(MultiplayerEvent.STARTED_SCENARIO);
             RunUntil(() => EchoExplore.CurrentState == ExploreState.PLAYING_SCENARIO);
 
@@ -109,7 +94,7 @@ namespace Echo.Tests.Explore
             // The guide evaluates the request and sends its changes: the pump runs up.
             var change = new ChangeInfo
             {
-                scenarioInstanceIndex = 0, ownerActorNumber = 1, interactableIdentifier = PUMP, parameterTitle = "Toerental",
+                scenarioInstanceIndex = 0, ownerActorNumber = 1, interactableIdentifier = Kit.Pump, parameterTitle = "Toerental",
                 fieldName = ParameterInstance.CURRENT_VALUE_FIELD_NAME, changeType = ChangeType.SCENARIO_VALUE, value = 1500f
             };
             string batch = JsonConvert.SerializeObject(new[] { JsonConvert.SerializeObject(change) });
@@ -119,7 +104,7 @@ namespace Echo.Tests.Explore
             // The guide hears of the press and of the action it started here.
             JObject[] requests = Guide.Received.Where(e => e.Code == (byte)MultiplayerEvent.REQUEST_PARAMETER_UPDATE)
                 .Select(e => JObject.Parse((string)e.CustomData)).ToArray();
-            Assert.Equal(new[] { (VALVE, ChangeType.CONDITION_ACTION), (BUTTON, ChangeType.USER_VALUE) },
+            Assert.Equal(new[] { (Kit.Valve, ChangeType.CONDITION_ACTION), (BUTTON, ChangeType.USER_VALUE) },
                 requests.Select(r => ((string)r["interactableIdentifier"], (ChangeType)(int)r["changeType"])));
             Assert.Equal("Pressed", (string)requests[1]["value"]);
         }

@@ -1,15 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Echo.Networking;
+using Echo.Tests.Explore;
 using ExitGames.Client.Photon;
 using Photon.Pun;
 using Photon.Realtime;
 using Photon.Voice.Unity;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Localization;
 using UnityEngine.UI;
 
 namespace Echo.Tests.Guide
@@ -20,34 +19,6 @@ namespace Echo.Tests.Guide
     /// </summary>
     public abstract class GuideSessionTests : EngineTests
     {
-        protected const string Pump = "e066c614-d33a-4bdf-bbd0-aec772f1b8d2";
-        private const BindingFlags Statics = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
-
-        protected GuideSessionTests()
-        {
-            ClearStatics();
-        }
-
-        public override void Dispose()
-        {
-            base.Dispose();
-            ClearStatics();
-        }
-
-        /// <summary>EchoGuide's events and flags are static: drop what the apps of other tests leave on them.</summary>
-        private static void ClearStatics()
-        {
-            foreach (FieldInfo field in typeof(EchoGuide).GetFields(Statics).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
-            {
-                field.SetValue(null, null);
-            }
-
-            foreach (PropertyInfo flag in typeof(EchoGuide).GetProperties(Statics).Where(p => p.PropertyType == typeof(bool)))
-            {
-                flag.SetValue(null, false);
-            }
-        }
-
         /// <summary>The Guide started and logged in, its organisation's lists and catalog loaded as the content screen does.</summary>
         protected void LogIn()
         {
@@ -63,29 +34,26 @@ namespace Echo.Tests.Guide
         }
 
         /// <summary>Logged in and hosting: the session server screen's check run until the room is created.</summary>
-        protected void Host(int licensedExplores = 0)
+        protected void Host()
         {
             LogIn();
-            if (licensedExplores > 0)
-            {
-                LicensedExplores(licensedExplores);
-            }
-
             SessionServerUIManager server = Ui<SessionServerUIManager>();
             server.gameObject.SetActive(true);
             server.CheckServer();
             RunUntil(() => PhotonNetwork.InRoom && EchoGuide.multiplayer.SessionId != null);
         }
 
-        /// <summary>The Guide's menu with its shared popup; screens go under its page, and it wakes them when activated.</summary>
-        protected static GuideMenuManager Menu(out Transform page)
+        /// <summary>The Guide hosting with the seed's user as a login sets it (no login screen, no content); its session id.</summary>
+        protected string HostAsDemoUser()
         {
-            GuideMenuManager menu = Ui<GuideMenuManager>(null, m => m.defaultPopup = Kit.Popup(m));
-            GuideMenuPage menuPage = Ui<GuideMenuPage>(menu);
-            menuPage.gameObject.SetActive(true);
-            Kit.Set(menu, "_pages", new List<GuideMenuPage> { menuPage });
-            page = menuPage.transform;
-            return menu;
+            _ = Server;
+            StartApp("guide");
+            EchoGuide.authentication.currentUser = Kit.DemoUser;
+            string sessionId = null;
+            EchoGuide.multiplayer.CreatedRoom += id => sessionId = id;
+            EchoGuide.multiplayer.ConnectToCloudServer();
+            RunUntil(() => sessionId != null && PhotonNetwork.InRoom);
+            return sessionId;
         }
 
         /// <summary>
@@ -108,44 +76,10 @@ namespace Echo.Tests.Guide
             Kit.Wire(component);
             foreach (MonoBehaviour behaviour in gameObject.GetComponentsInChildren<MonoBehaviour>(true))
             {
-                for (Type type = behaviour.GetType(); type != null && type.Assembly == typeof(EchoApp).Assembly; type = type.BaseType)
-                {
-                    foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    {
-                        if (field.FieldType == typeof(LocalizedString))
-                        {
-                            field.SetValue(behaviour, new LocalizedString("Guide", field.Name));
-                        }
-                    }
-                }
+                AppTestUtility.Keys(behaviour);
             }
 
             return component;
-        }
-
-        /// <summary>A prefab: the component on a new asset object, its references filled; others are added first.</summary>
-        protected static GameObject Prefab<T>(params Type[] others) where T : Component
-        {
-            GameObject prefab = Engine.CreatePrefab(typeof(T).Name);
-            foreach (Type type in others)
-            {
-                prefab.AddComponent(type);
-            }
-
-            Kit.Wire(prefab.AddComponent<T>());
-            return prefab;
-        }
-
-        /// <summary>A scroll view whose content lays out its tiles vertically.</summary>
-        protected static ScrollRect Scroll(Component parent)
-        {
-            var scroll = new GameObject("Scroll View", typeof(RectTransform)).AddComponent<ScrollRect>();
-            scroll.transform.SetParent(parent.transform, false);
-            var content = new GameObject("Content", typeof(RectTransform));
-            content.AddComponent<VerticalLayoutGroup>();
-            content.transform.SetParent(scroll.transform, false);
-            scroll.content = (RectTransform)content.transform;
-            return scroll;
         }
 
         /// <summary>
@@ -154,22 +88,23 @@ namespace Echo.Tests.Guide
         /// </summary>
         protected static ScenarioUIManager ScenarioScreen(out GuideMenuManager menu)
         {
-            menu = Menu(out Transform page);
+            Transform page = Kit.Menu<GuideMenuManager, GuideMenuPage>(out menu).transform;
+            EchoGuide.MoveGameObjectToScene(menu.gameObject);
             ScenarioUIManager screen = Ui<ScenarioUIManager>(page);
             ScenarioTileList tiles = screen.scenarioSelection;
-            Kit.Set(tiles, "scenarioTileObject", Prefab<ScenarioTile>(typeof(LayoutElement)));
-            Kit.Set(tiles, "emptyScenarioTileObject", Prefab<EmptyScenarioTile>(typeof(LayoutElement)));
-            Kit.Set(tiles, "scenarioScrollview", Scroll(tiles));
+            Kit.Set(tiles, "scenarioTileObject", Kit.Prefab<ScenarioTile>(typeof(LayoutElement)).gameObject);
+            Kit.Set(tiles, "emptyScenarioTileObject", Kit.Prefab<EmptyScenarioTile>(typeof(LayoutElement)).gameObject);
+            Kit.Scroll(Kit.Get<ScrollRect>(tiles, "scenarioScrollview"));
             ScenarioInfoHolder info = screen.scenarioInfoHolder;
             GameObject tab = Kit.Get<GameObject>(info, "_scenarioInteractablesPage");
             tab.SetActive(false);
             GuideScenarioInteractablesList interactables = screen.interactableSelection;
             interactables.transform.SetParent(tab.transform, false);
-            GameObject tile = Prefab<InteractableTile>(typeof(LayoutElement));
-            Kit.Set(tile.GetComponent<InteractableTile>(), "parameterEntryPrefab", Prefab<ParameterEntry>());
-            Kit.Set(interactables, "interactableTileObject", tile);
-            Kit.Set(interactables, "emptyInteractableTileObject", Prefab<EmptyInteractableTile>(typeof(LayoutElement)));
-            Kit.Set(interactables, "interactableScrollview", Scroll(interactables));
+            InteractableTile tile = Kit.Prefab<InteractableTile>(typeof(LayoutElement));
+            Kit.Set(tile, "parameterEntryPrefab", Kit.Prefab<ParameterEntry>().gameObject);
+            Kit.Set(interactables, "interactableTileObject", tile.gameObject);
+            Kit.Set(interactables, "emptyInteractableTileObject", Kit.Prefab<EmptyInteractableTile>(typeof(LayoutElement)).gameObject);
+            Kit.Scroll(Kit.Get<ScrollRect>(interactables, "interactableScrollview"));
             ScenarioLoading loading = Ui<ScenarioLoading>(info);
             ScenarioPlayerControls controls = Ui<ScenarioPlayerControls>(info);
             // Once loaded, the scene swaps the loading panel for the player controls.
@@ -224,19 +159,8 @@ namespace Echo.Tests.Guide
         }
 
         /// <summary>The seed's pump as the model scene holds it: "Aan" switches its lamp on, a gauge fills with its "Toerental".</summary>
-        private static void PumpInScene()
-        {
-            var pump = new GameObject("Pomp") { tag = Scenario.InteractableComponent.TAG_NAME };
-            pump.SetActive(false);
-            var component = pump.AddComponent<Scenario.InteractableComponent>();
-            Scenario.ParameterToggleGameObjects lamp = Kit.Wire(pump.AddComponent<Scenario.ParameterToggleGameObjects>());
-            Scenario.ParameterFillImage gauge = Kit.Wire(pump.AddComponent<Scenario.ParameterFillImage>());
-            Kit.Set(component.Instance, "_interactableIdentifier", Pump);
-            Kit.Set(lamp.Instance, "title", "Aan");
-            Kit.Set(gauge.Instance, "title", "Toerental");
-            Kit.Set(component, "_parameterComponents", new Scenario.ParameterComponentBase[] { lamp, gauge });
-            pump.SetActive(true);
-        }
+        private static void PumpInScene() =>
+            Kit.Interactable(Kit.Pump, "Pomp", ("Aan", typeof(Scenario.ParameterToggleGameObjects)), ("Toerental", typeof(Scenario.ParameterFillImage)));
 
         /// <summary>Hosting with one participant, the seed's scenario picked on the scenario screen and loaded for both.</summary>
         protected Participant Session(out ScenarioUIManager screen, out GuideMenuManager menu, bool individual = false)
@@ -248,14 +172,6 @@ namespace Echo.Tests.Guide
             Pick(screen);
             LoadScenario(screen, menu, individual);
             return explore;
-        }
-
-        /// <summary>The licence data as a licence granting this many concurrent Explores holds it (no check is passed).</summary>
-        private static void LicensedExplores(int count)
-        {
-            object licence = Kit.Get<object>(EchoGuide.licensing, "ActiveLicenseDataFromAPI");
-            Kit.Get<List<LicenseSystem.CustomFieldData>>(licence, "custom_fields")
-                .Add(new LicenseSystem.CustomFieldData { name = "Concurrent Explore", value = count.ToString() });
         }
 
         protected static string Text(Component component) => component.GetComponentInChildren<TMP_Text>(true).text;
@@ -280,16 +196,13 @@ namespace Echo.Tests.Guide
             { MultiplayerEvent.RETURN_TO_LOBBY, MultiplayerEvent.EXPLORE_LOADDED_LOBBY },
         };
 
-        /// <summary>PUN's instantiation event: its synchronizer's Start makes an Explore report ready.</summary>
-        private const byte PunInstantiation = 202;
-
         public Participant(string room)
         {
             Client.EventReceived += OnEvent;
             Client.ConnectToMasterServer();
-            Wait(() => Client.State == ClientState.ConnectedToMasterServer);
+            EngineTests.RunUntil(() => Client.State == ClientState.ConnectedToMasterServer);
             Client.OpJoinRoom(new EnterRoomParams { RoomName = room });
-            Wait(() => Client.State == ClientState.Joined || Client.State == ClientState.ConnectedToMasterServer);
+            EngineTests.RunUntil(() => Client.State == ClientState.Joined || Client.State == ClientState.ConnectedToMasterServer);
         }
 
         public int Actor => Client.LocalPlayer.ActorNumber;
@@ -307,13 +220,8 @@ namespace Echo.Tests.Guide
         /// </summary>
         public void SpawnProxy()
         {
-            int viewId = Actor * PhotonNetwork.MAX_VIEW_IDS + 1;
-            var instantiation = new Hashtable
-            {
-                { "n", PunPrefabs.PLAYER_PROXY }, { "p", Vector3.zero }, { "r", Quaternion.identity }, { "g", (byte)0 }, { "v", new[] { viewId } },
-                { "d", null }, { "o", Actor }
-            };
-            Client.OpRaiseEvent(PunInstantiation, instantiation, new RaiseEventOptions { Receivers = ReceiverGroup.Others }, SendOptions.SendReliable);
+            Hashtable instantiation = GuideStandIn.Instantiation(PunPrefabs.PLAYER_PROXY, Actor, out int viewId);
+            Client.OpRaiseEvent(GuideStandIn.PUN_INSTANTIATION_EVENT, instantiation, new RaiseEventOptions { Receivers = ReceiverGroup.Others }, SendOptions.SendReliable);
             Raise(MultiplayerEvent.INSTANTIATION, viewId, ReceiverGroup.Others);
         }
 
@@ -326,16 +234,16 @@ namespace Echo.Tests.Guide
             voice = gameObject.AddComponent<UnityVoiceClient>();
             LoadBalancingClient client = voice.Client;
             voice.ConnectUsingSettings();
-            Wait(() => client.State == ClientState.ConnectedToMasterServer);
+            EngineTests.RunUntil(() => client.State == ClientState.ConnectedToMasterServer);
             client.OpJoinRoom(new EnterRoomParams { RoomName = (string)Client.CurrentRoom.CustomProperties["SessionId"] });
-            Wait(() => client.InRoom);
+            EngineTests.RunUntil(() => client.InRoom);
             return microphone;
         }
 
         public void Leave()
         {
             Client.OpLeaveRoom(false);
-            Wait(() => !Client.InRoom);
+            EngineTests.RunUntil(() => !Client.InRoom);
         }
 
         private void OnEvent(EventData data)
@@ -345,17 +253,9 @@ namespace Echo.Tests.Guide
             {
                 Raise(answer);
             }
-            else if (data.Code == PunInstantiation && (string)((Hashtable)data.CustomData)["n"] == PunPrefabs.SCENARIO_SYNCHRONIZER)
+            else if (data.Code == GuideStandIn.PUN_INSTANTIATION_EVENT && (string)((Hashtable)data.CustomData)["n"] == PunPrefabs.SCENARIO_SYNCHRONIZER)
             {
                 Raise(MultiplayerEvent.CLIENT_SYNCHRONIZATION_READY);
-            }
-        }
-
-        private static void Wait(Func<bool> condition)
-        {
-            if (!Engine.RunUntil(condition))
-            {
-                throw new TimeoutException("The participant did not get there in time.");
             }
         }
     }

@@ -2,6 +2,7 @@ using System.Linq;
 using System.Text;
 using Echo.Networking;
 using Echo.Scenario;
+using Echo.Tests.Explore;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Photon.Pun;
@@ -15,6 +16,11 @@ namespace Echo.Tests.Guide
     public class ScenarioTests : GuideSessionTests
     {
         private static string Value(ParameterEntry row) => Kit.Get<TMP_Text>(row, "parameterValue").text;
+
+        /// <summary>The changes the participant got in the RPCs of the Guide's synchronizer (PUN's RPC event), oldest first.</summary>
+        private static JObject[] Synchronized(Participant explore) => explore.Received.Where(e => e.Code == GuideStandIn.PUN_RPC_EVENT)
+            .Select(e => (byte[])((object[])((ExitGames.Client.Photon.Hashtable)e.CustomData)["p"])[0]).Where(bytes => bytes.Length > 0)
+            .SelectMany(bytes => JsonConvert.DeserializeObject<string[]>(Encoding.UTF8.GetString(bytes))).Select(JObject.Parse).ToArray();
 
         private static ParameterEntry[] PumpRows(ScenarioUIManager screen) =>
             screen.GetComponentsInChildren<InteractableTile>().First(t => t.Entry.title == "Pomp").GetComponentsInChildren<ParameterEntry>();
@@ -124,16 +130,16 @@ namespace Echo.Tests.Guide
             screen.scenarioInfoHolder.ShowScenarioInteractables(true);
             RunUntil(() => screen.GetComponentsInChildren<InteractableTile>().Length == 2);
             screen.GetComponentInChildren<ScenarioPlayerControls>().StartScenario();
+            RunUntil(() => explore.Got(MultiplayerEvent.STARTED_SCENARIO));
 
             // The participant switches the pump on, as its Explore requests a user value.
-            var change = new JObject { ["scenarioInstanceIndex"] = 0, ["ownerActorNumber"] = explore.Actor, ["interactableIdentifier"] = Pump,
+            var change = new JObject { ["scenarioInstanceIndex"] = 0, ["ownerActorNumber"] = explore.Actor, ["interactableIdentifier"] = Kit.Pump,
                 ["parameterTitle"] = "Aan", ["fieldName"] = "currentValue", ["changeType"] = (int)ChangeType.USER_VALUE, ["value"] = true };
-            Engine.RunFrames(10);
-            int synchronized = explore.Received.Count(e => e.Code == 200);
             explore.Raise(MultiplayerEvent.REQUEST_PARAMETER_UPDATE, change.ToString(Formatting.None));
             RunUntil(() => Value(PumpRows(screen)[0]) == "True");
-            // The Guide's synchronizer passes it on to the Explores (PUN's RPC event).
-            RunUntil(() => explore.Received.Count(e => e.Code == 200) > synchronized);
+            // The Guide's synchronizer passes it on to the Explores.
+            RunUntil(() => Synchronized(explore).Any(c => (int?)c["ownerActorNumber"] == explore.Actor && (string)c["interactableIdentifier"] == Kit.Pump
+                && (string)c["parameterTitle"] == "Aan" && c["value"].Type == JTokenType.Boolean && (bool)c["value"]));
 
             // The pump's lamp is on in the Guide's scene too.
             Assert.True(Kit.Get<GameObject[]>(Object.FindObjectOfType<ParameterToggleGameObjects>(), "_onGameObjects")[0].activeSelf);

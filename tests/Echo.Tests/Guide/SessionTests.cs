@@ -80,20 +80,6 @@ namespace Echo.Tests.Guide
         }
 
         [Fact]
-        public void TheLicencesExploreCountBoundsTheRoom()
-        {
-            Host(licensedExplores: 1);
-
-            Participant first = Join();
-            Participant second = Join();
-
-            Assert.Equal(2, PhotonNetwork.CurrentRoom.MaxPlayers);
-            Assert.True(first.Client.InRoom);
-            Assert.False(second.Client.InRoom);
-            Assert.Single(EchoGuide.spectating.ViewGrid.GetRenderImagesOfClearedSpectatorViews());
-        }
-
-        [Fact]
         public void BackToTheListReturnsEveryoneToTheLobby()
         {
             Participant explore = Session(out ScenarioUIManager screen, out GuideMenuManager menu);

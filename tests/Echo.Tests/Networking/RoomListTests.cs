@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Echo.Tests
 {
-    public class RoomListTests : EngineTests
+    public class RoomListTests : Guide.GuideSessionTests
     {
         /// <summary>A lobby listing as the guide's OnRoomListUpdate receives it (Photon makes RoomInfo itself).</summary>
         private static RoomInfo Listed(int number) => (RoomInfo)Activator.CreateInstance(typeof(RoomInfo), BindingFlags.NonPublic | BindingFlags.Instance, null,
@@ -52,13 +52,8 @@ namespace Echo.Tests
         [Fact]
         public void TheLobbyListsTheGuidesContentInfo()
         {
-            _ = Server;
-            StartApp("guide");
-            UserInOrganization user = EchoGuide.authentication.currentUser = Kit.DemoUser;
-            string sessionId = null;
-            EchoGuide.multiplayer.CreatedRoom += id => sessionId = id;
-            EchoGuide.multiplayer.ConnectToCloudServer();
-            RunUntil(() => sessionId != null);
+            string sessionId = HostAsDemoUser();
+            UserInOrganization user = EchoGuide.authentication.currentUser;
             var participant = new LoadBalancingClient();
             var lobby = new Lobby();
             participant.AddCallbackTarget(lobby);

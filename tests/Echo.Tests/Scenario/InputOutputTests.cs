@@ -19,8 +19,8 @@ namespace Echo.Tests.ScenarioRuntime
         [Fact]
         public void AParticipantsButtonIsSentAsTheirValuesAndTheDisplayShowsTheGuidesAnswer()
         {
-            InteractableComponent pump = ScenarioScene.Build(ScenarioScene.Pump, "Pomp", ("Knop", typeof(ParameterDeviceButton)));
-            InteractableComponent display = ScenarioScene.Build(ScenarioScene.Display, "Scherm", ("Melding", typeof(ParameterText)));
+            InteractableComponent pump = Kit.Interactable(Kit.Pump, "Pomp", ("Knop", typeof(ParameterDeviceButton)));
+            InteractableComponent display = Kit.Interactable(Kit.Display, "Scherm", ("Melding", typeof(ParameterText)));
             var explore = ScenarioScene.Explore(2, new RelationData[0], pump, display);
             var sent = new List<JObject>();
             explore[0].ParameterChanged += change => sent.Add((JObject)change.DeepClone());
@@ -30,7 +30,7 @@ namespace Echo.Tests.ScenarioRuntime
             explore.Run(0.1f);
             button.Cancel();
             explore.Run(0.1f);
-            explore[1].OnParameterUpdateReceivedForExplore(ScenarioScene.Change(ScenarioScene.Display, "Melding", ChangeType.SCENARIO_VALUE, "Pomp draait"));
+            explore[1].OnParameterUpdateReceivedForExplore(ScenarioScene.Change(Kit.Display, "Melding", ChangeType.SCENARIO_VALUE, "Pomp draait"));
 
             Assert.Equal(new[] { "Pressed", "Held", "Released" }, sent.Select(change => (string)change["value"]));
             Assert.All(sent, change => Assert.Equal((ChangeType.USER_VALUE, 2), ((ChangeType)(int)change["changeType"], (int)change["ownerActorNumber"])));
@@ -47,7 +47,7 @@ namespace Echo.Tests.ScenarioRuntime
         public void AnInputReportsItsStateAsTheParticipantsValue(Type input, string expected)
         {
             Action act = null;
-            InteractableComponent interactable = ScenarioScene.Build(ScenarioScene.Pump, "Pomp", component => act = Prepare(component), ("Invoer", input));
+            InteractableComponent interactable = Kit.Interactable(Kit.Pump, "Pomp", component => act = Prepare(component), ("Invoer", input));
             var explore = ScenarioScene.Explore(2, new RelationData[0], interactable);
             var sent = new List<string>();
             explore[0].ParameterChanged += change => sent.Add((string)change["value"]);
@@ -126,12 +126,12 @@ namespace Echo.Tests.ScenarioRuntime
         [InlineData(typeof(ParameterPlayVideo), "uitleg")]
         public void ASettingIsShownByItsComponent(Type output, string expected)
         {
-            InteractableComponent interactable = ScenarioScene.Build(ScenarioScene.Display, "Scherm", Show, ("Uitvoer", output));
+            InteractableComponent interactable = Kit.Interactable(Kit.Display, "Scherm", Show, ("Uitvoer", output));
             var explore = ScenarioScene.Explore(2, new RelationData[0], interactable);
             ParameterComponentBase shown = interactable.ParameterComponents[0];
             JValue value = shown.GetBaseInstance() is FloatInstance ? new JValue(0.5f) : new JValue(expected);
 
-            explore[0].OnParameterUpdateReceivedForExplore(ScenarioScene.ActionChange(ChangeType.CONDITION_ACTION, ScenarioScene.Action(ScenarioScene.Display, "Uitvoer", value, 0)));
+            explore[0].OnParameterUpdateReceivedForExplore(ScenarioScene.ActionChange(ChangeType.CONDITION_ACTION, ScenarioScene.Action(Kit.Display, "Uitvoer", value, 0)));
             explore.Run(1.1f);
 
             object seen = shown switch

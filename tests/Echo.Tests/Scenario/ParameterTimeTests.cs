@@ -15,7 +15,7 @@ namespace Echo.Tests.ScenarioRuntime
             StartApp("guide");
             // The draft: the valve's pressure from 1 to 4 in ten seconds, after two.
             ScenarioPlayer player = ScenarioScene.Play(ScenarioScene.Scenario("Klep afstellen"));
-            var pressure = (FloatInstance)player.Setting(ScenarioScene.Valve, "Druk");
+            var pressure = (FloatInstance)player.Setting(Kit.Valve, "Druk");
 
             Engine.RunFrames(118);
             Assert.Equal(1f, pressure.currentValue);
@@ -43,7 +43,7 @@ namespace Echo.Tests.ScenarioRuntime
 
             Engine.RunFrames(frames);
 
-            Assert.Equal(expected, ((IntegerInstance)player.Setting(ScenarioScene.Pump, "Stand")).currentValue);
+            Assert.Equal(expected, ((IntegerInstance)player.Setting(Kit.Pump, "Stand")).currentValue);
         }
 
         /// <summary>Speed-based, the pump's 1500 at 500 a second takes three seconds instead of the set five.</summary>
@@ -61,27 +61,27 @@ namespace Echo.Tests.ScenarioRuntime
             ScenarioPlayer player = ScenarioScene.Play(scenario);
             Engine.Tick();
 
-            player.RequestScenarioChanges(ScenarioScene.UserValue(ScenarioScene.Pump, "Aan", true));
+            player.RequestScenarioChanges(ScenarioScene.UserValue(Kit.Pump, "Aan", true));
             Engine.RunFrames(90);
 
-            Assert.InRange(player.Setting(ScenarioScene.Pump, "Toerental").Float(), afterOneAndAHalfSecond - 10, afterOneAndAHalfSecond + 10);
+            Assert.InRange(player.Setting(Kit.Pump, "Toerental").Float(), afterOneAndAHalfSecond - 10, afterOneAndAHalfSecond + 10);
         }
 
         [Fact]
         public void ACollisionHoldsTheValueWhereItWasUntilItEnds()
         {
-            InteractableComponent valve = ScenarioScene.Build(ScenarioScene.Valve, "Klep", ("Open", typeof(ParameterComponentComposite<FloatInstance>)));
+            InteractableComponent valve = Kit.Interactable(Kit.Valve, "Klep", ("Open", typeof(ParameterComponentComposite<FloatInstance>)));
             var sensor = new GameObject("Sensor").AddComponent<RigidbodyCollisionStateProvider>();
             valve.gameObject.SetActive(false);
             Kit.Set(valve.ParameterComponents[0].gameObject.AddComponent<CollisionConstraint>(), "_stateProviders", new CollisionStateProvider[] { sensor });
             valve.gameObject.SetActive(true);
             var explore = ScenarioScene.Explore(2, new RelationData[0], valve);
-            ParameterInstance open = explore.Setting(ScenarioScene.Valve, "Open");
+            ParameterInstance open = explore.Setting(Kit.Valve, "Open");
             var participant = new GameObject("Participant").AddComponent<CharacterController>();
 
             // The guide has the valve opened in two seconds; half way a participant stands in its way.
             explore[0].OnParameterUpdateReceivedForExplore(
-                ScenarioScene.ActionChange(ChangeType.CONDITION_ACTION, ScenarioScene.Action(ScenarioScene.Valve, "Open", new JValue(1f), 2)));
+                ScenarioScene.ActionChange(ChangeType.CONDITION_ACTION, ScenarioScene.Action(Kit.Valve, "Open", new JValue(1f), 2)));
             explore.Run(1);
             sensor.gameObject.SendMessage("OnTriggerEnter", participant);
             explore.Run(0.5f);

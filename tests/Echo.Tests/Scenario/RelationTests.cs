@@ -21,11 +21,11 @@ namespace Echo.Tests.ScenarioRuntime
             Engine.Tick();
 
             // A participant switches the pump on: its speed rises to 1500 in five seconds, the display says so.
-            player.RequestScenarioChanges(ScenarioScene.UserValue(ScenarioScene.Pump, "Aan", true));
+            player.RequestScenarioChanges(ScenarioScene.UserValue(Kit.Pump, "Aan", true));
             Engine.RunFrames(150);
-            ParameterInstance speed = player.Setting(ScenarioScene.Pump, "Toerental");
+            ParameterInstance speed = player.Setting(Kit.Pump, "Toerental");
             Assert.InRange(speed.Float(), 740f, 760f);
-            Assert.Equal("Pomp draait", ((StringInstance)player.Setting(ScenarioScene.Display, "Melding")).currentValue);
+            Assert.Equal("Pomp draait", ((StringInstance)player.Setting(Kit.Display, "Melding")).currentValue);
             JObject action = changes.First(c => (int)c["changeType"] == (int)ChangeType.CONDITION_ACTION);
             Assert.Equal(("Toerental", 2, 1500f), ((string)action["parameterTitle"], (int)action["ownerActorNumber"], (float)action["value"]["newEndValue"]));
 
@@ -47,17 +47,17 @@ namespace Echo.Tests.ScenarioRuntime
         {
             StartApp("guide");
             ScenarioPlayer player = ScenarioScene.Play(ScenarioScene.Scenario("Pomp opstarten", updatesDefault: false));
-            ParameterInstance speed = player.Setting(ScenarioScene.Pump, "Toerental");
+            ParameterInstance speed = player.Setting(Kit.Pump, "Toerental");
             Engine.Tick();
-            player.RequestScenarioChanges(ScenarioScene.UserValue(ScenarioScene.Pump, "Aan", true));
+            player.RequestScenarioChanges(ScenarioScene.UserValue(Kit.Pump, "Aan", true));
             Engine.RunFrames(310);
             Assert.Equal(1500f, speed.Float());
 
             // Switched off: back to 0 in the one second the action's fallback takes, the display at once.
-            player.RequestScenarioChanges(ScenarioScene.UserValue(ScenarioScene.Pump, "Aan", false));
+            player.RequestScenarioChanges(ScenarioScene.UserValue(Kit.Pump, "Aan", false));
             Engine.RunFrames(31);
             Assert.InRange(speed.Float(), 700f, 800f);
-            Assert.Equal("Gereed", ((StringInstance)player.Setting(ScenarioScene.Display, "Melding")).currentValue);
+            Assert.Equal("Gereed", ((StringInstance)player.Setting(Kit.Display, "Melding")).currentValue);
             Engine.RunFrames(40);
             Assert.Equal(0f, speed.Float());
         }
@@ -75,12 +75,12 @@ namespace Echo.Tests.ScenarioRuntime
         public void ARelationHoldsWhenItsConditionTreeHolds(string tree, bool holds)
         {
             List<InteractableInstance> scene = ScenarioScene.BuildSeedInteractables().Select(InteractableInstance.FromComponent).ToList();
-            ((BooleanInstance)scene.Setting(ScenarioScene.Pump, "Aan")).currentValue = true;
-            ((IntegerInstance)scene.Setting(ScenarioScene.Pump, "Stand")).currentValue = 2;
-            ((FloatInstance)scene.Setting(ScenarioScene.Pump, "Toerental")).currentValue = 1500;
-            ((FloatInstance)scene.Setting(ScenarioScene.Valve, "Open")).currentValue = 0.5f;
-            ((FloatInstance)scene.Setting(ScenarioScene.Valve, "Druk")).currentValue = 4;
-            ((StringInstance)scene.Setting(ScenarioScene.Display, "Melding")).currentValue = "Gereed";
+            ((BooleanInstance)scene.Setting(Kit.Pump, "Aan")).currentValue = true;
+            ((IntegerInstance)scene.Setting(Kit.Pump, "Stand")).currentValue = 2;
+            ((FloatInstance)scene.Setting(Kit.Pump, "Toerental")).currentValue = 1500;
+            ((FloatInstance)scene.Setting(Kit.Valve, "Open")).currentValue = 0.5f;
+            ((FloatInstance)scene.Setting(Kit.Valve, "Druk")).currentValue = 4;
+            ((StringInstance)scene.Setting(Kit.Display, "Melding")).currentValue = "Gereed";
 
             var relation = new RelationData { conditions = Conditions(JToken.Parse(tree), scene) };
 
@@ -108,13 +108,13 @@ namespace Echo.Tests.ScenarioRuntime
         [Fact]
         public void HoldingAButtonRunsItsActionOnTheParticipantsSideAndReleasingCancelsIt()
         {
-            InteractableComponent pump = ScenarioScene.Build(ScenarioScene.Pump, "Pomp", ("Knop", typeof(ParameterDeviceButton)));
-            InteractableComponent valve = ScenarioScene.Build(ScenarioScene.Valve, "Klep", ("Druk", typeof(ParameterComponentComposite<FloatInstance>)));
+            InteractableComponent pump = Kit.Interactable(Kit.Pump, "Pomp", ("Knop", typeof(ParameterDeviceButton)));
+            InteractableComponent valve = Kit.Interactable(Kit.Valve, "Klep", ("Druk", typeof(ParameterComponentComposite<FloatInstance>)));
             // While the button is held the pressure rises to 8 at 2 a second; let go, it falls back in a second.
             var relation = new RelationData
             {
-                conditions = JArray.FromObject(new[] { new { interactableIdentifier = ScenarioScene.Pump, parameterTitle = "Knop", comparison = "equals", fieldValue = "Held" } }),
-                actions = new List<ConditionActionData> { ScenarioScene.Action(ScenarioScene.Valve, "Druk", new JValue(8f), 0, speed: 2) }
+                conditions = JArray.FromObject(new[] { new { interactableIdentifier = Kit.Pump, parameterTitle = "Knop", comparison = "equals", fieldValue = "Held" } }),
+                actions = new List<ConditionActionData> { ScenarioScene.Action(Kit.Valve, "Druk", new JValue(8f), 0, speed: 2) }
             };
             var explore = ScenarioScene.Explore(2, new[] { relation }, pump, valve);
             explore[1].Started("Druk", new JValue(1f));
@@ -123,13 +123,13 @@ namespace Echo.Tests.ScenarioRuntime
 
             button.Perform();
             explore.Run(1);
-            Assert.InRange(explore.Setting(ScenarioScene.Valve, "Druk").Float(), 2.9f, 3.1f);
+            Assert.InRange(explore.Setting(Kit.Valve, "Druk").Float(), 2.9f, 3.1f);
 
             button.Cancel();
             explore.Run(0.5f);
-            Assert.InRange(explore.Setting(ScenarioScene.Valve, "Druk").Float(), 1.9f, 2.1f);
+            Assert.InRange(explore.Setting(Kit.Valve, "Druk").Float(), 1.9f, 2.1f);
             explore.Run(0.6f);
-            Assert.Equal(1f, explore.Setting(ScenarioScene.Valve, "Druk").Float());
+            Assert.Equal(1f, explore.Setting(Kit.Valve, "Druk").Float());
         }
     }
 }

@@ -27,7 +27,7 @@ namespace Echo.Tests.ScenarioRuntime
             // Only the published scenario, its relation an AND of two conditions with its two actions.
             ScenarioData scenario = Assert.Single(scenarios);
             Assert.Equal("Pomp opstarten", scenario.scenarioContent.meta.title);
-            Assert.Equal(new[] { ScenarioScene.Pump, ScenarioScene.Display }, scenario.scenarioContent.interactables.Select(i => i.interactableIdentifier));
+            Assert.Equal(new[] { Kit.Pump, Kit.Display }, scenario.scenarioContent.interactables.Select(i => i.interactableIdentifier));
             RelationData relation = Assert.Single(scenario.scenarioContent.relations);
             Assert.Equal("and", (string)relation.conditions["conditional"]);
             Assert.Equal(2, relation.conditions["conditions"].Count());
@@ -46,11 +46,11 @@ namespace Echo.Tests.ScenarioRuntime
 
         /// <summary>How a setting's definition reads: its type, default, user input, media, and the options a dropdown offers.</summary>
         [Theory]
-        [InlineData(ScenarioScene.Pump, "Aan", ParameterDataType.BOOLEAN, "False", true, ParameterMediaUsage.NONE, "Uit|Aan")]
-        [InlineData(ScenarioScene.Pump, "Stand", ParameterDataType.INT, "1", true, ParameterMediaUsage.NONE, "")]
-        [InlineData(ScenarioScene.Valve, "Open", ParameterDataType.FLOAT, "0", true, ParameterMediaUsage.NONE, "Uit|Aan")]
-        [InlineData(ScenarioScene.Valve, "Druk", ParameterDataType.FLOAT, "1", false, ParameterMediaUsage.NONE, "Laag|Normaal|Hoog")]
-        [InlineData(ScenarioScene.Display, "Afbeelding", ParameterDataType.STRING, "sample.png", false, ParameterMediaUsage.IMAGE, "")]
+        [InlineData(Kit.Pump, "Aan", ParameterDataType.BOOLEAN, "False", true, ParameterMediaUsage.NONE, "Uit|Aan")]
+        [InlineData(Kit.Pump, "Stand", ParameterDataType.INT, "1", true, ParameterMediaUsage.NONE, "")]
+        [InlineData(Kit.Valve, "Open", ParameterDataType.FLOAT, "0", true, ParameterMediaUsage.NONE, "Uit|Aan")]
+        [InlineData(Kit.Valve, "Druk", ParameterDataType.FLOAT, "1", false, ParameterMediaUsage.NONE, "Laag|Normaal|Hoog")]
+        [InlineData(Kit.Display, "Afbeelding", ParameterDataType.STRING, "sample.png", false, ParameterMediaUsage.IMAGE, "")]
         public void ASettingsDefinitionReadsFromItsFields(string interactable, string setting, ParameterDataType type, string defaultValue,
             bool userInput, ParameterMediaUsage media, string options)
         {
@@ -70,7 +70,7 @@ namespace Echo.Tests.ScenarioRuntime
         [Fact]
         public void ALabelABooleanDoesNotHaveReadsAsFalseWithItsMessage()
         {
-            InteractableData pump = ScenarioScene.Interactables.First(i => i.interactableIdentifier == ScenarioScene.Pump);
+            InteractableData pump = ScenarioScene.Interactables.First(i => i.interactableIdentifier == Kit.Pump);
             ParameterUtility.GetDataFromInteractableData(pump, "Aan", out ParameterData on);
             string logged = null;
             Application.LogCallback log = (message, _, type) => logged = type == LogType.Error ? message : logged;

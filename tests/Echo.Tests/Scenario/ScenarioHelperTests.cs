@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Echo.Tests.ScenarioRuntime
 {
-    public class ScenarioHelperTests : EngineTests
+    public class ScenarioHelperTests : Guide.GuideSessionTests
     {
         [Fact]
         public void AfterAnIdleSpellTheInactivityRelationsApplyAndTheNextKeyTheActivityOnes()
@@ -21,7 +21,7 @@ namespace Echo.Tests.ScenarioRuntime
             Kit.Set(observer, "_inActiveRelations", new[] { WhilePumpIsOff("Pomp wacht") });
             Kit.Set(observer, "_activeRelations", new[] { WhilePumpIsOff("Gereed") });
             content.SetActive(true);
-            var message = (StringInstance)player.Setting(ScenarioScene.Display, "Melding");
+            var message = (StringInstance)player.Setting(Kit.Display, "Melding");
             Press(Keyboard.current.enterKey);
 
             // The guide, playing alone, leaves the keyboard for two and a half seconds, then presses a key.
@@ -54,7 +54,7 @@ namespace Echo.Tests.ScenarioRuntime
         [Fact]
         public void TheScenariosPlayerOverridesTakeTheGuidesRigAndGiveItBackWhenTheContentGoes()
         {
-            Host();
+            HostAsDemoUser();
             LoadPumpScenario();
             // The rig the guide plays with when alone, and the scenario content's override and walk node.
             var rig = new GameObject("Guide Player", typeof(CharacterController)) { tag = EchoExplore.PLAYER_TAG };
@@ -82,16 +82,6 @@ namespace Echo.Tests.ScenarioRuntime
             Assert.IsType<PlayerKeyboardAndMouseDriver>(Kit.Get<PlayerInputDriver>(controller, "_inputDriver"));
         }
 
-        /// <summary>The Guide hosting a session (its organisation's user, the relay's room).</summary>
-        private void Host()
-        {
-            _ = Server;
-            StartApp("guide");
-            EchoGuide.authentication.currentUser = Kit.DemoUser;
-            EchoGuide.multiplayer.ConnectToCloudServer();
-            RunUntil(() => PhotonNetwork.InRoom);
-        }
-
         /// <summary>The pump scenario selected, the organisation's interactables loaded and in the scenario's scene.</summary>
         private static void LoadPumpScenario()
         {
@@ -110,7 +100,7 @@ namespace Echo.Tests.ScenarioRuntime
         /// <summary>The Guide playing the pump scenario alone: its network player loads it once the synchronizer is ready.</summary>
         private ScenarioPlayer PlayWithSynchronizer()
         {
-            Host();
+            HostAsDemoUser();
             LoadPumpScenario();
             Synchronize();
             RunUntil(() => EchoGuide.scenarioPlaying.CurrentState == ScenarioState.INITIALIZED_SCENARIO_VALUES);
@@ -125,11 +115,11 @@ namespace Echo.Tests.ScenarioRuntime
             {
                 new RawConditionData
                 {
-                    parameter = new ParameterInfo(ScenarioScene.Pump, "Aan"), dataType = ParameterDataType.BOOLEAN,
+                    parameter = new ParameterInfo(Kit.Pump, "Aan"), dataType = ParameterDataType.BOOLEAN,
                     comparison = ComparisonOperator.EQUALS, value = "false"
                 }
             },
-            actions = new[] { new RawActionData { parameter = new ParameterInfo(ScenarioScene.Display, "Melding"), dataType = ParameterDataType.STRING, newValue = message } }
+            actions = new[] { new RawActionData { parameter = new ParameterInfo(Kit.Display, "Melding"), dataType = ParameterDataType.STRING, newValue = message } }
         };
 
         private static void Press(UnityEngine.InputSystem.Controls.KeyControl key)

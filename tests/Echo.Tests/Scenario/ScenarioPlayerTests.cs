@@ -12,9 +12,8 @@ namespace Echo.Tests
         {
             StartApp("guide");
             // The seed's valve, its setting Open from 0 to 1 in one second.
-            const string id = "a392a43c-1344-4fcd-94c7-3f25c799f184";
-            ParameterFillImage valve = Kit.Interactable(id, "Open");
-            var scenario = JObject.Parse("{scenarioContent:{interactables:[{interactableIdentifier:'" + id + "',interactableContent:{parameters:[{title:'Open'," +
+            ParameterFillImage valve = Kit.Interactable<ParameterFillImage>(Kit.Valve, "Open");
+            var scenario = JObject.Parse("{scenarioContent:{interactables:[{interactableIdentifier:'" + Kit.Valve + "',interactableContent:{parameters:[{title:'Open'," +
                 "fields:{startValue:0.0,endValue:1.0,duration:1.0,speed:1.0,delay:0.0}}]}}],relations:[]}}").ToObject<ScenarioData>();
             ScenarioPlayer player = EchoGuide.scenarioPlaying;
             player.Initialize(scenario, Kit.Seed["interactables"].ToObject<InteractableData[]>(), 0);

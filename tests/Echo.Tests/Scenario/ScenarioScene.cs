@@ -12,10 +12,6 @@ namespace Echo.Tests.ScenarioRuntime
     /// </summary>
     internal static class ScenarioScene
     {
-        public const string Pump = "e066c614-d33a-4bdf-bbd0-aec772f1b8d2";
-        public const string Valve = "a392a43c-1344-4fcd-94c7-3f25c799f184";
-        public const string Display = "0f5aee35-3c97-481d-adf7-80f2c8c6ff04";
-
         /// <summary>A seed list as the server answers it: each content field as JSON text.</summary>
         public static string ApiList(string list, string contentField)
         {
@@ -52,43 +48,8 @@ namespace Echo.Tests.ScenarioRuntime
         public static InteractableComponent[] BuildSeedInteractables()
         {
             Type[] byDataType = { typeof(FloatInstance), typeof(IntegerInstance), typeof(BooleanInstance), typeof(StringInstance) };
-            return Interactables.Select(data => Build(data.interactableIdentifier, data.interactableContent.title, data.interactableContent.parameters
+            return Interactables.Select(data => Kit.Interactable(data.interactableIdentifier, data.interactableContent.title, data.interactableContent.parameters
                 .Select(p => (p.title, typeof(ParameterComponentComposite<>).MakeGenericType(byDataType[(int)p.fields["dataType"]]))).ToArray())).ToArray();
-        }
-
-        public static InteractableComponent Build(string identifier, string title, params (string setting, Type component)[] settings) =>
-            Build(identifier, title, null, settings);
-
-        /// <summary>
-        /// A tagged interactable with one parameter component per child, wired as a scene would be; prepare sets what the
-        /// wiring leaves (an input provider of an abstract type) before the interactable wakes.
-        /// </summary>
-        public static InteractableComponent Build(string identifier, string title, Action<ParameterComponentBase> prepare,
-            params (string setting, Type component)[] settings)
-        {
-            var root = new GameObject(title) { tag = InteractableComponent.TAG_NAME };
-            root.SetActive(false);
-            var interactable = root.AddComponent<InteractableComponent>();
-            Kit.Set(interactable.Instance, "_interactableIdentifier", identifier);
-            Kit.Set(interactable.Instance, "_title", title);
-            var components = settings.Select(s =>
-            {
-                var child = new GameObject(s.setting);
-                child.transform.SetParent(root.transform, false);
-                var component = (ParameterComponentBase)child.AddComponent(s.component);
-                // A bare composite holds no children; wiring would hand it itself.
-                if (!s.component.IsGenericType)
-                {
-                    Kit.Wire(component);
-                }
-
-                Kit.Set(component.GetBaseInstance(), "title", s.setting);
-                prepare?.Invoke(component);
-                return component;
-            }).ToArray();
-            Kit.Set(interactable, "_parameterComponents", components);
-            root.SetActive(true);
-            return interactable;
         }
 
         /// <summary>The started Guide's player with the seed interactables in the scene, the scenario loaded and started.</summary>

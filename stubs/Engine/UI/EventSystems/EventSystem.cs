@@ -98,8 +98,7 @@ namespace UnityEngine.EventSystems
         Left,
         Up,
         Right,
-        Down,
-        None
+        Down
     }
 
     public class AxisEventData : BaseEventData

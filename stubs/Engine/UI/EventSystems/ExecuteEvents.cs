@@ -54,7 +54,7 @@ namespace UnityEngine.EventSystems
 
         public static EventFunction<IMoveHandler> moveHandler { get; } = (handler, data) => handler.OnMove(ValidateEventData<AxisEventData>(data));
 
-        public static T ValidateEventData<T>(BaseEventData data) where T : class
+        private static T ValidateEventData<T>(BaseEventData data) where T : class
         {
             if (!(data is T valid))
             {

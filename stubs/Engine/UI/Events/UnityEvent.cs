@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Events (UnityAction, UnityEvent and UnityEvent<T0..T3>): runtime listeners only.
+// Stand-in for UnityEngine.Events (UnityAction, UnityEvent and UnityEvent<T0>): runtime listeners only.
 using System;
 using System.Collections.Generic;
 
@@ -6,9 +6,6 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
-    public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
     /// <summary>Runtime listeners are not serialized, so a copy made by Instantiate starts with none, as in Unity.</summary>
     [Serializable]
@@ -23,8 +20,6 @@ namespace UnityEngine.Events
         /// <summary>A snapshot, so listeners may change the listeners while the event runs; as in Unity, a
         /// listener whose target is a destroyed Object is skipped.</summary>
         protected Delegate[] Calls() => _calls.FindAll(c => !(c.Target is Object target) || target != null).ToArray();
-
-        public void RemoveAllListeners() => _calls.Clear();
     }
 
     [Serializable]
@@ -53,51 +48,6 @@ namespace UnityEngine.Events
             foreach (Delegate call in Calls())
             {
                 ((UnityAction<T0>)call)(arg0);
-            }
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1> call) => AddCall(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => RemoveCall(call);
-
-        public void Invoke(T0 arg0, T1 arg1)
-        {
-            foreach (Delegate call in Calls())
-            {
-                ((UnityAction<T0, T1>)call)(arg0, arg1);
-            }
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1, T2> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1, T2> call) => AddCall(call);
-        public void RemoveListener(UnityAction<T0, T1, T2> call) => RemoveCall(call);
-
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2)
-        {
-            foreach (Delegate call in Calls())
-            {
-                ((UnityAction<T0, T1, T2>)call)(arg0, arg1, arg2);
-            }
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1, T2, T3> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1, T2, T3> call) => AddCall(call);
-        public void RemoveListener(UnityAction<T0, T1, T2, T3> call) => RemoveCall(call);
-
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3)
-        {
-            foreach (Delegate call in Calls())
-            {
-                ((UnityAction<T0, T1, T2, T3>)call)(arg0, arg1, arg2, arg3);
             }
         }
     }

@@ -10,14 +10,13 @@ namespace UnityEngine.Localization.Settings
     public interface ILocalesProvider
     {
         List<Locale> Locales { get; }
-        void AddLocale(Locale locale);
     }
 
     public class LocalesProvider : ILocalesProvider
     {
         public List<Locale> Locales { get; } = new List<Locale>();
 
-        public void AddLocale(Locale locale)
+        internal void AddLocale(Locale locale)
         {
             if (!Locales.Exists(l => l.Identifier.Code == locale.Identifier.Code))
             {
@@ -27,7 +26,7 @@ namespace UnityEngine.Localization.Settings
     }
 
     /// <summary>
-    /// The project's languages are English and Dutch ("en", "nl"); more can be added with AvailableLocales.AddLocale.
+    /// The project's languages are English and Dutch ("en", "nl").
     /// The selected locale is the first one until the code selects another.
     /// </summary>
     public class LocalizationSettings : ScriptableObject
@@ -88,17 +87,12 @@ namespace UnityEngine.Localization.Events
 
 namespace UnityEngine.Localization.Components
 {
-    /// <summary>Sends its string's text to OnUpdateString when enabled and on RefreshString.</summary>
+    /// <summary>Sends its string's text to its update event when enabled.</summary>
     public class LocalizeStringEvent : MonoBehaviour
     {
         [SerializeField] private LocalizedString m_StringReference = new LocalizedString();
         [SerializeField] private Events.UnityEventString m_UpdateString = new Events.UnityEventString();
 
-        public LocalizedString StringReference { get => m_StringReference; set => m_StringReference = value; }
-        public Events.UnityEventString OnUpdateString { get => m_UpdateString; set => m_UpdateString = value; }
-
-        public void RefreshString() => m_UpdateString.Invoke(m_StringReference.GetLocalizedString());
-
-        private void OnEnable() => RefreshString();
+        private void OnEnable() => m_UpdateString.Invoke(m_StringReference.GetLocalizedString());
     }
 }

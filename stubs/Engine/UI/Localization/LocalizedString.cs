@@ -47,12 +47,11 @@ namespace UnityEngine.Localization
         [SerializeField] private TableReference m_TableReference;
         [SerializeField] private TableEntryReference m_TableEntryReference;
 
-        public TableReference TableReference { get => m_TableReference; set => m_TableReference = value; }
-        public TableEntryReference TableEntryReference { get => m_TableEntryReference; set => m_TableEntryReference = value; }
-
         public bool IsEmpty => m_TableReference.ReferenceType == TableReference.Type.Empty || m_TableEntryReference.ReferenceType == TableEntryReference.Type.Empty;
 
-        public void SetReference(TableReference table, TableEntryReference entry)
+        protected TableEntryReference TableEntryReference => m_TableEntryReference;
+
+        protected void SetReference(TableReference table, TableEntryReference entry)
         {
             m_TableReference = table;
             m_TableEntryReference = entry;
@@ -71,7 +70,7 @@ namespace UnityEngine.Localization
             SetReference(tableReference, entryReference);
         }
 
-        /// <summary>The entry's key (its id for an id reference; "" when empty): no string tables ship.</summary>
+        /// <summary>The entry's key ("" when empty): no string tables ship.</summary>
         public string GetLocalizedString() => TableEntryReference.ToString();
 
         /// <summary>Already done when it returns, as a lookup in preloaded tables is.</summary>
@@ -82,8 +81,6 @@ namespace UnityEngine.Localization
     public abstract class LocalizedTable<TTable, TEntry> where TTable : DetailedLocalizationTable<TEntry> where TEntry : TableEntry
     {
         [SerializeField] private TableReference m_TableReference;
-
-        public TableReference TableReference { get => m_TableReference; set => m_TableReference = value; }
 
         /// <summary>The table, already loaded; it holds no entries of its own.</summary>
         public AsyncOperationHandle<TTable> GetTableAsync()
@@ -97,14 +94,6 @@ namespace UnityEngine.Localization
     [Serializable]
     public class LocalizedStringTable : LocalizedTable<StringTable, StringTableEntry>
     {
-        public LocalizedStringTable()
-        {
-        }
-
-        public LocalizedStringTable(TableReference tableReference)
-        {
-            TableReference = tableReference;
-        }
     }
 }
 
@@ -116,14 +105,13 @@ namespace UnityEngine.Localization.Tables
         public enum Type
         {
             Empty,
-            Guid,
             Name
         }
 
         [SerializeField] private string m_TableCollectionName;
 
-        public Type ReferenceType => string.IsNullOrEmpty(m_TableCollectionName) ? Type.Empty : Type.Name;
-        public string TableCollectionName => m_TableCollectionName;
+        internal Type ReferenceType => string.IsNullOrEmpty(m_TableCollectionName) ? Type.Empty : Type.Name;
+        internal string TableCollectionName => m_TableCollectionName;
 
         public static implicit operator TableReference(string tableCollectionName) => new TableReference { m_TableCollectionName = tableCollectionName };
     }
@@ -134,31 +122,25 @@ namespace UnityEngine.Localization.Tables
         public enum Type
         {
             Empty,
-            Name,
-            Id
+            Name
         }
 
         [SerializeField] private string m_Key;
-        [SerializeField] private long m_KeyId;
 
-        public Type ReferenceType => m_KeyId != 0 ? Type.Id : string.IsNullOrEmpty(m_Key) ? Type.Empty : Type.Name;
-        public string Key => m_Key;
-        public long KeyId => m_KeyId;
+        internal Type ReferenceType => string.IsNullOrEmpty(m_Key) ? Type.Empty : Type.Name;
 
         public static implicit operator TableEntryReference(string key) => new TableEntryReference { m_Key = key };
-        public static implicit operator TableEntryReference(long keyId) => new TableEntryReference { m_KeyId = keyId };
 
-        public override string ToString() => m_KeyId != 0 ? m_KeyId.ToString() : m_Key ?? "";
+        public override string ToString() => m_Key ?? "";
     }
 
     public abstract class TableEntry
     {
-        public string Key { get; internal set; }
     }
 
     public class StringTableEntry : TableEntry
     {
-        public string Value { get; set; }
+        internal string Value { get; set; }
 
         public string GetLocalizedString() => Value;
     }
@@ -188,6 +170,6 @@ namespace UnityEngine.Localization.Tables
 
     public class StringTable : DetailedLocalizationTable<StringTableEntry>
     {
-        protected override StringTableEntry CreateEntry(string key) => new StringTableEntry { Key = key, Value = key };
+        protected override StringTableEntry CreateEntry(string key) => new StringTableEntry { Value = key };
     }
 }

@@ -7,10 +7,7 @@ namespace UnityEngine
 {
     public enum TextureFormat
     {
-        Alpha8 = 1,
-        RGB24 = 3,
-        RGBA32 = 4,
-        ARGB32 = 5
+        RGBA32 = 4
     }
 
     public enum RenderTextureFormat
@@ -51,10 +48,6 @@ namespace UnityEngine
             m_Width = width;
             m_Height = height;
             encoded = bytes;
-        }
-
-        public void Apply()
-        {
         }
     }
 
@@ -260,14 +253,12 @@ namespace UnityEngine
     public sealed class Sprite : Object
     {
         [SerializeField] private Texture2D m_Texture;
-        [SerializeField] private Rect m_Rect;
 
         private Sprite()
         {
         }
 
         public Texture2D texture => m_Texture;
-        public Rect rect => m_Rect;
 
         /// <summary>Null (with an error, as Unity) when the rect is not inside the texture.</summary>
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
@@ -283,7 +274,7 @@ namespace UnityEngine
                 return null;
             }
 
-            return new Sprite { m_Texture = texture, m_Rect = rect };
+            return new Sprite { m_Texture = texture };
         }
     }
 

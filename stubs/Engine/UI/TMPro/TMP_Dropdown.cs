@@ -14,7 +14,8 @@ namespace TMPro
         {
             [SerializeField] private string m_Text;
 
-            public OptionData()
+            // For the engine's copies of the options.
+            private OptionData()
             {
             }
 
@@ -36,7 +37,6 @@ namespace TMPro
         [SerializeField] private List<OptionData> m_Options = new List<OptionData>();
         [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
 
-        public TMP_Text captionText { get => m_CaptionText; set => m_CaptionText = value; }
         public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
         public List<OptionData> options => m_Options;

@@ -61,7 +61,6 @@ namespace TMPro
         [SerializeField] private TMP_InputValidator m_InputValidator;
         [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         [SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
-        [SerializeField] private SubmitEvent m_OnSubmit = new SubmitEvent();
 
         public string text
         {
@@ -69,11 +68,9 @@ namespace TMPro
             set => SetText(value, true);
         }
 
-        public TMP_Text textComponent { get => m_TextComponent; set => m_TextComponent = value; }
         public Graphic placeholder { get => m_Placeholder; set => m_Placeholder = value; }
         public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
-        public SubmitEvent onSubmit { get => m_OnSubmit; set => m_OnSubmit = value; }
 
         /// <summary>0 means no limit.</summary>
         public int characterLimit
@@ -205,12 +202,8 @@ namespace TMPro
             }
         }
 
-        /// <summary>Stand-in only: the user presses Enter: onSubmit, then the field ends editing (onEndEdit).</summary>
-        public void PressEnter()
-        {
-            m_OnSubmit.Invoke(m_Text);
-            m_OnEndEdit.Invoke(m_Text);
-        }
+        /// <summary>Stand-in only: the user presses Enter and the field ends editing (onEndEdit).</summary>
+        public void PressEnter() => m_OnEndEdit.Invoke(m_Text);
 
         /// <summary>The built-in rules of the character validations (Name, Regex and EmailAddress accept all here).</summary>
         private char Validate(string text, int pos, char ch)

@@ -25,13 +25,13 @@ namespace UnityEngine.UI
         [SerializeField] private Selectable m_SelectOnLeft;
         [SerializeField] private Selectable m_SelectOnRight;
 
-        public Mode mode { get => m_Mode; set => m_Mode = value; }
-        public Selectable selectOnUp { get => m_SelectOnUp; set => m_SelectOnUp = value; }
-        public Selectable selectOnDown { get => m_SelectOnDown; set => m_SelectOnDown = value; }
-        public Selectable selectOnLeft { get => m_SelectOnLeft; set => m_SelectOnLeft = value; }
-        public Selectable selectOnRight { get => m_SelectOnRight; set => m_SelectOnRight = value; }
+        internal Mode mode => m_Mode;
+        internal Selectable selectOnUp => m_SelectOnUp;
+        internal Selectable selectOnDown => m_SelectOnDown;
+        internal Selectable selectOnLeft => m_SelectOnLeft;
+        internal Selectable selectOnRight => m_SelectOnRight;
 
-        public static Navigation defaultNavigation => new Navigation { m_Mode = Mode.Automatic };
+        internal static Navigation defaultNavigation => new Navigation { m_Mode = Mode.Automatic };
     }
 
     public class Selectable : UIBehaviour, IMoveHandler
@@ -43,7 +43,6 @@ namespace UnityEngine.UI
 
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
         public Graphic targetGraphic { get => m_TargetGraphic; set => m_TargetGraphic = value; }
-        public Navigation navigation { get => m_Navigation; set => m_Navigation = value; }
 
         /// <summary>Interactable, and no enabled CanvasGroup on it or above it forbids interaction.</summary>
         public bool IsInteractable()
@@ -93,7 +92,7 @@ namespace UnityEngine.UI
             Selectable best = null;
             foreach (Selectable candidate in _selectables)
             {
-                if (candidate == this || !candidate.IsInteractable() || candidate.navigation.mode == Navigation.Mode.None)
+                if (candidate == this || !candidate.IsInteractable() || candidate.m_Navigation.mode == Navigation.Mode.None)
                 {
                     continue;
                 }

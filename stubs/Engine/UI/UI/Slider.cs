@@ -17,27 +17,6 @@ namespace UnityEngine.UI
         [SerializeField] private float m_Value;
         [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
 
-        /// <summary>Changing a bound clamps the value into the new range (raising onValueChanged if it moves).</summary>
-        public float minValue
-        {
-            get => m_MinValue;
-            set
-            {
-                m_MinValue = value;
-                Set(m_Value, true);
-            }
-        }
-
-        public float maxValue
-        {
-            get => m_MaxValue;
-            set
-            {
-                m_MaxValue = value;
-                Set(m_Value, true);
-            }
-        }
-
         public float value
         {
             get => m_Value;
@@ -64,33 +43,10 @@ namespace UnityEngine.UI
 
     public class Scrollbar : Selectable
     {
-        [Serializable]
-        public class ScrollEvent : UnityEvent<float>
-        {
-        }
-
-        [SerializeField] private float m_Value;
         [SerializeField] private float m_Size = 0.2f;
-        [SerializeField] private ScrollEvent m_OnValueChanged = new ScrollEvent();
-
-        public float value
-        {
-            get => m_Value;
-            set
-            {
-                float clamped = Mathf.Clamp01(value);
-                if (m_Value != clamped)
-                {
-                    m_Value = clamped;
-                    m_OnValueChanged.Invoke(clamped);
-                }
-            }
-        }
 
         /// <summary>The visible share of the content (1 = all of it fits), set by whoever lays the content out.</summary>
         public float size { get => m_Size; set => m_Size = Mathf.Clamp01(value); }
-
-        public ScrollEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
     }
 
     /// <summary>Holds its content and viewport, whose children the code adds and removes; nothing scrolls.</summary>

@@ -32,15 +32,6 @@ namespace UnityEngine.UI
 
         public void SetIsOnWithoutNotify(bool value) => Set(value, false);
 
-        /// <summary>Stand-in only: a user's click, which flips the toggle unless it is inactive or not interactable.</summary>
-        public void Click()
-        {
-            if (IsActive() && IsInteractable())
-            {
-                isOn = !isOn;
-            }
-        }
-
         private void Set(bool value, bool sendCallback)
         {
             if (m_IsOn == value)
@@ -111,7 +102,7 @@ namespace UnityEngine.UI
             set => m_AllowSwitchOff = value;
         }
 
-        public void RegisterToggle(Toggle toggle)
+        internal void RegisterToggle(Toggle toggle)
         {
             if (!_toggles.Contains(toggle))
             {
@@ -119,9 +110,9 @@ namespace UnityEngine.UI
             }
         }
 
-        public void UnregisterToggle(Toggle toggle) => _toggles.Remove(toggle);
+        internal void UnregisterToggle(Toggle toggle) => _toggles.Remove(toggle);
 
-        public void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
+        internal void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
         {
             if (toggle == null || !_toggles.Contains(toggle))
             {
@@ -146,7 +137,7 @@ namespace UnityEngine.UI
             }
         }
 
-        public bool AnyTogglesOn() => _toggles.Any(t => t.isOn);
+        internal bool AnyTogglesOn() => _toggles.Any(t => t.isOn);
 
         public void SetAllTogglesOff(bool sendCallback = true)
         {

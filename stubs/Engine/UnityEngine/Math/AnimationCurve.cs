@@ -6,54 +6,22 @@ namespace UnityEngine
     [Serializable]
     public struct Keyframe
     {
-        private float _time;
-        private float _value;
-        private float _inTangent;
-        private float _outTangent;
+        [SerializeField] private float _time;
+        [SerializeField] private float _value;
+        [SerializeField] private float _inTangent;
+        [SerializeField] private float _outTangent;
 
-        public Keyframe(float time, float value) : this(time, value, 0f, 0f)
-        {
-        }
-
-        public Keyframe(float time, float value, float inTangent, float outTangent)
-        {
-            _time = time;
-            _value = value;
-            _inTangent = inTangent;
-            _outTangent = outTangent;
-        }
-
-        public float time { get => _time; set => _time = value; }
-        public float value { get => _value; set => _value = value; }
-        public float inTangent { get => _inTangent; set => _inTangent = value; }
-        public float outTangent { get => _outTangent; set => _outTangent = value; }
+        internal float time => _time;
+        internal float value => _value;
+        internal float inTangent => _inTangent;
+        internal float outTangent => _outTangent;
     }
 
     [Serializable]
     public class AnimationCurve
     {
+        // The keys as the asset holds them, in time order.
         [SerializeField] private Keyframe[] _keys = new Keyframe[0];
-
-        public AnimationCurve()
-        {
-        }
-
-        public AnimationCurve(params Keyframe[] keys)
-        {
-            this.keys = keys;
-        }
-
-        public Keyframe[] keys
-        {
-            get => (Keyframe[])_keys.Clone();
-            set
-            {
-                _keys = value == null ? new Keyframe[0] : (Keyframe[])value.Clone();
-                Array.Sort(_keys, (a, b) => a.time.CompareTo(b.time));
-            }
-        }
-
-        public int length => _keys.Length;
 
         public float Evaluate(float time)
         {

@@ -5,8 +5,6 @@ namespace UnityEngine
     {
         private static readonly System.Random _random = new System.Random();
 
-        public static float value => (float)_random.NextDouble();
-
         // The maximum is exclusive; with max below min the range is (max, min].
         public static int Range(int minInclusive, int maxExclusive)
         {
