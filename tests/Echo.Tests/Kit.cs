@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using Echo.Create.UI;
 using Echo.Scenario;
+using EchoStart;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -222,18 +223,6 @@ namespace Echo.Tests
 
         public static T Get<T>(object target, string field) => (T)Field(target.GetType(), field).GetValue(target);
 
-        private static FieldInfo Field(Type type, string name)
-        {
-            for (; type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, Fields | BindingFlags.DeclaredOnly);
-                if (field != null)
-                {
-                    return field;
-                }
-            }
-
-            throw new MissingFieldException(name);
-        }
+        private static FieldInfo Field(Type type, string name) => AppScene.SerializedField(type, name);
     }
 }
