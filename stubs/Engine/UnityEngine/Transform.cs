@@ -213,17 +213,13 @@ namespace UnityEngine
 
     public class RectTransform : Transform
     {
-        [SerializeField] private Vector2 m_AnchoredPosition;
         [SerializeField] private Vector2 m_SizeDelta = new Vector2(100f, 100f);
 
+        /// <summary>Follows the local position (x, y), as with anchors at the parent's centre.</summary>
         public Vector2 anchoredPosition
         {
-            get => m_AnchoredPosition;
-            set
-            {
-                m_AnchoredPosition = value;
-                localPosition = new Vector3(value.x, value.y, localPosition.z);
-            }
+            get => localPosition;
+            set => localPosition = new Vector3(value.x, value.y, localPosition.z);
         }
 
         public Vector2 sizeDelta

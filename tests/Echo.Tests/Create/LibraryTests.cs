@@ -1,5 +1,6 @@
 using System.Linq;
 using Echo.Create.UI;
+using Echo.Scenario;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -56,6 +57,7 @@ namespace Echo.Tests
             Kit.Get<Toggle>(_library, "_imageSearchToggle").isOn = true;
             Assert.NotNull(Kit.Get<Image>(_search, "_imageSearchImage").sprite);
             Assert.Equal(new[] { new Vector2(220, 80), new Vector2(120, 80) }, _search.GetComponentsInChildren<ImageSearchHighlight>().Select(h => ((RectTransform)h.transform).anchoredPosition));
+            Editor.NodeEditor.NodeGridTransform.position = new Vector3(100, 50, 0);
             Drag("Pomp");
             _library.NavigateBack();
             Rows<InteractableGroupListEntry>()[0].SelectInteractableGroup();
@@ -63,7 +65,13 @@ namespace Echo.Tests
 
             Assert.True(Editor.NodeEditor.builder.HasInteractable(Kit.Pump));
             Assert.Equal(new Vector2(300, 200), (Vector2)Editor.NodeEditor.GetNode(Kit.Pump).transform.position);
-            Assert.Single(Editor.NodeEditor.builder.Build().creationData.scenarioContent.spiders);
+            ScenarioCreationContent stored = Editor.NodeEditor.builder.Build().creationData.scenarioContent;
+            Assert.Equal("200,150", stored.interactables.Single(i => i.interactableIdentifier == Kit.Pump).interactableContent.nodePosition);
+            Assert.Equal("200,150", stored.spiders.Single().spiderContent.nodePosition);
+            Editor.SaveScenario();
+            Confirm();
+            Menu.PreviousPage();
+            Assert.Equal(new Vector2(300, 200), (Vector2)Edit().GetNode(Kit.Pump).transform.position);
         }
 
         [Fact]
