@@ -384,7 +384,8 @@ namespace Echo.Networking
             Hashtable customProperties = new Hashtable
             {
                 { "ScenarioIsStarted", false },
-                { "VoiceChatReady", false },
+                // Offline there is no voice chat to wait for (VoiceChatSystem skips it without internet).
+                { "VoiceChatReady", ServerConnection == ServerConnectionType.OFFLINE },
                 { "SessionId", EncryptionUtility.EncryptString(sessionIdForRoom) },
                 { "OrganisationColor", EncryptionUtility.EncryptString(organizationColor) },
                 { "Language", EncryptionUtility.EncryptString(user.language) },

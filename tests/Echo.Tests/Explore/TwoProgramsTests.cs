@@ -13,10 +13,13 @@ namespace Echo.Tests.Explore
     {
         /// <summary>
         /// The Guide runs here and hosts behind its licence check (which the stand-in always refuses); the Explore is started as
-        /// a program of its own, joins by the session id, and the two meet in the Guide's room through the relay.
+        /// a program of its own, joins by the session id, and the two meet in the Guide's room through the relay. Offline,
+        /// neither finds the backend: the Guide hosts on its local server, which the Explore finds by the session id.
         /// </summary>
-        [Fact]
-        public void AGuideAndAnExploreStartedAsTwoProgramsMeetInOneRoom()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void AGuideAndAnExploreStartedAsTwoProgramsMeetInOneRoom(bool online)
         {
             var relay = new PhotonRelay();
             relay.Start(0);
@@ -26,8 +29,19 @@ namespace Echo.Tests.Explore
             EchoGuide.authentication.AuthenticateUser("guide.demo", "guide-demo-1");
             RunUntil(() => EchoGuide.authentication.HasAuthenticatedUser);
             // As SessionServerUIManager connects once the licence is accepted.
-            EchoGuide.multiplayer.ConnectToCloudServer();
-            RunUntil(() => GuidePUNSession.GetRoomProperty<bool>("VoiceChatReady"), 20);
+            if (online)
+            {
+                EchoGuide.multiplayer.ConnectToCloudServer();
+            }
+            else
+            {
+                Kit.Set(EchoGuide.connection, "_forceOffline", true);
+                EchoGuide.connection.CheckConnection();
+                RunUntil(() => EchoGuide.connection.CheckedConnection);
+                EchoGuide.multiplayer.ConnectToOfflineServer();
+            }
+
+            RunUntil(() => online ? GuidePUNSession.GetRoomProperty<bool>("VoiceChatReady") : PhotonNetwork.InRoom, 20);
 
             var output = new StringBuilder();
             var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
@@ -36,7 +50,7 @@ namespace Echo.Tests.Explore
                 start.ArgumentList.Add(argument);
             }
 
-            start.Environment["ECHO_SERVER"] = Server.Url;
+            start.Environment["ECHO_SERVER"] = online ? Server.Url : "http://127.0.0.1:1";
             start.Environment["PHOTON_SERVER"] = $"127.0.0.1:{relay.Port}";
             start.Environment["ECHO_DATA_PATH"] = Path.Combine(DataPath, "explore");
             using Process explore = Process.Start(start);
