@@ -245,10 +245,12 @@ namespace Echo.Scenario
         }
 
         /// <summary>
-        /// Drops the loaded scenario, e.g. before the scenario scenes are left.
+        /// Drops the loaded scenario, e.g. before the scenario scenes are left. The scene's components stay linked to
+        /// their instances until their scene unloads, as they still update while it fades out.
         /// </summary>
         public void ResetScenarioStateValues()
         {
+            _linkedInstance = null;
             ClearInstances();
             TimeSinceScenarioStarted = 0;
             if (CurrentState != ScenarioState.NONE)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -83,6 +84,14 @@ namespace Echo.Tests.Guide
         public void BackToTheListReturnsEveryoneToTheLobby()
         {
             Participant explore = Session(out ScenarioUIManager screen, out GuideMenuManager menu);
+            var errors = new List<string>();
+            Application.logMessageReceived += (message, stack, type) =>
+            {
+                if (type == LogType.Error || type == LogType.Exception)
+                {
+                    errors.Add(message);
+                }
+            };
 
             screen.BackToScenarioList();
             Engine.Tick();
@@ -90,6 +99,7 @@ namespace Echo.Tests.Guide
             menu.defaultPopup.Confirm();
             RunUntil(() => screen.scenarioSelection.gameObject.activeSelf);
 
+            Assert.Empty(errors);
             Assert.Equal("scenarioPopupLobbyText", asked);
             Assert.True(SceneManager.GetSceneByName(EchoApp.DEFAULT_LOBBY_SCENE_NAME).isLoaded);
             Assert.False(EchoGuide.HasLoadedScenarioScenes);
