@@ -21,6 +21,7 @@ namespace Echo.Tests.Apps
             Assert.Equal(new byte[] { 1, 2, 3 }, cache.ReadBytesFromCache(cache.GetCachePathForUser(User, Path.Combine("Images", "pump.png"))));
             string stored = File.ReadAllText(Path.Combine(Application.persistentDataPath, cache.GetCachePathForUser(User, "Interactables.cache")));
             Assert.DoesNotContain("Pomp", stored);
+            Assert.Equal("[{\"title\":\"Pomp\"}]", cache.ReadTextFromCache(cache.GetCachePathForUser(User, "Interactables.cache")));
             Assert.DoesNotContain(User.organization, cache.GetCachePathForUser(User, ""));
         }
 

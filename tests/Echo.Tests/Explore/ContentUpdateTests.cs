@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Echo.Tests.Explore
 {
-    /// <summary>Downloading the guide's content when the join asks for it (job 19).</summary>
+    /// <summary>Downloading the guide's content when the join asks for it.</summary>
     public class ContentUpdateTests : ExploreTests
     {
         private readonly List<ConnectToGuideResult> _results = new List<ConnectToGuideResult>();

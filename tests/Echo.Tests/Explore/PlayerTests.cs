@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Echo.Tests.Explore
 {
-    /// <summary>Moving around, avatars and the microphone settings (jobs 23, 24 and 25).</summary>
+    /// <summary>Moving around, avatars and the microphone settings.</summary>
     public class PlayerTests : ExploreTests
     {
         /// <summary>The desktop participant in the guide's session, once its own avatar has arrived.</summary>

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Echo.Tests.Explore
 {
-    /// <summary>Playing the scenario with the guide (job 21).</summary>
+    /// <summary>Playing the scenario with the guide.</summary>
     public class ScenarioSyncTests : ExploreTests
     {
         private const string BUTTON = "5d1c8a3e-0b7f-4a8e-9c1d-2f6b7e9a4c10";

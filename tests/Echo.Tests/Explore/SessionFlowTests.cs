@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Echo.Tests.Explore
 {
-    /// <summary>Following the guide's session and leaving it (jobs 20 and 22).</summary>
+    /// <summary>Following the guide's session and leaving it.</summary>
     public class SessionFlowTests : ExploreTests
     {
         private readonly Action<Scene, LoadSceneMode> _preScene = (scene, mode) =>

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Echo.Tests.Explore
 {
-    /// <summary>Connecting and joining a guide's session (jobs 17 and 18).</summary>
+    /// <summary>Connecting and joining a guide's session.</summary>
     public class SessionTests : ExploreTests
     {
         /// <summary>The session id screen with its four digits and a keypad; the menu is still asleep.</summary>

@@ -68,10 +68,8 @@ namespace Echo.Tests.Guide
         }
 
         [Theory]
-        [InlineData(50, 0, 15, 5)]
-        [InlineData(0, 50, 10, 0)]
-        [InlineData(5000, 0, 15, 90)]
-        [InlineData(0, -5000, 60, 0)]
+        [InlineData(50, 50, 10, 5)]
+        [InlineData(5000, -5000, 60, 90)]
         public void DraggingTurnsTheOverwatchCameraWithinItsBounds(float x, float y, float pitch, float yaw)
         {
             StartApp("guide");

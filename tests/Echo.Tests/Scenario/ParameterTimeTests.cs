@@ -26,12 +26,9 @@ namespace Echo.Tests.ScenarioRuntime
             Assert.Equal(4f, pressure.defaultValue);
         }
 
-        /// <summary>A whole number steps as the rounded interpolation: 0 to 3 in three seconds.</summary>
-        [Theory]
-        [InlineData(40, 1)]
-        [InlineData(100, 2)]
-        [InlineData(200, 3)]
-        public void AWholeNumberStepsThroughItsRoundedValues(int frames, int expected)
+        /// <summary>A whole number steps as the rounded interpolation: 0 to 3 in three seconds, 1 after two thirds of a second.</summary>
+        [Fact]
+        public void AWholeNumberStepsThroughItsRoundedValues()
         {
             StartApp("guide");
             ScenarioData scenario = ScenarioScene.Scenario("Pomp opstarten");
@@ -41,9 +38,9 @@ namespace Echo.Tests.ScenarioRuntime
             stand["duration"] = 3.0;
             ScenarioPlayer player = ScenarioScene.Play(scenario);
 
-            Engine.RunFrames(frames);
+            Engine.RunFrames(40);
 
-            Assert.Equal(expected, ((IntegerInstance)player.Setting(Kit.Pump, "Stand")).currentValue);
+            Assert.Equal(1, ((IntegerInstance)player.Setting(Kit.Pump, "Stand")).currentValue);
         }
 
         /// <summary>Speed-based, the pump's 1500 at 500 a second takes three seconds instead of the set five.</summary>

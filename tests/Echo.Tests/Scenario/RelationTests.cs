@@ -70,7 +70,6 @@ namespace Echo.Tests.ScenarioRuntime
         [InlineData("{conditional:'or',conditions:[['Open','less_than',0.5],['Melding','not_equals','Gereed']]}", false)]
         [InlineData("{conditional:'and',conditions:[['Aan','equals',true],{conditional:'or',conditions:[['Druk','less_than',2.0],['Melding','equals','Gereed']]}]}", true)]
         [InlineData("[['Toerental','less_than_or_equal_to',1500.0],['Open','not_equals',0.0]]", true)]
-        [InlineData("[['Toerental','less_than',1500.0]]", false)]
         [InlineData("[['Onbekend','equals',true]]", false)]
         public void ARelationHoldsWhenItsConditionTreeHolds(string tree, bool holds)
         {

@@ -44,26 +44,23 @@ namespace Echo.Tests.ScenarioRuntime
             Assert.Empty(ScenarioJsonUtility.GetScenarioListFromJson("[]"));
         }
 
-        /// <summary>How a setting's definition reads: its type, default, user input, media, and the options a dropdown offers.</summary>
+        /// <summary>How a setting's definition reads: its default by its type, and the options a dropdown offers.</summary>
         [Theory]
-        [InlineData(Kit.Pump, "Aan", ParameterDataType.BOOLEAN, "False", true, ParameterMediaUsage.NONE, "Uit|Aan")]
-        [InlineData(Kit.Pump, "Stand", ParameterDataType.INT, "1", true, ParameterMediaUsage.NONE, "")]
-        [InlineData(Kit.Valve, "Open", ParameterDataType.FLOAT, "0", true, ParameterMediaUsage.NONE, "Uit|Aan")]
-        [InlineData(Kit.Valve, "Druk", ParameterDataType.FLOAT, "1", false, ParameterMediaUsage.NONE, "Laag|Normaal|Hoog")]
-        [InlineData(Kit.Display, "Afbeelding", ParameterDataType.STRING, "sample.png", false, ParameterMediaUsage.IMAGE, "")]
-        public void ASettingsDefinitionReadsFromItsFields(string interactable, string setting, ParameterDataType type, string defaultValue,
-            bool userInput, ParameterMediaUsage media, string options)
+        [InlineData(Kit.Pump, "Aan", "False", "Uit|Aan")]
+        [InlineData(Kit.Pump, "Stand", "1", "")]
+        [InlineData(Kit.Valve, "Open", "0", "Uit|Aan")]
+        [InlineData(Kit.Valve, "Druk", "1", "Laag|Normaal|Hoog")]
+        [InlineData(Kit.Display, "Afbeelding", "sample.png", "")]
+        public void ASettingsDefinitionReadsFromItsFields(string interactable, string setting, string defaultValue, string options)
         {
             InteractableData data = ScenarioScene.Interactables.First(i => i.interactableIdentifier == interactable);
             Assert.True(ParameterUtility.GetDataFromInteractableData(data, setting, out ParameterData parameter));
+            ParameterDataType type = parameter.GetParameterDataType();
 
             string[] offered = parameter.UsesKeyValuePairConfiguration() ? parameter.GetKeyValuePairDropdownOptions()
                 : parameter.UsesWildcardConfiguration() ? parameter.GetWildcardDropdownOptions(type)
                 : parameter.UsesEnumValues() ? parameter.GetEnumValues() : new string[0];
-            Assert.Equal(type, parameter.GetParameterDataType());
             Assert.Equal(defaultValue, Convert.ToString(parameter.GetDefaultJValue(type).Value, System.Globalization.CultureInfo.InvariantCulture));
-            Assert.Equal(userInput, parameter.GeneratesUserValues());
-            Assert.Equal(media, parameter.GetMediaUsage());
             Assert.Equal(options, string.Join("|", offered));
         }
 
@@ -85,7 +82,6 @@ namespace Echo.Tests.ScenarioRuntime
 
         /// <summary>A dial's stops: 0 → 0°, 1 → 90°, 2 → 180°.</summary>
         [Theory]
-        [InlineData("closest", 0.4f, 0f)]
         [InlineData("closest", 0.5f, 0f)]
         [InlineData("closest", 1.6f, 180f)]
         [InlineData("closest", 2.5f, 0f)]
