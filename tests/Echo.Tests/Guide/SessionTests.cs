@@ -85,19 +85,21 @@ namespace Echo.Tests.Guide
         {
             Participant explore = Session(out ScenarioUIManager screen, out GuideMenuManager menu);
             var errors = new List<string>();
-            Application.logMessageReceived += (message, stack, type) =>
+            Application.LogCallback log = (message, _, type) =>
             {
                 if (type == LogType.Error || type == LogType.Exception)
                 {
                     errors.Add(message);
                 }
             };
+            Application.logMessageReceived += log;
 
             screen.BackToScenarioList();
             Engine.Tick();
             string asked = Kit.Get<TMP_Text>(menu.defaultPopup, "popupText").text;
             menu.defaultPopup.Confirm();
             RunUntil(() => screen.scenarioSelection.gameObject.activeSelf);
+            Application.logMessageReceived -= log;
 
             Assert.Empty(errors);
             Assert.Equal("scenarioPopupLobbyText", asked);
