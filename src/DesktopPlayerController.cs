@@ -96,6 +96,16 @@ public class DesktopPlayerController : MonoBehaviour, IDesktopPlayerController
         EchoExplore.multiplayer.RejoinedLobbyScene += ResetPlayerPosition;
     }
 
+    private void OnDestroy()
+    {
+        PhotonNetwork.NetworkingClient.EventReceived -= OnEvent;
+
+        EchoExplore.multiplayer.JoinedRoom -= OnJoinedRoom;
+        EchoExplore.multiplayer.LeftRoom -= OnLeftRoom;
+        EchoExplore.multiplayer.GuideLeftRoom -= ResetPlayerPosition;
+        EchoExplore.multiplayer.RejoinedLobbyScene -= ResetPlayerPosition;
+    }
+
     private void Update()
     {
         if (!CanUpdate)
