@@ -163,7 +163,7 @@ namespace Echo
         /// <param name="callback">Callback for download request status.</param>
         private IEnumerator DownloadCatalogContentRoutine(string modelSceneKey, Action<AddressableRequestStatus> callback)
         {
-            var downloadHandle = Addressables.DownloadDependenciesAsync(modelSceneKey, true);
+            var downloadHandle = Addressables.DownloadDependenciesAsync(modelSceneKey, false);
             while (!downloadHandle.IsDone)
             {
                 var percent = downloadHandle.GetDownloadStatus().Percent;
@@ -179,6 +179,8 @@ namespace Echo
             {
                 callback?.Invoke(AddressableRequestStatus.CreateError(downloadHandle.OperationException.Message));
             }
+            // release handle to reduce memory usage
+            Addressables.Release(downloadHandle);
         }
 
         /// <summary>
