@@ -19,8 +19,8 @@ namespace Echo.Tests
             _library = Library.Browser;
             _search = Kit.Get<ImageSearch>(Editor, "_imageSearch");
             Kit.Set(_library, "_fullListCount", 0);
-            Kit.Set(_library, "_interactableGroupListEntryPrefab", Kit.Prefab<InteractableGroupListEntry>().gameObject);
-            DraggableLibraryListEntry item = Kit.Prefab<DraggableLibraryListEntry>();
+            Kit.Set(_library, "_interactableGroupListEntryPrefab", Kit.Prefab<InteractableGroupListEntry>(typeof(LayoutElement)).gameObject);
+            DraggableLibraryListEntry item = Kit.Prefab<DraggableLibraryListEntry>(typeof(LayoutElement));
             Kit.Set(item, "_thumbnailPrefab", Thumbnail());
             Kit.Set(_library, "_interactableLibraryListEntryPrefab", item.gameObject);
             Kit.Scroll(Kit.Get<ScrollRect>(_library, "_scrollView"));

@@ -209,6 +209,7 @@ namespace Echo.Create.UI
                 entryObject.name = createDataEntries[i].title;
                 // Update stuff
                 entryObject.GetComponent<DraggableLibraryListEntry>().SetTileData(createDataEntries[i]);
+                entryObject.GetComponent<LibraryListEntry>().SetTileSize(_listEntryHeight);
                 // Keep track
                 _interactableListEntryObjects.Add(entryObject);
             }
@@ -218,6 +219,7 @@ namespace Echo.Create.UI
             for (var i = 0; i < _fullListCount - createDataEntries.Count; i++)
             {
                 var entryObject = Instantiate(_emptyLibraryListEntryPrefab, _scrollView.content);
+                entryObject.GetComponent<EmptyLibraryListEntry>().SetTileSize(_listEntryHeight);
                 _emptyListEntryObjects.Add(entryObject);           
             }
         }
@@ -233,6 +235,7 @@ namespace Echo.Create.UI
                 entryObject.name = fileEntry.name;
                 // Update stuff
                 entryObject.GetComponent<InteractableGroupListEntry>().SetEntryData(fileEntry);
+                entryObject.GetComponent<LibraryListEntry>().SetTileSize(_listEntryHeight);
                 // Keep track
                 _interactableListEntryObjects.Add(entryObject);
             }
@@ -242,6 +245,7 @@ namespace Echo.Create.UI
             for (var i = 0;  i < _fullListCount - _interactableListEntryObjects.Count; i++)
             {
                 var entryObject = Instantiate(_emptyLibraryListEntryPrefab, _scrollView.content);
+                entryObject.GetComponent<EmptyLibraryListEntry>().SetTileSize(_listEntryHeight);
                 _emptyListEntryObjects.Add(entryObject);           
             }
         }
@@ -299,8 +303,8 @@ namespace Echo.Create.UI
             // example, height 870, spacing 10 and 11 rows give (870 - 100) / 11 = 70.
             _listEntryHeight = (height - ((_scrollView.content.GetComponent<VerticalLayoutGroup>().spacing) * (_fullListCount - 1))) / _fullListCount;
             
-            // Only rows that already exist are resized. Rows created later keep the prefab height
-            // until the dimensions change again.
+            // Rows that already exist are resized here. Rows created later take the stored height
+            // when they are created.
             foreach (var obj in _interactableListEntryObjects) 
                 obj.GetComponent<LibraryListEntry>().SetTileSize(_listEntryHeight);
             
