@@ -129,11 +129,16 @@ namespace Echo.Create.UI
 
 			// Now set the parameter data.
 			List<ParameterData> parameters = _defaultInteractableData.interactableContent.parameters;
-			// An interactable with no parameters leaves the value fields as they were. The
-			// dropdown is then disabled and shows the placeholder entry.
+			// An interactable with no parameters has nothing to edit, so the body is hidden and
+			// no parameter is kept from an earlier node.
 			if (parameters.Count != 0)
 			{
 				SetParameterData(parameters[0]);
+			}
+			else
+			{
+				_defaultParameterData = default;
+				_body.SetActive(false);
 			}
 		}
 
