@@ -136,6 +136,8 @@ namespace Echo.Tests
 
             Assert.Equal(new[] { Kit.Valve, Kit.Display, Kit.Pump }, Stored("scenarios", Draft)["scenarioContent"]["interactables"].Select(i => (string)i["interactableIdentifier"]));
             Assert.Contains(Kit.Pump, Stored("scenarioCreationData", Draft)["scenarioContent"]["interactables"].Select(i => (string)i["interactableIdentifier"]));
+            // The draft is set up for two players, and saving keeps that.
+            Assert.Equal(2, (int)Stored("scenarios", Draft)["scenarioContent"]["players"]);
             Assert.False(_nodes.builder.HasChanges);
         }
     }

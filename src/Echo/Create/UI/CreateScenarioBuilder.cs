@@ -45,8 +45,8 @@ namespace Echo.Create.UI
             _scenarioIdentifier = scenarioData.scenarioIdentifier;
             _modelIdentifier = scenarioData.modelIdentifier;
             _metaData = scenarioData.scenarioContent.meta;
-            // The player count is always reset to 1 here, whatever the loaded scenario holds.
-            _players = 1;
+            // The player count is taken from the loaded scenario.
+            _players = scenarioData.scenarioContent.players;
             // New lists are made so adding or removing entries here does not change the source
             // collections. The entries themselves are the same objects.
             _interactableData = new List<InteractableData>(scenarioData.scenarioContent.interactables);
