@@ -259,6 +259,7 @@ namespace Echo.Create.UI
             InitializeSpeedOrDurationAndDelayDefaultValue();
             InitializeValueInputFieldConfiguration();
             InitializeValueInputFieldDefaultValue();
+            _dropdownProgressType.SetValueWithoutNotify(_actionData.progressType);
             int behaviourDropdownIndex = CreateInputUtility.GetBehaviourDropdownIndexFromBool(_actionData.updatesDefaultBehaviour);
             _behaviourDropdown.SetValueWithoutNotify(behaviourDropdownIndex);
 
