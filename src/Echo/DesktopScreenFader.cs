@@ -53,6 +53,7 @@ namespace Echo
             if (instant)
             {
                 _canvasGroup.alpha = targetAlpha;
+                callback?.Invoke();
                 // Fading in ends fully transparent, so the overlay object is deactivated. After a
                 // fade out it stays active and opaque.
                 if (fadeIn)
