@@ -25,7 +25,7 @@ namespace Echo
         private readonly Dictionary<string, ImageCacheData> _runtimeByteCache = new();
         /// <summary>
         /// Keyed by untyped file name, so the first type converted for a name is the one returned
-        /// for it after that. Not emptied by ClearRuntimeCache.
+        /// for it after that. Not emptied by ClearRuntimeCache, only on logout.
         /// </summary>
         private readonly Dictionary<string, Texture2D> _textureCache = new();
 
@@ -323,6 +323,9 @@ namespace Echo
         private void OnLoggedOut()
         {
             ClearRuntimeCache();
+            foreach (Texture2D cachedTexture in _textureCache.Values)
+                if (cachedTexture != null) Destroy(cachedTexture);
+            _textureCache.Clear();
         }
 
         private void OnAuthenticationSuccessful(string userName)
