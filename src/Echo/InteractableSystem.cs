@@ -168,8 +168,9 @@ namespace Echo
             if (request.result != UnityWebRequest.Result.Success)
             {
                 Debug.LogError($"[{nameof(InteractableSystem)}] Failed retrieving interactable list: {request.error}");
-                // On failure the callback is never invoked, and the same holds for the group and
-                // creation-data routines. Callers must not rely on a reply.
+                // On failure the callback receives an error, and the same holds for the group and
+                // creation-data routines. Callers always get a reply.
+                callback?.Invoke(DataRequestResult<InteractableData[]>.CreateError($"Failed retrieving interactable list: {request.error}"));
                 yield break;
             }
             
@@ -191,6 +192,7 @@ namespace Echo
             if (request.result != UnityWebRequest.Result.Success)
             {
                 Debug.LogError($"[{nameof(InteractableSystem)}] Failed retrieving interactable group list: {request.error}");
+                callback?.Invoke(DataRequestResult<InteractableGroup[]>.CreateError($"Failed retrieving interactable group list: {request.error}"));
                 yield break;
             }
             
@@ -209,6 +211,7 @@ namespace Echo
             if (request.result != UnityWebRequest.Result.Success)
             {
                 Debug.LogError($"[{nameof(InteractableSystem)}] Failed retrieving interactable creation data: {request.error}");
+                callback?.Invoke(DataRequestResult<InteractableCreateData[]>.CreateError($"Failed retrieving interactable creation data: {request.error}"));
                 yield break;
             }
             

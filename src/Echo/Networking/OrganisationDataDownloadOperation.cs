@@ -93,8 +93,7 @@ namespace Echo.Networking
         }
 
         /// <summary>
-        /// The systems' routines give no callback when the request fails, so a routine that ends
-        /// without one counts as failed.
+        /// A routine that ends with an error result, or without any result, counts as failed.
         /// </summary>
         private IEnumerator DownloadRoutine<T>(Func<Action<DataRequestResult<T>>, IEnumerator> routine, string errorKey)
         {
