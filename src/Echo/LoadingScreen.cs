@@ -28,6 +28,7 @@ namespace Echo
                 indicatorCoroutine = null;
             }
             loadingText.text = _LoadingText;
+            LeanTween.cancel(gameObject);
             LeanTween.alphaCanvas(GetComponent<CanvasGroup>(), 1f, 0.25f);
             GetComponent<CanvasGroup>().interactable = true;
             GetComponent<CanvasGroup>().blocksRaycasts = true;
