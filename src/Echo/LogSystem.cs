@@ -214,6 +214,7 @@ namespace Echo
                                 if (www.result != UnityWebRequest.Result.Success)
                                 {
                                     Debug.Log($"[LogSystem] {www.error}");
+                                    break;
                                 }
                                 else
                                 {

@@ -35,7 +35,7 @@ namespace Echo.Tests.Apps
             Assert.Contains("\"type\":\"Warning\"", UploadedLog);
         }
 
-        /// <summary>Logs the server did not take stay and go with the next upload.</summary>
+        /// <summary>Logs the server did not take stay and go with the next upload, and a refusal ends the round.</summary>
         [Fact]
         public void LogsAreKeptUntilTheServerTakesThem()
         {
@@ -43,12 +43,15 @@ namespace Echo.Tests.Apps
             StartApp("guide");
             EchoGuide.connection.CheckConnection();
             AppTestUtility.LogIn("guide.demo", "guide-demo-1");
-            bool refused = false;
-            Application.logMessageReceived += (message, stack, type) => refused |= message == "[LogSystem] Cannot connect to destination host";
+            int refusals = 0;
+            Application.logMessageReceived += (message, stack, type) => refusals += message == "[LogSystem] Cannot connect to destination host" ? 1 : 0;
             Server.Stop();
 
             Debug.LogWarning("[Test] Sent while the server was away.");
-            RunMinutes(() => refused);
+            RunMinutes(() => refusals > 0);
+            // A refusal ends the round, so nothing more is sent until the next one.
+            Engine.RunFrames(60);
+            Assert.Equal(1, refusals);
             Server.Start(Server.Port, Server.DataFolder);
             RunMinutes(() => UploadedLog.Contains("Sent while the server was away."));
         }
