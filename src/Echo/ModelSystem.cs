@@ -84,8 +84,7 @@ namespace Echo
         }
 
         /// <summary>
-        /// On a failed request the callback is never invoked, so callers waiting on it get no
-        /// reply.
+        /// On a failed request the callback is invoked with an error result.
         /// </summary>
         public IEnumerator DownloadRoutine(UserInOrganization user, Action<DataRequestResult<ModelData[]>> callback = null)
         {
@@ -96,6 +95,7 @@ namespace Echo
                 if (request.result != UnityWebRequest.Result.Success)
                 {
                     Debug.LogError($"[ModelSystem] Failed retrieving model list: {request.error}");
+                    callback?.Invoke(DataRequestResult<ModelData[]>.CreateError($"Failed retrieving model list: {request.error}"));
                     yield break;
                 }
 
