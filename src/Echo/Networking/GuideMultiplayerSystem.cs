@@ -153,6 +153,20 @@ namespace Echo.Networking
             _exploresInLobby.Remove(otherPlayer.ActorNumber);
             _exploresConnected--;
 
+            bool scenarioStarted = GuidePUNSession.GetRoomProperty<bool>("ScenarioIsStarted");
+            if (!_exploresCompletedPreparationProcess.Remove(otherPlayer.ActorNumber) && scenarioStarted)
+            {
+                OnExploreCompletedScenarioPrepareProcess();
+            }
+            if (!_exploresLoadedScenarioScene.Remove(otherPlayer.ActorNumber) && scenarioStarted)
+            {
+                OnPlayerLoadedScenarioScene();
+            }
+            if (!_exploresInitializedScenario.Remove(otherPlayer.ActorNumber) && scenarioStarted)
+            {
+                OnPlayerInitializedScenarioScene();
+            }
+
             ClientLeftRoom?.Invoke(otherPlayer.ActorNumber);
         }
 

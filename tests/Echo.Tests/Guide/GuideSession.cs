@@ -196,9 +196,13 @@ namespace Echo.Tests.Guide
             { MultiplayerEvent.RETURN_TO_LOBBY, MultiplayerEvent.EXPLORE_LOADDED_LOBBY },
         };
 
-        public Participant(string room)
+        /// <param name="answers">False for one that never answers, as an Explore still downloading.</param>
+        public Participant(string room, bool answers = true)
         {
-            Client.EventReceived += OnEvent;
+            if (answers)
+            {
+                Client.EventReceived += OnEvent;
+            }
             Client.ConnectToMasterServer();
             EngineTests.RunUntil(() => Client.State == ClientState.ConnectedToMasterServer);
             Client.OpJoinRoom(new EnterRoomParams { RoomName = room });

@@ -66,6 +66,28 @@ namespace Echo.Tests.Guide
             Assert.True(screen.scenarioInfoHolder.backButton.interactable);
         }
 
+        [Fact]
+        public void AParticipantLeavingBeforeItPreparedLetsTheOthersEnter()
+        {
+            Host();
+            Participant explore = Join();
+            Participant downloading = new Participant(PhotonNetwork.CurrentRoom.Name, answers: false);
+            ScenarioUIManager screen = ScenarioScreen(out GuideMenuManager menu);
+            menu.gameObject.SetActive(true);
+            Pick(screen);
+            ScenarioLoading loading = screen.GetComponentInChildren<ScenarioLoading>();
+            Button enter = Kit.Get<Button>(loading, "_loadSceneButton");
+
+            loading.LoadMultiplayerScenario();
+            menu.defaultPopup.Confirm();
+            RunUntil(() => explore.Got(MultiplayerEvent.PREPARE_SCENARIO));
+            Engine.RunFrames(30);
+            Assert.False(enter.interactable);
+            downloading.Leave();
+
+            RunUntil(() => enter.interactable);
+        }
+
         [Theory]
         [InlineData(false, "_scenarioLoadingPopupNoParticipantsText")]
         [InlineData(true, "_scenarioLoadingPopupMultiplayer")]
