@@ -127,8 +127,7 @@ namespace Echo.Networking
                     CreateSynchronizerGameObject();
                     break;
                 // The pointer reference is dropped, so later pointer calls must handle null.
-                // RaisePointerClickedEvent checks for it, and DisableScenarioPointerIfActive does
-                // not.
+                // RaisePointerClickedEvent and DisableScenarioPointerIfActive both check for it.
                 case GuideSessionUpdate.GUIDE_LEFT_ROOM:
                     _scenarioPointer = null;
                     _playersSynchronizationReady.Clear();
@@ -157,7 +156,7 @@ namespace Echo.Networking
         /// </summary>
         private void DisableScenarioPointerIfActive()
         {
-            if (!_scenarioPointer.IsActive) return;
+            if (_scenarioPointer == null || !_scenarioPointer.IsActive) return;
 
             string json = ScenarioPointerEventData.Disabled.ToJson();
             GuidePUNSession.SetGuideProperty("ScenarioPointerPosition", json);
