@@ -137,7 +137,10 @@ namespace Echo.Scenario.Constraints
                 return;
             }
             
-            _collisionCount--;
+            if (_collisionCount > 0)
+            {
+                _collisionCount--;
+            }
         }
 
         private bool ContainsMinimalSnapshotDifference(float[] array, float newValue)
