@@ -43,9 +43,9 @@ namespace Echo.Scenario.InputProviders
         {
             base.OverrideState(state);
 
-            // The next position change comes from the parameter, so it is logged as forced and
-            // raises no event.
-            _ignorePositionEvents = true;
+            // Unless the button already rests released, the next position change comes from the
+            // parameter, so it is logged as forced and raises no event.
+            _ignorePositionEvents = !(state == ButtonState.Released && _isReleased);
             
             switch (state)
             {
@@ -179,9 +179,9 @@ namespace Echo.Scenario.InputProviders
 
         private void LateUpdate()
         {
-            // Each axis is kept between rest plus pressDirection and rest; each minimum must not
+            // Each axis is kept between the pressDirection point and rest; each minimum must not
             // exceed its maximum or Mathf.Clamp gives inverted results.
-            transform.localPosition = Clamp(transform.localPosition, _idlePosition + pressDirection, _idlePosition);
+            transform.localPosition = Clamp(transform.localPosition, pressDirection, _idlePosition);
         }
 
         public Vector3 Clamp(Vector3 value, Vector3 Min, Vector3 Max)
