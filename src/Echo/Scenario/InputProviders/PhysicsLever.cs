@@ -40,8 +40,9 @@ namespace Echo.Scenario.InputProviders
 
         public override void OverrideState(HandleState state)
         {
-            // The next end position is attributed to the parameter and raises no event.
-            _ignorePositionEvents = true;
+            // Unless the lever already sits at that end, the next end position is attributed to the
+            // parameter and raises no event.
+            _ignorePositionEvents = !(state == HandleState.AtMin && _isMin) && !(state == HandleState.AtMax && _isMax);
 
             switch (state)
             {
