@@ -45,6 +45,9 @@ namespace Echo.Scenario.InputProviders
         
         public override void OverrideState(ToggleState state)
         {
+            if ((state == ToggleState.On && _isToggledOn) || (state == ToggleState.Off && !_isToggledOn))
+                return;
+
             _ignorePositionEvents = true;
             
             switch (state)
