@@ -148,14 +148,12 @@ namespace Echo.Scenario.InputProviders
                     _transformTween.target = _initialPosition;
                     break;
                 case ButtonState.Pressed:
-                    // The press position is along the negative forward axis, scaled to the max
-                    // distance or to 1 when clamping is off, and given in the parent's local
-                    // space.
-                    var forward = -_targetTransform.forward;
-                    _transformTween.target = forward * (_clampToMaxDistance ? _maxDistance : UNSET_MAX_DISTANCE);
-                    break;
                 case ButtonState.Held:
-                    _transformTween.target = _initialPosition;
+                    // The press position is offset from the rest position along the negative
+                    // forward axis, scaled to the max distance or to 1 when clamping is off, and
+                    // given in the parent's local space.
+                    var forward = _targetTransform.localRotation * Vector3.back;
+                    _transformTween.target = _initialPosition + forward * (_clampToMaxDistance ? _maxDistance : UNSET_MAX_DISTANCE);
                     break;
             }
         }
