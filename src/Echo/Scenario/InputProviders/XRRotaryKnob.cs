@@ -73,6 +73,10 @@ namespace Echo.Scenario.InputProviders
             // Starting from the knob's current z angle keeps the snap steps lined up with where
             // the knob already sits.
             _newTargetRotation = _targetTransform.localEulerAngles.z;
+            if (_clampAngle && _newTargetRotation > _maxAngle)
+            {
+                _newTargetRotation -= 360f;
+            }
             _lastInteractorRotation = 0f;
         }
 
@@ -138,7 +142,7 @@ namespace Echo.Scenario.InputProviders
             }
 
             // Treats a jump over 270 degrees as a wrap across 0; example: going from 355 to 2
-            // gives 360-2+355, which is larger than the tolerance, so it goes on as a step.
+            // gives 360-353, which is 7, so it goes on as a step only if that passes the tolerance.
             if (angleDifference > 270f &&
                 CalculateCorrectedAngleDifference(newInteractorRotation, _lastInteractorRotation) < _angleTolerance)
             {
@@ -154,9 +158,9 @@ namespace Echo.Scenario.InputProviders
 
         private void RotateTargetBasedOnInteractorRotation(float newInteractorRotationn)
         {
-            // A falling z roll counts as clockwise and adds a positive step; across the wrap the
-            // direction comes out reversed.
-            var rotateClockwise = _lastInteractorRotation > newInteractorRotationn;
+            // A falling z roll counts as clockwise and adds a positive step; the shortest signed
+            // difference keeps the direction right across the wrap.
+            var rotateClockwise = Mathf.DeltaAngle(_lastInteractorRotation, newInteractorRotationn) < 0f;
             RotateTarget(rotateClockwise ? RotationDirection.Clockwise : RotationDirection.CounterClockwise);
         }
         
@@ -210,7 +214,7 @@ namespace Echo.Scenario.InputProviders
         
         private static float CalculateCorrectedAngleDifference(float currentAngle, float initialAngle)
         {
-            return 360f - currentAngle + initialAngle;
+            return 360f - Mathf.Abs(currentAngle - initialAngle);
         }
         
         private static bool RotationEquals(float lhs, float rhs)

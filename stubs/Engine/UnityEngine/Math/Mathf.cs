@@ -24,6 +24,8 @@ namespace UnityEngine
 
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static float InverseLerp(float a, float b, float value) => a != b ? Clamp01((value - a) / (b - a)) : 0f;
+        // The shortest signed turn from current to target, in degrees from -180 to 180.
+        public static float DeltaAngle(float current, float target) => ((target - current) % 360f + 540f) % 360f - 180f;
 
         public static float Min(float a, float b) => a < b ? a : b;
         public static int Min(int a, int b) => a < b ? a : b;
