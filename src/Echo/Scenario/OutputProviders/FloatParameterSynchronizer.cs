@@ -14,6 +14,9 @@ namespace Echo.Scenario.OutputProviders
         [SerializeField] private ParameterComponent<FloatInstance> _influencer;
         [SerializeField] private ParameterConditionReference[] _conditions;
         
+        private float? _lastBaseline;
+        private float _lastAppliedValue;
+        
         protected override void OnInstanceValueChanged(FloatInstance instance, ChangeType type)
         {
             // Check all conditions are true before proceeding.
@@ -51,11 +54,18 @@ namespace Echo.Scenario.OutputProviders
         {
             var currentValue = instance.currentValue;
             var lastValue = (float)instance.GetLastValueAfterEvaluation().Value;
+            if (_lastBaseline != lastValue)
+            {
+                _lastBaseline = lastValue;
+                _lastAppliedValue = lastValue;
+            }
+            float previousValue = _lastAppliedValue;
+            _lastAppliedValue = currentValue;
                 
-            // Compares against the value recorded at the last evaluation, not the previous frame,
-            // so repeated changes between evaluations each apply the full difference from that
-            // baseline. A min equal to max divides by zero.
-            return (currentValue - lastValue) / Mathf.Abs(instance.maxValue - instance.minValue);
+            // Compares against the value last applied since the most recent evaluation, so
+            // repeated changes between evaluations each apply only their own step.
+            // A min equal to max divides by zero.
+            return (currentValue - previousValue) / Mathf.Abs(instance.maxValue - instance.minValue);
         }
 
         private float CalculateNormalizedValue(FloatInstance instance)
