@@ -136,9 +136,9 @@ namespace Echo.Scenario.OutputProviders
         {
             var current = transform;
             var start = current.localRotation;
-            // The target is the threshold rotation minus the parent's local Euler angles. This
-            // needs a parent, since a root transform has a null parent here.
-            var target = Quaternion.Euler(threshHoldRotation - current.parent.localEulerAngles);
+            // The target is the threshold rotation minus the parent's local Euler angles. A root
+            // transform has no parent, so nothing is subtracted.
+            var target = Quaternion.Euler(threshHoldRotation - (current.parent != null ? current.parent.localEulerAngles : Vector3.zero));
 
             float time = 0f;
             while (time < _resetTime)
