@@ -60,7 +60,8 @@ namespace Echo.Scenario.OutputProviders
             HookIntoRuntimeParameter();
             
             // Update.
-            OnInstanceValueChanged(_runtimeParameterInstance, ChangeType.USER_VALUE);
+            if (_runtimeParameterInstance != null)
+                OnInstanceValueChanged(_runtimeParameterInstance, ChangeType.USER_VALUE);
         }
 
         private void ResetToDefaultRuntimeParameter()
@@ -75,7 +76,17 @@ namespace Echo.Scenario.OutputProviders
             HookIntoRuntimeParameter();
             
             // Update.
-            OnInstanceValueChanged(_runtimeParameterInstance, ChangeType.USER_VALUE);
+            if (_runtimeParameterInstance != null)
+                OnInstanceValueChanged(_runtimeParameterInstance, ChangeType.USER_VALUE);
+        }
+
+        private void OnDestroy()
+        {
+            if (_scenarioDataProvider == null)
+                return;
+
+            _scenarioDataProvider.ScenarioEvaluated -= OnScenarioEvaluated;
+            _scenarioDataProvider.ScenarioReset -= OnScenarioDataReset;
         }
         
         #endregion
@@ -121,9 +132,10 @@ namespace Echo.Scenario.OutputProviders
         
         private void OnScenarioDataReset()
         {
-            // The reset restores the serialized parameter even if an override is still recorded,
-            // while _currentOverride keeps its value.
-            if (_runtimeParameter != _parameter)
+            // The reset restores the serialized parameter and clears any recorded override.
+            if (_currentOverride.HasValue)
+                OnOverrideConditionIsNotMet();
+            else if (_runtimeParameter != _parameter)
                 ResetToDefaultRuntimeParameter();
 
             OnScenarioDataReset(_scenarioDataProvider);
@@ -270,6 +282,8 @@ namespace Echo.Scenario.OutputProviders
         {
             if (_runtimeParameter == null)
                 return;
+
+            _runtimeParameterInstance = null;
 
             if (_runtimeParameter.Instance.Controller == ParameterController.GUIDE)
                 return;
