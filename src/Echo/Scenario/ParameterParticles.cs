@@ -119,13 +119,12 @@ namespace Echo.Scenario
         }
         
         /// <summary>
-        /// Passes the raw setting value as the interpolation factor, and Mathf.Lerp clamps it to
-        /// 0..1, so only values in 0..1 change the result; with 0..10, any value of 1 or more gives
-        /// the max edge.
+        /// Maps the setting value onto 0..1 across the setting's min and max and uses that as the
+        /// interpolation factor, so the whole range changes the result.
         /// </summary>
         private void UpdateParticles()
         {
-            float value = Instance.currentValue;
+            float value = Mathf.InverseLerp(Instance.minValue, Instance.maxValue, Instance.currentValue);
 
             for (int i = 0; i < _particleSystems.Length; i++)
             {
