@@ -536,9 +536,9 @@ namespace Echo.Scenario
                 return value.ToString(options.customStringFormat, CultureInfo.InvariantCulture);
             }
 
-            // "F0" already rounds to a whole number, e.g. 2.6 gives "3", so the Replace below only
-            // matters for formats that still contain a dot.
-            string format = options.removeDecimalDot ? "F0" : $"F{options.decimals}";
+            // The requested decimals are always kept; removeDecimalDot only strips the dot below,
+            // e.g. 2.65 with 2 decimals gives "265".
+            string format = $"F{options.decimals}";
             string result = value.ToString(format, CultureInfo.InvariantCulture);
 
             if (options.removeDecimalDot)
