@@ -64,7 +64,7 @@ namespace Echo.Scenario
         {
             string id = actionData.parameter.interactableIdentifier;
             string title = actionData.parameter.parameterTitle;
-            JValue value = actionData.newValue.ParseToParameterDataType();
+            JValue value = actionData.newValue.ParseToParameterDataType(actionData.dataType);
 
             return new ConditionActionData
             {
