@@ -91,7 +91,8 @@ namespace Echo.Scenario
         {
             // Lookups are cached once both succeed. A failed lookup is tried again on the next
             // call.
-            if (_scenarioDataProvider != null && _playerController != null)
+            if (_scenarioDataProvider != null && _playerController != null
+                && !(_playerController is UnityEngine.Object playerObject && playerObject == null))
                 return true;
 
             _scenarioDataProvider = TaggedGameObjects.Provider.GetComponent<IScenarioDataProvider>(true);
