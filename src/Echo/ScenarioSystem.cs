@@ -204,6 +204,7 @@ namespace Echo
                 if (request.result != UnityWebRequest.Result.Success)
                 {
                     Debug.LogError($"[ScenarioSystem] Failed retrieving scenario template list {request.error}");
+                    callback?.Invoke(DataRequestResult<ScenarioData[]>.CreateError(request.error));
                     yield break;
                 }
 
@@ -227,6 +228,7 @@ namespace Echo
                 if (request.result != UnityWebRequest.Result.Success)
                 {
                     Debug.LogError($"[ScenarioSystem] Failed retrieving scenario list {request.error}");
+                    callback?.Invoke(DataRequestResult<ScenarioData[]>.CreateError(request.error));
                     yield break;
                 }
 
@@ -245,6 +247,7 @@ namespace Echo
                 if (request.result != UnityWebRequest.Result.Success)
                 {
                     Debug.LogError($"[ScenarioSystem] Failed retrieving scenario creation data {request.error}");
+                    callback?.Invoke(DataRequestResult<ScenarioCreationData[]>.CreateError(request.error));
                     yield break;
                 }
 
