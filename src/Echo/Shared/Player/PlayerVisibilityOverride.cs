@@ -60,7 +60,7 @@ namespace Echo.Shared.Player
 
         private bool Initialize()
         {
-            if (_playerProxies != null) return true; // already initialized
+            if (_playerProxies != null && _playerProxies.Length > 0) return true; // already initialized
 
             _playerProxies = TaggedGameObjects.Player.GetComponents<IPlayerProxy>(true);
 
