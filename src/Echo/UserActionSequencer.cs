@@ -114,7 +114,10 @@ namespace Echo
             }
             
             var routine = StartCoroutine(ActionSequenceRoutine(relation, scenarioDataProvider));
-            _runningSequences.Add(relation, routine);
+            if (_runningActionSequences.ContainsKey(relation))
+            {
+                _runningSequences.Add(relation, routine);
+            }
         }
         
         private IEnumerator ActionSequenceRoutine(RawRelationData relation, IScenarioDataProvider scenarioDataProvider)
@@ -266,9 +269,8 @@ namespace Echo
 
             public void Cancel()
             {
-                // Assumes the sequence is initialized, since _instance is used without a null
-                // check.
-                _instance.CancelValueUpdate(_actionData);
+                // Does nothing to the parameter when the sequence is not initialized.
+                _instance?.CancelValueUpdate(_actionData);
                 DeInitialize();
             }
         }
