@@ -36,7 +36,7 @@ namespace Echo
         }
         
         /// <summary>
-        /// The colour argument is unused here, and an instant fade skips the callback.
+        /// The colour argument is unused here.
         /// </summary>
         public override void FadeScreen(bool fadeIn, bool instant, Color color, Action callback = null)
         {
@@ -46,6 +46,7 @@ namespace Echo
             if (instant)
             {
                 _fadeMaterial.SetFloat(ALPHA_PROPERTY_NAME, targetAlpha);
+                callback?.Invoke();
                 return;
             }
 
