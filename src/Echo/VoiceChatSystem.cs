@@ -101,6 +101,11 @@ namespace Echo
             if (_useVoiceChat)
             {
                 _voiceClient.Client.RemoveCallbackTarget(this);
+                _voiceClient.SpeakerLinked -= OnSpeakerLinked;
+
+                EchoMultiplayerSystem multiplayer = EchoApp.GetSharedSystem<EchoMultiplayerSystem>();
+                multiplayer.JoinedRoom -= OnJoinedGuidePUNSession;
+                multiplayer.LeftRoom -= OnLeftGuidePUNSession;
             }
         }
 
