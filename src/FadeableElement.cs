@@ -81,7 +81,7 @@ public class FadeableElement : MonoBehaviour
 
     private void OnDisabled()
     {
-        if (deactivateOnDisable)
+        if (deactivateOnDisable && !isEnabled)
         {
             gameObject.SetActive(false);
         }
