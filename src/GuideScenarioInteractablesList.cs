@@ -31,6 +31,11 @@ public class GuideScenarioInteractablesList : ScenarioInteractablesList
         SetupInteractableTiles(interactableListForScenario);
     }
 
+    void OnDisable()
+    {
+        EchoGuide.scenarioPlaying.ScenarioStateChanged -= OnScenarioStateChanged;
+    }
+
     void OnScenarioStateChanged(ScenarioState newState)
     {
         if(!enabled) return;
