@@ -49,6 +49,11 @@ public class InteractableTile : MonoBehaviour
     public void SetInteractableData(InteractableData data, InteractableComponent component)
     {
         Entry.scenarioData = data;
+        if (Entry.interactableComponent != null)
+        {
+            Entry.interactableComponent.InstanceChanged -= OnInteractableInstanceChange;
+            Entry.interactableComponent.Instance.ParameterChanged -= OnParameterChanged;
+        }
         Entry.interactableComponent = component;
         Entry.interactableComponent.InstanceChanged += OnInteractableInstanceChange;
         Entry.interactableComponent.Instance.ParameterChanged += OnParameterChanged;
