@@ -88,9 +88,8 @@ public class LoginUIManager : MonoBehaviour
         var kbd = Keyboard.current;
         if (kbd == null) return;
 
-        // Submit disables the button, so repeated Enter presses during a pending request still
-        // call Submit again, because only the button is disabled.
-        if (kbd.enterKey.wasPressedThisFrame || kbd.numpadEnterKey.wasPressedThisFrame) Submit();
+        // Submit disables the button, so Enter presses are ignored while a request is pending.
+        if ((kbd.enterKey.wasPressedThisFrame || kbd.numpadEnterKey.wasPressedThisFrame) && loginButton.interactable) Submit();
     }
 
     public void Submit()
