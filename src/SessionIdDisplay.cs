@@ -12,6 +12,11 @@ public class SessionIdDisplay : MonoBehaviour
     {
         Echo.EchoGuide.multiplayer.CreatedRoom += SetSessionIdDisplay;
     }
+
+    private void OnDestroy()
+    {
+        Echo.EchoGuide.multiplayer.CreatedRoom -= SetSessionIdDisplay;
+    }
     
     /// <summary>
     /// It only rebuilds when empty, since OnDisable clears the children; an id that arrives while
