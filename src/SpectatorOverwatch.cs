@@ -68,9 +68,10 @@ public class SpectatorOverwatch : MonoBehaviour, IDragHandler
 
     private float ClampAngle(float angle, float min, float max)
     {
-        // The value is first clamped to -180..180, not wrapped, so an angle of 350 becomes 180
-        // before the min/max check.
-        angle = Mathf.Clamp(angle, -180f, 180f);
+        // The value is first wrapped to within 180 of the middle of min..max, so it is compared
+        // in the same range as the bounds before the min/max check.
+        float center = (min + max) * 0.5f;
+        angle = center + Mathf.DeltaAngle(center, angle);
 
         if (angle < min)
         {
