@@ -102,6 +102,11 @@ public class XRControllerInteractorManager : MonoBehaviour
     private bool m_Poking = false;
 
     /// <summary>
+    /// The running coroutine that hides the teleport ray after interaction events.
+    /// </summary>
+    private Coroutine m_AfterInteractionEventsCoroutine;
+
+    /// <summary>
     /// Indicates whether this controller is set for teleport or continuous move.
     /// </summary>
     public bool isTeleportHand
@@ -255,7 +260,7 @@ public class XRControllerInteractorManager : MonoBehaviour
 
     protected void Awake()
     {
-        StartCoroutine(OnAfterInteractionEvents());
+        m_AfterInteractionEventsCoroutine = StartCoroutine(OnAfterInteractionEvents());
     }
 
     /// <summary>
@@ -270,11 +275,20 @@ public class XRControllerInteractorManager : MonoBehaviour
         if (m_PokeInteractor != null)
             m_PokeInteractor.gameObject.SetActive(false);
 
+        if (m_AfterInteractionEventsCoroutine == null)
+            m_AfterInteractionEventsCoroutine = StartCoroutine(OnAfterInteractionEvents());
+
         SetupInteractorEvents();
     }
 
     protected void OnDisable()
     {
+        if (m_AfterInteractionEventsCoroutine != null)
+        {
+            StopCoroutine(m_AfterInteractionEventsCoroutine);
+            m_AfterInteractionEventsCoroutine = null;
+        }
+
         TeardownInteractorEvents();
     }
 
