@@ -38,6 +38,8 @@ public class XRInteractableRotator : MonoBehaviour
     
     private XRBaseController controller;
 
+    private Transform interactorTransform;
+
     private float startAngle;
     private float newAngle;
 
@@ -55,6 +57,8 @@ public class XRInteractableRotator : MonoBehaviour
         {
             controller = interactor.xrController;
         }
+
+        interactorTransform = args.interactorObject.transform;
 
         shouldGetHandRotation = true;
 
@@ -82,7 +86,7 @@ public class XRInteractableRotator : MonoBehaviour
 
     private float GetInteractorRotation()
     {
-        return controller.transform.eulerAngles.z;
+        return controller != null ? controller.transform.eulerAngles.z : interactorTransform.eulerAngles.z;
     }
 
     /// <summary>
@@ -118,7 +122,7 @@ public class XRInteractableRotator : MonoBehaviour
                     }
                     else if (startAngle > currentAngle)
                     {
-                        if (CheckAngle(currentAngle, startAngle) < angleTolerance)
+                        if (CheckAngle(startAngle, currentAngle) < angleTolerance)
                         {
                             return;
                         }
@@ -214,7 +218,10 @@ public class XRInteractableRotator : MonoBehaviour
 
     private void TriggerHaptic(XRBaseController controller)
     {
-        controller.SendHapticImpulse(hapticIntensity, hapticDuration);
+        if (controller != null)
+        {
+            controller.SendHapticImpulse(hapticIntensity, hapticDuration);
+        }
     }
 
     private void TriggerSound()

@@ -10,6 +10,7 @@ namespace UnityEngine.XR.Interaction.Toolkit
 
     public interface IXRSelectInteractor
     {
+        Transform transform { get; }
     }
 
     public class SelectEnterEventArgs
