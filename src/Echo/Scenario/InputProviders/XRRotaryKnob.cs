@@ -45,6 +45,7 @@ namespace Echo.Scenario.InputProviders
         private AudioClip _audioClip;
 
         private XRBaseController _controller;
+        private Transform _interactorTransform;
         private float _lastInteractorRotation;
         private bool _requiresLastInteractorRotation = true;
         private float _newTargetRotation;
@@ -62,12 +63,14 @@ namespace Echo.Scenario.InputProviders
 
         public void Select(SelectEnterEventArgs args)
         {
-            // Only controller-based interactors give a controller, and GetInteractorRotation and
-            // haptics read it without checking for null.
+            // Only controller-based interactors give a controller; without one the roll is read
+            // from the interactor itself and no haptics are sent.
             if (args.interactorObject is XRBaseControllerInteractor interactor && interactor != null)
             {
                 _controller = interactor.xrController;
             }
+
+            _interactorTransform = args.interactorObject.transform;
 
             _requiresRotation = true;
             // Starting from the knob's current z angle keeps the snap steps lined up with where
@@ -118,7 +121,7 @@ namespace Echo.Scenario.InputProviders
 
         private float GetInteractorRotation()
         {
-            return _controller.transform.eulerAngles.z;
+            return _controller != null ? _controller.transform.eulerAngles.z : _interactorTransform.eulerAngles.z;
         }
 
         private void UpdateRotationBasedOnAngleDifference()
@@ -183,7 +186,7 @@ namespace Echo.Scenario.InputProviders
                 return;
             }
 
-            if (_useHapticOnRotate)
+            if (_useHapticOnRotate && _controller != null)
             {
                 _controller.SendHapticImpulse(_hapticIntensity, _hapticDuration);
             }
