@@ -151,7 +151,7 @@ namespace Echo.Scenario
             bool newValue = ParameterUtility.GetNewEndValue<bool>(action.data);
             // The reset is signalled as a scenario value, using the owner captured when the
             // fallback was loaded.
-            BooleanValue value = BooleanValue.Current(newValue, ChangeType.SCENARIO_VALUE, action.ownerActionNumber);
+            BooleanValue value = BooleanValue.Current(newValue, ChangeType.SCENARIO_VALUE, action.ownerActorNumber);
             SetValue(value, true);
         }
 

@@ -162,7 +162,7 @@ namespace Echo.Scenario
             
             // Resets are tagged as scenario values and use the fallback action's owner number.
             ButtonValue value = ButtonValue.Current(ParameterUtility.GetNewEndValue<string>(action.data), 
-                ChangeType.SCENARIO_VALUE, action.ownerActionNumber);
+                ChangeType.SCENARIO_VALUE, action.ownerActorNumber);
             
             SetValue(value, true);
         }

@@ -150,7 +150,7 @@ namespace Echo.Scenario
             
             // Resets use the fallback action's owner number and a scenario change type.
             StringValue value = StringValue.Current(ParameterUtility.GetNewEndValue<string>(action.data), 
-                ChangeType.SCENARIO_VALUE, action.ownerActionNumber);
+                ChangeType.SCENARIO_VALUE, action.ownerActorNumber);
             
             SetValue(value, true);
         }

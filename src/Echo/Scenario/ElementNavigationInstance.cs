@@ -168,7 +168,7 @@ namespace Echo.Scenario
             ManuallyChanged?.Invoke(newEndValue);
             
             StringValue value = StringValue.Current(newEndValue,
-                ChangeType.SCENARIO_VALUE, action.ownerActionNumber);
+                ChangeType.SCENARIO_VALUE, action.ownerActorNumber);
             
             SetValue(value, true);
         }

@@ -6,7 +6,7 @@ namespace Echo.Scenario
     public class FallbackAction : ParameterAction
     {
         public FallbackActionData data;
-        public int ownerActionNumber;
+        public int ownerActorNumber;
 
         public override bool IsFinished => currentActionTime >= data.duration;
     }

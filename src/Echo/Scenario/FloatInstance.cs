@@ -210,7 +210,7 @@ namespace Echo.Scenario
                 newValue = endValue;
             }
 
-            FloatValue value = FloatValue.Current(newValue, ChangeType.INTERPOLATION_VALUE, action.ownerActionNumber);
+            FloatValue value = FloatValue.Current(newValue, ChangeType.INTERPOLATION_VALUE, action.ownerActorNumber);
             
             SetValue(value, true);
         }

@@ -233,7 +233,7 @@ namespace Echo.Scenario {
                 valueToSet = Mathf.RoundToInt(Mathf.Lerp(_interpolationStartValue, newEndValue, t));
             }
 
-            IntValue value = IntValue.Current(valueToSet, ChangeType.INTERPOLATION_VALUE, action.ownerActionNumber);
+            IntValue value = IntValue.Current(valueToSet, ChangeType.INTERPOLATION_VALUE, action.ownerActorNumber);
             SetValue(value, true);
         }
 

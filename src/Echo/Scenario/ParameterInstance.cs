@@ -391,7 +391,7 @@ namespace Echo.Scenario
 
             _actionToApply = new FallbackAction {
                 data = actionData,
-                ownerActionNumber = ControllerActorNumber
+                ownerActorNumber = ControllerActorNumber
             };
             
             Debug.Log($"[Parameter] Resetting {title} with {actionData}.");

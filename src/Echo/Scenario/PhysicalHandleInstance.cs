@@ -171,7 +171,7 @@ namespace Echo.Scenario {
             ManuallyChanged?.Invoke(newEndValue);
 
             // A fallback reset is tagged as a scenario value rather than an interpolation.
-            StringValue value = StringValue.Current(newEndValue, ChangeType.SCENARIO_VALUE, action.ownerActionNumber);
+            StringValue value = StringValue.Current(newEndValue, ChangeType.SCENARIO_VALUE, action.ownerActorNumber);
             SetValue(value, true);
         }
 

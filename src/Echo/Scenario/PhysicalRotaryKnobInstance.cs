@@ -172,7 +172,7 @@ namespace Echo.Scenario {
         protected override void OnUpdateFromResetToDefaultValue(FallbackAction action) {
             base.OnUpdateFromResetToDefaultValue(action);
 
-            FloatValue value = FloatValue.Current(ParameterUtility.GetNewEndValue<float>(action.data), ChangeType.SCENARIO_VALUE, action.ownerActionNumber);
+            FloatValue value = FloatValue.Current(ParameterUtility.GetNewEndValue<float>(action.data), ChangeType.SCENARIO_VALUE, action.ownerActorNumber);
             SetValue(value, true);
         }
 

@@ -165,7 +165,7 @@ namespace Echo.Scenario
       string value = ParameterUtility.GetNewEndValue<string>(action.data);
       ManuallyChanged?.Invoke(value);
 
-      var newValue = StringValue.Current(value, ChangeType.SCENARIO_VALUE, action.ownerActionNumber);
+      var newValue = StringValue.Current(value, ChangeType.SCENARIO_VALUE, action.ownerActorNumber);
       SetValue(newValue, true);
     }
 

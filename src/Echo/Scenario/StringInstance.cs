@@ -169,7 +169,7 @@ namespace Echo.Scenario
       base.OnUpdateFromResetToDefaultValue(action);
 
       string endValue = ParameterUtility.GetNewEndValue<string>(action.data);
-      var newValue = StringValue.Current(endValue, ChangeType.SCENARIO_VALUE, action.ownerActionNumber);
+      var newValue = StringValue.Current(endValue, ChangeType.SCENARIO_VALUE, action.ownerActorNumber);
 
       SetValue(newValue, true);
     }

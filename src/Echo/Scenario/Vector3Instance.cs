@@ -190,7 +190,7 @@ namespace Echo.Scenario
         newValue = endValue;
       }
 
-      var value = StringValue.Current(ParameterUtility.Vector3ToString(newValue), ChangeType.INTERPOLATION_VALUE, action.ownerActionNumber);
+      var value = StringValue.Current(ParameterUtility.Vector3ToString(newValue), ChangeType.INTERPOLATION_VALUE, action.ownerActorNumber);
       SetValue(value, true);
     }
 
