@@ -39,7 +39,7 @@ public class SpectatorViewGrid : MonoBehaviour
         return maximizedSpectatorView.playerCameraTexture;
     }
 
-    public List<RawImage> GetRenderImagesOfClearedSpectatorViews()
+    public List<RawImage> GetRenderImagesOfOccupiedSpectatorViews()
     {
         List<RawImage> returnedSpectatorImages = new List<RawImage>();
 

@@ -64,8 +64,8 @@ namespace Echo
             string[] fileNames = cache.GetCacheFileNamesForUser(user, IMAGE_CACHE_FOLDER);
             foreach (string typedFileName in fileNames)
             {
-                string relativeCameraPath = Path.Combine(IMAGE_CACHE_FOLDER, typedFileName);
-                string cachePath = cache.GetCachePathForUser(user, relativeCameraPath);
+                string relativeCachePath = Path.Combine(IMAGE_CACHE_FOLDER, typedFileName);
+                string cachePath = cache.GetCachePathForUser(user, relativeCachePath);
                 byte[] bytes = cache.ReadBytesFromCache(cachePath);
                 // The type number is the last underscore-separated chunk, e.g. "logo_3.png" gives
                 // type 3. A file name without an underscore and number makes int.Parse throw.

@@ -344,7 +344,7 @@ namespace Echo
         private RawImage[] GetRenderImagesToFade()
         {
             // The grid's list is extended in place and then copied to an array.
-            List<RawImage> images = _viewGrid.GetRenderImagesOfClearedSpectatorViews();
+            List<RawImage> images = _viewGrid.GetRenderImagesOfOccupiedSpectatorViews();
 
             switch (_cameraViewModeToggle.CurrentViewMode)
             {

@@ -211,7 +211,7 @@ namespace Echo
         {
             // Must run before AddLocalVoice, so an explorer's local voice starts with the
             // instructor's disabled flag.
-            SetOrGetMutedStateFromRoom();
+            SetOrGetDisabledStateFromRoom();
             AddLocalVoice();
             SetStatus(VoiceChatStatus.CONNECTED);
 
@@ -303,7 +303,7 @@ namespace Echo
             AddVoice(remoteVoice);
         }
 
-        private void SetOrGetMutedStateFromRoom()
+        private void SetOrGetDisabledStateFromRoom()
         {
             switch (EchoApp.Type)
             {
@@ -312,7 +312,7 @@ namespace Echo
                     break;
 
                 case EchoAppType.EXPLORE:
-                    GetMutedRoomPropertyForExplore();
+                    GetDisabledRoomPropertyForExplore();
                     break;
             }
         }
@@ -325,7 +325,7 @@ namespace Echo
             _voiceClient.Client.CurrentRoom.SetCustomProperties(customProperties);
         }
 
-        private void GetMutedRoomPropertyForExplore()
+        private void GetDisabledRoomPropertyForExplore()
         {
             // Throws if the instructor has not yet set the property or it has another type.
             bool value = (bool)_voiceClient.Client.CurrentRoom.CustomProperties["VoiceChatDisabled"];

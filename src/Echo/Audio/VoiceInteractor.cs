@@ -30,8 +30,8 @@ namespace Echo.Audio
             }
             else
             {
-                var currentCameraDevice = _deviceProvider.GetDevice(_recorder);
-                PlayerPrefs.SetString(DEVICE_NAME_PLAYER_PREF_KEY, currentCameraDevice.displayName);
+                var currentDevice = _deviceProvider.GetDevice(_recorder);
+                PlayerPrefs.SetString(DEVICE_NAME_PLAYER_PREF_KEY, currentDevice.displayName);
             }
         }
         

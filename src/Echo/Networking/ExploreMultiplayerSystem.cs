@@ -167,8 +167,8 @@ namespace Echo.Networking
             if (!changedProps.TryGetValue("ScenarioPlayMode", out var propValue)) return;
             // In individual play mode the other players are hidden, so EnableAllButLocalPlayer
             // receives false.
-            var enableLocalPlayer = ((int)propValue) == (int)ScenarioPlayMode.INDIVIDUAL;
-            EchoExplore.players.EnableAllButLocalPlayer(!enableLocalPlayer);
+            var isIndividualPlayMode = ((int)propValue) == (int)ScenarioPlayMode.INDIVIDUAL;
+            EchoExplore.players.EnableAllButLocalPlayer(!isIndividualPlayMode);
         }
 
         /// <summary>

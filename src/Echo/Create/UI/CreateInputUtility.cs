@@ -243,10 +243,10 @@ namespace Echo.Create.UI
         /// Reverse of ConvertWildCardTextToActualValue. In the explicit case the text must match
         /// the invariant float string exactly, so "0.50" does not match a false-float of 0.5.
         /// </summary>
-        public static string ConvertActualValueToWildcardText(this ParameterData defaultParameterData, ParameterDataType dateType, string text)
+        public static string ConvertActualValueToWildcardText(this ParameterData defaultParameterData, ParameterDataType dataType, string text)
         {
             var wildcardsData = (JObject)defaultParameterData.fields["wildcards"];
-            switch (dateType)
+            switch (dataType)
             {
                 case ParameterDataType.FLOAT:
                     if (!ParameterWildcards.UsesBooleanFloat(wildcardsData)) return "Missing Data";

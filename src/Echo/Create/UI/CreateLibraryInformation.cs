@@ -566,22 +566,22 @@ namespace Echo.Create.UI
 				// of 5, the duration becomes 2, and it is both shown and stored.
 				case ParameterProgressType.DURATION_BASED:
 					// The duration based method means we show the duration value by default. We need to perform the calculation again...
-					float speedBasedSpeed = ParameterUtility.GetFieldValue<float>(parameterData, "speed");
-					float durationBasedDuration = speedBasedSpeed == 0f ? 0f : progressLength / speedBasedSpeed;
+					float storedSpeed = ParameterUtility.GetFieldValue<float>(parameterData, "speed");
+					float duration = storedSpeed == 0f ? 0f : progressLength / storedSpeed;
 
-					_inputDurationOrSpeedValue.SetTextWithoutNotify(durationBasedDuration.ToString());
-					UpdateDurationValue((decimal) durationBasedDuration);
+					_inputDurationOrSpeedValue.SetTextWithoutNotify(duration.ToString());
+					UpdateDurationValue((decimal) duration);
 					break;
 
 				// The stored duration is the fixed quantity. With a distance of 10 and a duration
 				// of 2, the speed becomes 5. A zero divisor gives 0.
 				case ParameterProgressType.SPEED_BASED:
 					// The speed based method means that we calculate the speed value and display that instead...
-					float durationBasedSpeed = ParameterUtility.GetFieldValue<float>(parameterData, "duration");
-					float speedBasedDuration = durationBasedSpeed == 0f ? 0f : progressLength / durationBasedSpeed;
+					float storedDuration = ParameterUtility.GetFieldValue<float>(parameterData, "duration");
+					float speed = storedDuration == 0f ? 0f : progressLength / storedDuration;
 
-					_inputDurationOrSpeedValue.SetTextWithoutNotify(speedBasedDuration.ToString());
-					UpdateSpeedValue((decimal) speedBasedDuration);
+					_inputDurationOrSpeedValue.SetTextWithoutNotify(speed.ToString());
+					UpdateSpeedValue((decimal) speed);
 					break;
 			}
 		}

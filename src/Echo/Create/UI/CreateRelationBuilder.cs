@@ -12,7 +12,7 @@ namespace Echo.Create.UI
     public class CreateRelationBuilder
     {
         private string _relationIdentifier;
-        private string _interactableIdentifier;
+        private string _ownerIdentifier;
         private JToken _conditions;
         private List<ConditionActionData> _actions;
 
@@ -23,7 +23,7 @@ namespace Echo.Create.UI
         public void Initialize(RelationData data)
         {
             _relationIdentifier = data.relationIdentifier;
-            _interactableIdentifier = data.ownerIdentifier;
+            _ownerIdentifier = data.ownerIdentifier;
             _conditions = data.conditions;
             _actions = new List<ConditionActionData>(data.actions);
         }
@@ -327,15 +327,15 @@ namespace Echo.Create.UI
                 // OR(B,C,D) becomes OR(B,C) AND D.
                 if (indexInnerConditionsArray == 1)
                 {
-                    var innerRightObjectMoveAsAnd = (JObject)innerConditionsArray[indexInnerConditionsArray - 1];
+                    var firstInnerObject = (JObject)innerConditionsArray[indexInnerConditionsArray - 1];
                     innerConditionsArray.RemoveAt(indexInnerConditionsArray - 1);
-                    conditionsArray.Insert(rootLevelIndex, innerRightObjectMoveAsAnd);
+                    conditionsArray.Insert(rootLevelIndex, firstInnerObject);
                 }
                 else if (indexInnerConditionsArray == innerConditionsArray.Count - 1)
                 {
-                    var innerLeftObjectMoveAsAnd = (JObject)innerConditionsArray[indexInnerConditionsArray];
+                    var lastInnerObject = (JObject)innerConditionsArray[indexInnerConditionsArray];
                     innerConditionsArray.RemoveAt(indexInnerConditionsArray);
-                    conditionsArray.Insert(rootLevelIndex + 1, innerLeftObjectMoveAsAnd);
+                    conditionsArray.Insert(rootLevelIndex + 1, lastInnerObject);
                 }
                 else
                 {
@@ -601,7 +601,7 @@ namespace Echo.Create.UI
             return new RelationData
             {
                 relationIdentifier = this._relationIdentifier,
-                ownerIdentifier = this._interactableIdentifier,
+                ownerIdentifier = this._ownerIdentifier,
                 conditions = this._conditions,
                 actions = this._actions
             };

@@ -41,17 +41,17 @@ namespace Echo.Shared.XR
         {
             if (buttonInput.actionProperty.action == null) return;
             
-            var isPressed = buttonInput.actionProperty.action.ReadValue<float>();
+            var pressValue = buttonInput.actionProperty.action.ReadValue<float>();
             // Only a full 1 counts as pressed and only an exact 0 releases, so partial analog
             // values between them leave the latch unchanged.
-            if (isPressed == 1 && !buttonInput.isPressed)
+            if (pressValue == 1 && !buttonInput.isPressed)
             {
                 buttonInput.onPressedEvent.Invoke();
                 buttonInput.isPressed = true;
                 return;
             }
 
-            if (isPressed == 0 && buttonInput.isPressed)
+            if (pressValue == 0 && buttonInput.isPressed)
             {
                 buttonInput.isPressed = false;
             }
