@@ -35,12 +35,12 @@ namespace Echo.Scenario
             List<InteractableInstance> scenarioInstances
         )
         {
-            bool IsScenarioInteractable(InteractableInstance interactableComponent)
+            bool IsScenarioInteractable(InteractableInstance interactableInstance)
             {
                 for (int i = 0; i < scenarioData.scenarioContent.interactables.Count; i++)
                 {
                     if (scenarioData.scenarioContent.interactables[i].interactableIdentifier ==
-                        interactableComponent.InteractableIdentifier)
+                        interactableInstance.InteractableIdentifier)
                     {
                         return true;
                     }
@@ -55,11 +55,11 @@ namespace Echo.Scenario
                 return;
             }
 
-            foreach (InteractableInstance interactableComponent in allInstances)
+            foreach (InteractableInstance interactableInstance in allInstances)
             {
-                if (IsScenarioInteractable(interactableComponent))
+                if (IsScenarioInteractable(interactableInstance))
                 {
-                    scenarioInstances.Add(interactableComponent);
+                    scenarioInstances.Add(interactableInstance);
                 }
             }
         }
@@ -156,11 +156,11 @@ namespace Echo.Scenario
             List<InteractableInstance> allInteractables,
             List<InteractableInstance> scenarioInteractables)
         {
-            bool IsScenarioInteractable(InteractableInstance interactableComponent)
+            bool IsScenarioInteractable(InteractableInstance interactableInstance)
             {
                 for (int i = 0; i < interactableIdentifiers.Length; i++)
                 {
-                    if (interactableIdentifiers[i] == interactableComponent.InteractableIdentifier)
+                    if (interactableIdentifiers[i] == interactableInstance.InteractableIdentifier)
                     {
                         return true;
                     }
@@ -174,11 +174,11 @@ namespace Echo.Scenario
                 return;
             }
 
-            foreach (InteractableInstance interactableComponent in allInteractables)
+            foreach (InteractableInstance interactableInstance in allInteractables)
             {
-                if (IsScenarioInteractable(interactableComponent))
+                if (IsScenarioInteractable(interactableInstance))
                 {
-                    scenarioInteractables.Add(interactableComponent);
+                    scenarioInteractables.Add(interactableInstance);
                 }
             }
         }
@@ -266,13 +266,13 @@ namespace Echo.Scenario
 
         public static bool GetInteractableInstanceUsingData(
             ScenarioActionData data,
-            List<InteractableInstance> interactableComponents,
+            List<InteractableInstance> instances,
             out InteractableInstance foundInstance
         )
         {
             foundInstance = null;
 
-            foreach (InteractableInstance instance in interactableComponents)
+            foreach (InteractableInstance instance in instances)
             {
                 if (instance.InteractableIdentifier == data.interactableIdentifier)
                 {
@@ -286,13 +286,13 @@ namespace Echo.Scenario
 
         public static bool GetInteractableInstanceUsingData(
             InteractableData data,
-            List<InteractableInstance> interactableInstance,
+            List<InteractableInstance> instances,
             out InteractableInstance foundInstance
         )
         {
             foundInstance = null;
 
-            foreach (InteractableInstance instance in interactableInstance)
+            foreach (InteractableInstance instance in instances)
             {
                 if (instance.InteractableIdentifier == data.interactableIdentifier)
                 {

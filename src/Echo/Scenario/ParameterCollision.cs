@@ -59,8 +59,8 @@ namespace Echo.Scenario
             {
                 case CollisionState.None:
                     // One provider leaving does not clear the state while another still collides.
-                    var colliders = _stateProviders.All(sp => sp.CurrentState == CollisionState.None);
-                    if (colliders)
+                    var allProvidersClear = _stateProviders.All(sp => sp.CurrentState == CollisionState.None);
+                    if (allProvidersClear)
                     {
                         var noneValue = StringValue.User("None", actorNumber);
                         Instance.SetValue(noneValue, true);

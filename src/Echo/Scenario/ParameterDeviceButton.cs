@@ -76,17 +76,17 @@ namespace Echo.Scenario
         private void OnButtonHeld()
         {
             var actorNumber = Instance.ControllerActorNumber;
-            var pressValue = ButtonValue.User("Held", actorNumber);
+            var heldValue = ButtonValue.User("Held", actorNumber);
 
-            Instance.SetValue(pressValue, true);
+            Instance.SetValue(heldValue, true);
         }
 
         private void OnButtonReleased()
         {
             var actorNumber = Instance.ControllerActorNumber;
-            var pressValue = ButtonValue.User("Released", actorNumber);
+            var releasedValue = ButtonValue.User("Released", actorNumber);
 
-            Instance.SetValue(pressValue, true);
+            Instance.SetValue(releasedValue, true);
         }
 
         [ContextMenu("SetButtonPressed")]

@@ -206,8 +206,8 @@ namespace Echo.Scenario
                 
                 // The UserAction case is placed before ConditionAction here for the same reason as
                 // in ApplyAction.
-                case UserAction conditionAction:
-                    UpdateConditionActionLifeCycle(conditionAction);
+                case UserAction userAction:
+                    UpdateConditionActionLifeCycle(userAction);
                     break;
 
                 case ConditionAction conditionAction:
@@ -715,8 +715,8 @@ namespace Echo.Scenario
                     DeleteAction(scenarioAction);
                     break;
                 
-                case UserAction conditionAction:
-                    DeleteAction(conditionAction);
+                case UserAction userAction:
+                    DeleteAction(userAction);
                     break;
                 
                 case ConditionAction conditionAction:

@@ -147,9 +147,9 @@ namespace Echo.Scenario
                     return new ParticleCurve(Mathf.Lerp(minStartSize, maxStartSize, percentage));
                 
                 case ParticleSystemCurveMode.TwoConstants:
-                    float minStartMin = Mathf.Lerp(min.constantMin, max.constantMin, percentage);
-                    float minStartMax = Mathf.Lerp(min.constantMax, max.constantMax, percentage);
-                    return new ParticleCurve(minStartMin, minStartMax);
+                    float startSizeMin = Mathf.Lerp(min.constantMin, max.constantMin, percentage);
+                    float startSizeMax = Mathf.Lerp(min.constantMax, max.constantMax, percentage);
+                    return new ParticleCurve(startSizeMin, startSizeMax);
                 
                 default: 
                     throw new NotImplementedException();
@@ -166,9 +166,9 @@ namespace Echo.Scenario
                     return new ParticleCurve(Mathf.Lerp(minLifeTime, maxLifeTime, percentage));
                 
                 case ParticleSystemCurveMode.TwoConstants:
-                    float minLifeMin = Mathf.Lerp(min.constantMin, max.constantMin, percentage);
-                    float minLifeMax = Mathf.Lerp(min.constantMax, max.constantMax, percentage);
-                    return new ParticleCurve(minLifeMin, minLifeMax);
+                    float lifetimeMin = Mathf.Lerp(min.constantMin, max.constantMin, percentage);
+                    float lifetimeMax = Mathf.Lerp(min.constantMax, max.constantMax, percentage);
+                    return new ParticleCurve(lifetimeMin, lifetimeMax);
                 
                 default: 
                     throw new NotImplementedException();

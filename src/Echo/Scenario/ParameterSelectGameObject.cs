@@ -57,10 +57,10 @@ namespace Echo.Scenario {
 			AddEnumValueToJson(json, "None");
 			switch(_selectionType) {
 				case SelectionType.INDIVDUAL:
-					foreach(GameObject notSelectedGameObject in _selection) {
+					foreach(GameObject selectableGameObject in _selection) {
 						// Values are GameObject names, so two objects with the same name share a
 						// single choice.
-						AddEnumValueToJson(json, notSelectedGameObject.name);
+						AddEnumValueToJson(json, selectableGameObject.name);
 					}
 					break;
 				case SelectionType.GROUPED:
@@ -116,20 +116,20 @@ namespace Echo.Scenario {
 
 			// Objects activated by a matching group are recorded so that later groups sharing
 			// those objects do not turn them off again.
-			var activeSelectionGroups = new List<GameObject>();
+			var activatedGameObjects = new List<GameObject>();
 			for(int i = 0; i < _groupedSelection.Length; i++) {
 				SelectionGroup selectionGroup = _groupedSelection[i];
 				if (selectionGroup.title == enumValue) {
 					foreach(GameObject gameObjectToSelect in selectionGroup.selection) {
 						gameObjectToSelect.SetActive(true);
-						activeSelectionGroups.Add(gameObjectToSelect);
+						activatedGameObjects.Add(gameObjectToSelect);
 					}
 				}
 				else {
 					// Deactivation checks only groups listed earlier, so an object shared with a
 					// matching group that comes later is turned off and then turned back on.
 					foreach(GameObject gameObjectInGroupToDeselect in selectionGroup.selection) {
-						if (!activeSelectionGroups.Contains(gameObjectInGroupToDeselect)) {
+						if (!activatedGameObjects.Contains(gameObjectInGroupToDeselect)) {
 							gameObjectInGroupToDeselect.SetActive(false);
 						}
 					}

@@ -44,23 +44,23 @@ namespace Echo.Scenario
         
         public override void OnChangeStateRequest()
         {
-            var y = Instance.currentValue;
+            var frequency = Instance.currentValue;
 
             // Zero and infinity end with a return and leave _updateTime unchanged; Update relies
             // on the wildcard check to stop blinking for them.
-            if (y == 0f)
+            if (frequency == 0f)
             {
                 SetMaterialPropertyOnRenderers(false);
                 return;
             }
             
-            if (float.IsPositiveInfinity(y))
+            if (float.IsPositiveInfinity(frequency))
             {
                 SetMaterialPropertyOnRenderers(true);
                 return;
             }
             
-            SetUpdateTime(y);
+            SetUpdateTime(frequency);
         }
 
         public override void AddFieldsToJson(JObject json)

@@ -60,13 +60,13 @@ namespace Echo.Scenario
     {
       base.InitializeScenarioValuesForGuide(data);
 
-      string ending = ParameterUtility.GetStartValue<string>(data);
-      defaultValue = ending;
+      string startValue = ParameterUtility.GetStartValue<string>(data);
+      defaultValue = startValue;
       // Listeners are told the start state before it is applied, so SetValue may still skip it as
       // a duplicate.
-      ManuallyChanged?.Invoke(ending);
+      ManuallyChanged?.Invoke(startValue);
 
-      var newValue = StringValue.Current(ending, ChangeType.INITIALIZATION_VALUE, 1);
+      var newValue = StringValue.Current(startValue, ChangeType.INITIALIZATION_VALUE, 1);
       SetValue(newValue, true);
     }
 

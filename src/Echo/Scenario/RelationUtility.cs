@@ -233,24 +233,24 @@ namespace Echo.Scenario
 
         private static bool EvaluateConditionContent(ConditionContent conditionContent, List<InteractableInstance> context)
         {
-            InteractableInstance interactableConfiguration = InteractableUtility.FindInteractableInstance(
+            InteractableInstance interactableInstance = InteractableUtility.FindInteractableInstance(
                 context, conditionContent.interactableIdentifier
             );
 
             // A missing interactable or parameter makes the condition false, so an AND fails and
             // an OR moves on.
-            if (interactableConfiguration == null)
+            if (interactableInstance == null)
             {
                 Debug.LogWarning($"Failed to find interactable component for: {conditionContent.interactableIdentifier} while evaluating condition.");
                 return false;
             }
 
-            return EvaluateConditionForInteractable(interactableConfiguration, conditionContent);
+            return EvaluateConditionForInteractable(interactableInstance, conditionContent);
         }
 
-        private static bool EvaluateConditionForInteractable(InteractableInstance component, ConditionContent conditionContent)
+        private static bool EvaluateConditionForInteractable(InteractableInstance interactable, ConditionContent conditionContent)
         {
-            ParameterInstance parameterInstance = component.GetParameter(conditionContent.parameterTitle);
+            ParameterInstance parameterInstance = interactable.GetParameter(conditionContent.parameterTitle);
             if (parameterInstance == null)
             {
                 Debug.LogWarning($"Failed to find parameter component for: {conditionContent.parameterTitle} while evaluating condition.");

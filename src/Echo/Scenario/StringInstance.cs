@@ -64,11 +64,11 @@ namespace Echo.Scenario
     {
       base.InitializeScenarioValuesForGuide(data);
 
-      string ending = ParameterUtility.GetStartValue<string>(data);
+      string startValue = ParameterUtility.GetStartValue<string>(data);
       // The start value becomes the new default, so a later reset to default returns to it.
-      defaultValue = ending;
+      defaultValue = startValue;
 
-      var newValue = StringValue.Current(ending, ChangeType.INITIALIZATION_VALUE, 1);
+      var newValue = StringValue.Current(startValue, ChangeType.INITIALIZATION_VALUE, 1);
       SetValue(newValue, true);
     }
 

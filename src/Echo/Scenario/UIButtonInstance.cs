@@ -63,9 +63,9 @@ namespace Echo.Scenario
       base.InitializeScenarioValuesForGuide(data);
 
       // Unlike the other parameters, the start value here leaves the default unchanged.
-      string ending = ParameterUtility.GetStartValue<string>(data);
+      string startValue = ParameterUtility.GetStartValue<string>(data);
 
-      var newValue = StringValue.Current(ending, ChangeType.INITIALIZATION_VALUE, 1);
+      var newValue = StringValue.Current(startValue, ChangeType.INITIALIZATION_VALUE, 1);
       SetValue(newValue, true);
     }
 

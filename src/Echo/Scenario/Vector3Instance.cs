@@ -56,11 +56,11 @@ namespace Echo.Scenario
     {
       base.InitializeScenarioValuesForGuide(data);
 
-      string ending = ParameterUtility.GetStartValue<string>(data);
-      defaultValue = ParameterUtility.StringToVector3(ending);
+      string startValue = ParameterUtility.GetStartValue<string>(data);
+      defaultValue = ParameterUtility.StringToVector3(startValue);
       _interpolationStartValue = defaultValue;
 
-      var newValue = StringValue.Current(ending, ChangeType.INITIALIZATION_VALUE, 1);
+      var newValue = StringValue.Current(startValue, ChangeType.INITIALIZATION_VALUE, 1);
       SetValue(newValue, true);
     }
 

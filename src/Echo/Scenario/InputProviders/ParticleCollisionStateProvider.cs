@@ -11,7 +11,7 @@ namespace Echo.Scenario.InputProviders
         [SerializeField]
         private float _collisionCheckInterval = 0.25f;
 
-        private float _timeTillNextCheck;
+        private float _timeSinceLastContact;
 
         private bool _isColliding;
         
@@ -26,11 +26,11 @@ namespace Echo.Scenario.InputProviders
 
             // Accumulated time since the last particle contact, reset by each collision or trigger
             // callback.
-            _timeTillNextCheck += Time.deltaTime;
+            _timeSinceLastContact += Time.deltaTime;
 
             // With the default 0.25 seconds, None is reported once more than 0.25 seconds pass
             // without contact.
-            if (_timeTillNextCheck <= _collisionCheckInterval)
+            if (_timeSinceLastContact <= _collisionCheckInterval)
             {
                 return;
             }
@@ -49,7 +49,7 @@ namespace Echo.Scenario.InputProviders
                 _isColliding = true;
             }
 
-            _timeTillNextCheck = 0;
+            _timeSinceLastContact = 0;
         }
 
         private void OnParticleTrigger()
@@ -60,7 +60,7 @@ namespace Echo.Scenario.InputProviders
                 _isTriggered = true;
             }
 
-            _timeTillNextCheck = 0;
+            _timeSinceLastContact = 0;
         }
     }
 }
