@@ -70,14 +70,14 @@ public class ColorPresetSystem : EchoSystem
     /// </summary>
     private void GetOrgColor(string userName)
     {
-        Color oColor;
+        Color organisationColor;
         // An unparseable or empty colour string makes the parse fail, which falls back to the Echo
         // identity colour.
-        bool convertSuccess = ColorUtility.TryParseHtmlString(_authentication.currentUser.organization_content.identityColor, out oColor);
+        bool convertSuccess = ColorUtility.TryParseHtmlString(_authentication.currentUser.organization_content.identityColor, out organisationColor);
         if (convertSuccess)
         {
             useEchoColorAsIdentityColor = false;
-            SetOrganizationColor(oColor);
+            SetOrganizationColor(organisationColor);
         }
         else
         {

@@ -65,18 +65,18 @@ public class ExploreContentUIManager : MonoBehaviour {
             yield return null;
         }
         
-        string promptSuffix = requirementTextOperation.Result + promptDownloadSize + ".\n" + confirmationTextOperation.Result;
+        string promptText = requirementTextOperation.Result + promptDownloadSize + ".\n" + confirmationTextOperation.Result;
         
         // VR uses the inline confirm and cancel buttons; other modes use the shared popup, whose
         // handlers are added on each prompt.
         if (EchoExplore.CurrentExploreMode == ExploreMode.VR) {
-            contentLoadStatusText.text = promptSuffix;
+            contentLoadStatusText.text = promptText;
             contentLoadStatusButtonConfirm.gameObject.SetActive(true);
             contentLoadStatusButtonCancel.gameObject.SetActive(true);
         }
         else {
             var menuManager = GetComponentInParent<ExploreMenuManager>();
-            menuManager.defaultPopup.OpenWithLocalizedText(contentPopupTitle, promptSuffix, true);
+            menuManager.defaultPopup.OpenWithLocalizedText(contentPopupTitle, promptText, true);
             menuManager.defaultPopup.onButtonConfirm += OnUpdateAccept;
             menuManager.defaultPopup.onButtonCancel += OnUpdateDecline;
         }

@@ -175,14 +175,14 @@ public class ScenarioUIManager : MonoBehaviour
 
         // Entries are built into a separate array and swapped in at the end, so scenarioList never
         // holds a half-built set.
-        var temp = new ScenarioEntry[scenarioData.Length];
+        var newEntries = new ScenarioEntry[scenarioData.Length];
 
         for (var i = 0; i < scenarioData.Length; i++)
         {
             var model = GetModelInfoForScenario(scenarioData[i]);
             var thumbnail = Echo.EchoGuide.images.GetTexture(model.modelContent.imageFileName);
 
-            temp[i] = new ScenarioEntry()
+            newEntries[i] = new ScenarioEntry()
             {
                 data = scenarioData[i],
                 modelName = model.modelContent.title,
@@ -191,6 +191,6 @@ public class ScenarioUIManager : MonoBehaviour
         }
 
         scenarioList.Clear();
-        scenarioList.AddRange(temp);
+        scenarioList.AddRange(newEntries);
     }
 }

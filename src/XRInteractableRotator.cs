@@ -157,9 +157,9 @@ public class XRInteractableRotator : MonoBehaviour
         }
     }
 
-    private float CheckAngle(float currentAngle, float startAngle)
+    private float CheckAngle(float higherAngle, float lowerAngle)
     {
-        return 360 - currentAngle + startAngle;
+        return 360 - higherAngle + lowerAngle;
     }
 
     /// <summary>
