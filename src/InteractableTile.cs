@@ -113,8 +113,7 @@ public class InteractableTile : MonoBehaviour
         _parameterEntries.Clear();
         
         interactableName.text = entry.title;
-        var thumbnailSprite  = TextureUtility.TextureToSprite(entry.thumbnail);
-        interactableThumbnail.sprite = thumbnailSprite;
+        interactableThumbnail.sprite = TextureUtility.TextureToSprite(entry.thumbnail);
 
         foreach (var parameter in entry.scenarioData.interactableContent.parameters)
         {

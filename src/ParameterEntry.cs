@@ -62,7 +62,6 @@ public class ParameterEntry : MonoBehaviour
 
     private string GetTextFieldValue(JValue value)
     {
-        JTokenType type = value.Type;
         // Unlike the property overload, every token type is shown here, including null as an empty
         // string.
         return value.ToString();

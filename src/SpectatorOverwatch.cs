@@ -62,8 +62,7 @@ public class SpectatorOverwatch : MonoBehaviour, IDragHandler
         currentRotationX = newRotationX;
         currentRotationY = newRotationY;
 
-        Quaternion newRotation = Quaternion.Euler(currentRotationX, currentRotationY, 0f);
-        cameraTransform.localRotation = newRotation;
+        cameraTransform.localRotation = Quaternion.Euler(currentRotationX, currentRotationY, 0f);
     }
 
     private float ClampAngle(float angle, float min, float max)

@@ -47,8 +47,7 @@ public class SpectatorViewGrid : MonoBehaviour
         {
             if (!spectatorView.IsCleared)
             {
-                RawImage image = spectatorView.playerCameraTexture;
-                returnedSpectatorImages.Add(image);
+                returnedSpectatorImages.Add(spectatorView.playerCameraTexture);
             }
         }
         

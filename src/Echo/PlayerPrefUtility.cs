@@ -10,8 +10,7 @@ namespace Echo
         public static bool TryUpdateValue(string key, string valueToCheck, out string oldValue)
         {
             string defaultVal = string.Empty;
-            string result = PlayerPrefs.GetString(key, defaultVal);
-            oldValue = result;
+            oldValue = PlayerPrefs.GetString(key, defaultVal);
             
             // A missing key reads as empty, so the first call stores the value and reports no
             // change.

@@ -328,8 +328,7 @@ namespace Echo
         private void GetDisabledRoomPropertyForExplore()
         {
             // Throws if the instructor has not yet set the property or it has another type.
-            bool value = (bool)_voiceClient.Client.CurrentRoom.CustomProperties["VoiceChatDisabled"];
-            _disabled = value;
+            _disabled = (bool)_voiceClient.Client.CurrentRoom.CustomProperties["VoiceChatDisabled"];
         }
 
         private void AddLocalVoice()

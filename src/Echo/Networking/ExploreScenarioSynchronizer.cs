@@ -228,8 +228,7 @@ namespace Echo.Networking
             // The payload is UTF-8 JSON of a RelationData array; it is kept for evaluating changes
             // this device makes itself.
             var data = (byte[])eventData.CustomData;
-            var userRelations = JsonConvert.DeserializeObject<RelationData[]>(Encoding.UTF8.GetString(data));
-            _userSimulatedRelations = userRelations;
+            _userSimulatedRelations = JsonConvert.DeserializeObject<RelationData[]>(Encoding.UTF8.GetString(data));
         }
 
         private void OnScenarioSceneInitialized(EventData data)

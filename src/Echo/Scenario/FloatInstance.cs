@@ -130,9 +130,7 @@ namespace Echo.Scenario
             }
 
             // Always tagged as interpolation, even for a zero duration or a local action.
-            ChangeType changeType = ChangeType.INTERPOLATION_VALUE;
-            
-            FloatValue value = FloatValue.Current(newValue, changeType, action.ownerActorNumber);
+            FloatValue value = FloatValue.Current(newValue, ChangeType.INTERPOLATION_VALUE, action.ownerActorNumber);
             
             SetValue(value, true);
         }

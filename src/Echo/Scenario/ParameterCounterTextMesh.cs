@@ -83,8 +83,7 @@ namespace Echo.Scenario
 
         public override void OnChangeStateRequest()
         {
-            var newValue = (float)Instance.currentValue;
-            SetNextTextUpdate(newValue);
+            SetNextTextUpdate(Instance.currentValue);
         }
 
         private void SetUpdateTime()

@@ -77,9 +77,7 @@ namespace Echo.Scenario
 
         private void SetNextFillAmountUpdate()
         {
-            float fillAmount = GetFillAmount();
-
-            _nextFillAmountUpdate = fillAmount;
+            _nextFillAmountUpdate = GetFillAmount();
         }
         
         private void UpdateFillAmount(float newValue)

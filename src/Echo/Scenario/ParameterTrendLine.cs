@@ -148,12 +148,10 @@ namespace Echo.Scenario
         {
             // Enforce noise on both the left and right of the value.
             var noise = _graphNoise / 1000;
-            var randomWidthValue = UnityEngine.Random.Range(
+            return UnityEngine.Random.Range(
                 graphValue - noise,
                 graphValue + noise
             );
-            
-            return randomWidthValue;
         }
 
         private float GetGraphValue()

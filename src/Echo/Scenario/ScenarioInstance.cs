@@ -78,9 +78,8 @@ namespace Echo.Scenario
 
         public void LoadDefaultInteractableValues(InteractableData[] interactableData)
         {
-            foreach (var data in interactableData)
+            foreach (var contentData in interactableData)
             {
-                var contentData = data;
                 // Interactables missing from the scene are skipped with a warning, so mismatched
                 // data loads partially instead of failing.
                 var found = InteractableUtility.GetInteractableInstanceUsingData(contentData, _allInteractableInstances, out var interactableInstance);
@@ -97,9 +96,8 @@ namespace Echo.Scenario
 
         public void ReloadDefaultInteractableValues(InteractableData[] interactableData)
         {
-            foreach (var data in interactableData)
+            foreach (var contentData in interactableData)
             {
-                var contentData = data;
                 var found = InteractableUtility.GetInteractableInstanceUsingData(contentData, _allInteractableInstances, out var interactableInstance);
 
                 if (!found)

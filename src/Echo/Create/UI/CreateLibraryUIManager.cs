@@ -61,10 +61,8 @@ namespace Echo.Create.UI
 			// the last load disappear.
 			interactableGroupEntries.Clear();
 
-			foreach (InteractableGroup loadedInteractableGroup in EchoCreate.interactables.loadedInteractableGroups)
+			foreach (InteractableGroup group in EchoCreate.interactables.loadedInteractableGroups)
 			{
-				InteractableGroup group = loadedInteractableGroup;
-
 				interactableGroupEntries.Add(new InteractableGroupEntry
 				{
 					name = group.groupContent.name,

@@ -51,10 +51,8 @@ namespace Echo.Create.UI
 
         private void UpdateTileEntryDataWithInteractableList(List<InteractableData> interactableListForScenario)
         {
-            foreach (var interactableFromList in interactableListForScenario)
+            foreach (var interactableData in interactableListForScenario)
             {
-                var interactableData = interactableFromList;
-
                 var entry = FindEntryByIdentifier(_entries, interactableData.interactableIdentifier);
 
                 if (entry == null)
@@ -70,10 +68,8 @@ namespace Echo.Create.UI
         {
             DestroyExistingInteractableTiles();
 
-            foreach (var interactableFromList in interactableListForScenario)
+            foreach (var interactableData in interactableListForScenario)
             {
-                var interactableData = interactableFromList;
-
                 var entry = FindEntryByIdentifier(_entries, interactableData.interactableIdentifier);
 
                 if (entry == null)

@@ -69,9 +69,7 @@ namespace Echo.Create.UI
 
 			// Rounds position and size to whole units, e.g. position (12.6, -4.2) and size (100,
 			// 50) give "13,-4,100,50".
-			string formattedString = Mathf.RoundToInt(posVec.x).ToString() + "," + Mathf.RoundToInt(posVec.y).ToString() + "," + Mathf.RoundToInt(sizeVec.x).ToString() + "," + Mathf.RoundToInt(sizeVec.y).ToString();
-
-			return formattedString;
+			return Mathf.RoundToInt(posVec.x).ToString() + "," + Mathf.RoundToInt(posVec.y).ToString() + "," + Mathf.RoundToInt(sizeVec.x).ToString() + "," + Mathf.RoundToInt(sizeVec.y).ToString();
 		}
 	}
 }

@@ -288,8 +288,7 @@ namespace Echo.Create.UI
                 }
                 else
                 {
-                    var conditionEntry = (JObject)condition;
-                    var content = conditionEntry.ToObject<ConditionContent>();
+                    var content = condition.ToObject<ConditionContent>();
                     var listEntry = AddConditionFromContent(content);
                     listEntry.SetConditionalOperatorToggle(conditionalOperator);
                 }
