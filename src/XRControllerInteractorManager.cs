@@ -8,7 +8,7 @@ using UnityEngine.XR.Interaction.Toolkit;
 /// Runs before the XR Interaction Toolkit's own interaction components so the interactors are
 /// toggled before they process the frame.
 /// </summary>
-[DefaultExecutionOrder(-29991)]
+[DefaultExecutionOrder(XRControllerInteractorManager.k_UpdateOrder)]
 public class XRControllerInteractorManager : MonoBehaviour
 {
     /// <summary>

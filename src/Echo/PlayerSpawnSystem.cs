@@ -40,7 +40,7 @@ namespace Echo
         void OnEvent(EventData data)
         {
             // The event code for instantiation events is 11
-            if (data.Code == 11)
+            if (data.Code == (byte)MultiplayerEvent.INSTANTIATION)
             {
                 // Inside that event is the ID of the newly instantiated object
                 int viewId = (int)data.CustomData;

@@ -50,7 +50,7 @@ namespace Echo
         /// Holds NO_FOCUSED_CLIENT (-1) while nobody is focused; otherwise it holds an actor
         /// number, not a view index.
         /// </summary>
-        public int FocusedClientNr { get; private set; } = -1;
+        public int FocusedClientNr { get; private set; } = NO_FOCUSED_CLIENT;
 
         public SpectatorViewGrid ViewGrid => _viewGrid;
 

@@ -178,7 +178,7 @@ namespace Echo.Networking
             if ((ScenarioPlayMode)value == ScenarioPlayMode.INDIVIDUAL && _exploresConnected > 0)
             {
                 int playerNumberToShow = EchoGuide.spectating.FocusedClientNr;
-                if (playerNumberToShow == -1)
+                if (playerNumberToShow == SpectatorSystem.NO_FOCUSED_CLIENT)
                 {
                     playerNumberToShow = EchoGuide.spectating.GetActorOfFirstOccupiedView();
                 }

@@ -201,7 +201,7 @@ namespace Echo.Networking
                     InitializeIndividualScenarioInstanceIndices();
                     
                     int actor = EchoGuide.spectating.FocusedClientNr;
-                    if (actor == -1)
+                    if (actor == SpectatorSystem.NO_FOCUSED_CLIENT)
                     {
                         int actorOfFirstOccupiedView = EchoGuide.spectating.GetActorOfFirstOccupiedView();
                         SetLinkedScenarioInstance(actorOfFirstOccupiedView);

@@ -196,7 +196,7 @@ namespace Echo.Scenario {
             json[MAX_VALUE_FIELD_NAME] = maxValue;
             // Type tag written with the saved fields; the knob writes 0 and the button and lever
             // write 3.
-            json[DATA_TYPE_FIELD_NAME] = 1;
+            json[DATA_TYPE_FIELD_NAME] = (int)ParameterDataType.INT;
         }
 
         #endregion

@@ -29,7 +29,7 @@ namespace Echo.Scenario
             if (string.IsNullOrEmpty(modelData.modelContent.spectatorLocation))
             {
                 Debug.LogWarning($"Found model {modelData.modelContent.title} with no spectator location. Using default.");
-                return "0,3,-3,0";
+                return ModelData.DEFAULT_SPECTATOR_CAMERA_POSITION;
             }
             return modelData.modelContent.spectatorLocation;
         }

@@ -242,7 +242,7 @@ namespace Echo.Scenario
             Controller = context.ParameterController;
             // Guide initialisation always sets the owner to actor 1, the same actor number the
             // guide-side value signals use.
-            ControllerActorNumber = 1;
+            ControllerActorNumber = ParameterData.GUIDE_CONTROLLER_ACTOR_NUMBER;
             IsStopped = false;
             IsPaused = false;
             // Throws if the data has no defaultValue field. If the value is not a JValue, the cast

@@ -50,7 +50,7 @@ namespace Echo.Scenario
             
             // Lists "Geen" and "Ingebouwd" before the sprite names, so the first two options are
             // always clear and restore default.
-            json["mediaUsage"] = 1;
+            json["mediaUsage"] = (int)ParameterMediaUsage.IMAGE;
             
             AddEnumValueToJson(json, "Geen");
             AddEnumValueToJson(json, "Ingebouwd");

@@ -147,7 +147,7 @@ namespace Echo.Scenario {
 
             json[DEFAULT_VALUE_FIELD_NAME] = defaultValue;
             // The button and lever share type tag 3.
-            json[DATA_TYPE_FIELD_NAME] = 3;
+            json[DATA_TYPE_FIELD_NAME] = (int)ParameterDataType.STRING;
         }
 
         #endregion

@@ -148,7 +148,7 @@ namespace Echo.Scenario {
 
             json[DEFAULT_VALUE_FIELD_NAME] = defaultValue;
             // The knob's type tag is 0.
-            json[DATA_TYPE_FIELD_NAME] = 0;
+            json[DATA_TYPE_FIELD_NAME] = (int)ParameterDataType.FLOAT;
         }
 
         #endregion
