@@ -154,7 +154,9 @@ namespace Echo {
             {
                 // Offline, the catalog is only loaded from what Addressables has already cached.
                 // Its failure is not checked here.
-                yield return LoadContentCatalog(downloadInfo);
+                var catalogHandle = LoadContentCatalog(downloadInfo);
+                yield return catalogHandle;
+                Addressables.Release(catalogHandle);
             }
             else
             {
@@ -251,14 +253,14 @@ namespace Echo {
             var catalogHandle = LoadContentCatalog(downloadInfo);
             
             var status = AsyncOperationStatus.None;
-            // The status is sampled inside the loop only, so it holds the last status seen before
-            // IsDone. A handle already done on its first check leaves it as None, and that is not
-            // treated as a failure.
             while (!catalogHandle.IsDone)
             {
-                status = catalogHandle.Status;
                 yield return null;
             }
+            
+            // The status is read once the load is done, then the handle is released.
+            status = catalogHandle.Status;
+            Addressables.Release(catalogHandle);
 
             if (status == AsyncOperationStatus.Failed)
             {
@@ -270,8 +272,8 @@ namespace Echo {
             
             var sceneDownloadKeys = GetFullCatalogModelSceneKeys(downloadInfo);
             
-            // Only the first model's key is sized. An empty identifier list gives null here and
-            // counts as a failed update.
+            // Every model's key is sized. An empty identifier list gives null here and counts as a
+            // failed update.
             var key = sceneDownloadKeys.FirstOrDefault();
             if (key == null)
             {
@@ -281,14 +283,14 @@ namespace Echo {
             
             // Example: Result 0 means everything is already cached, so the result stays
             // SUCCESSFULL. Result 5242880 means NEEDS_UPDATE with 5242880 bytes reported.
-            var contentSizeRetrievalHandle = Addressables.GetDownloadSizeAsync(key);
+            var contentSizeRetrievalHandle = Addressables.GetDownloadSizeAsync(sceneDownloadKeys);
             
-            status = AsyncOperationStatus.None;
             while (!contentSizeRetrievalHandle.IsDone)
             {
-                status = contentSizeRetrievalHandle.Status;
                 yield return null;
             }
+            
+            status = contentSizeRetrievalHandle.Status;
 
             if (status == AsyncOperationStatus.Failed)
             {
@@ -316,9 +318,11 @@ namespace Echo {
             var status = AsyncOperationStatus.None;
             while (!catalogHandle.IsDone)
             {
-                status = catalogHandle.Status;
                 yield return null;
             }
+            
+            status = catalogHandle.Status;
+            Addressables.Release(catalogHandle);
 
             if (status == AsyncOperationStatus.Failed)
             {
@@ -330,17 +334,18 @@ namespace Echo {
             
             var sceneDownloadKeys = GetFullCatalogModelSceneKeys(downloadInfo);
             
-            var key = sceneDownloadKeys.FirstOrDefault();
-            // Only the first model's dependencies are downloaded. The true argument releases the
-            // handle automatically once it completes.
-            var contentDownloadHandle = Addressables.DownloadDependenciesAsync(key, true);
+            // Every model's dependencies are downloaded. The handle is released once its status
+            // is read.
+            var contentDownloadHandle = Addressables.DownloadDependenciesAsync(sceneDownloadKeys, Addressables.MergeMode.Union, false);
             
             while (!contentDownloadHandle.IsDone)
             {
                 modelSceneDownloadPercentage = contentDownloadHandle.GetDownloadStatus().Percent;
-                status = contentDownloadHandle.Status;
                 yield return null;
             }
+            
+            status = contentDownloadHandle.Status;
+            Addressables.Release(contentDownloadHandle);
 
             if (status == AsyncOperationStatus.Failed)
             {
@@ -367,14 +372,15 @@ namespace Echo {
         #endregion
 
         /// <summary>
-        /// The second argument releases the catalog handle automatically once the load completes.
+        /// The second argument keeps the catalog handle until the caller releases it, so its status
+        /// can be read once the load completes.
         /// </summary>
         private static AsyncOperationHandle<IResourceLocator> LoadContentCatalog(AddressableContentInfo downloadInfo)
         {
             var catalogUrl = GetCatalogFolderUrl(downloadInfo);
 
             Debug.Log($"[Content] Downloading catalog: {downloadInfo.catalogStorageName}");
-            return Addressables.LoadContentCatalogAsync(catalogUrl, true);
+            return Addressables.LoadContentCatalogAsync(catalogUrl, false);
         }
 
         #region Catalog Key Suffix

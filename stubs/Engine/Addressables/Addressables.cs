@@ -52,6 +52,14 @@ namespace UnityEngine.AddressableAssets
             return handle;
         }
 
+        public enum MergeMode
+        {
+            Union
+        }
+
+        /// <summary>The bundles every key needs (Union), downloaded as one operation.</summary>
+        public static AsyncOperationHandle DownloadDependenciesAsync(IEnumerable keys, MergeMode mode, bool autoReleaseHandle = false) => DownloadDependenciesAsync((object)keys, autoReleaseHandle);
+
         public static AsyncOperationHandle DownloadDependenciesAsync(object key, bool autoReleaseHandle = false)
         {
             var operation = new Operation<object> { autoRelease = autoReleaseHandle };

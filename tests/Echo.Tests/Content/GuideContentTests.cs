@@ -1,3 +1,4 @@
+using System.IO;
 using Xunit;
 
 namespace Echo.Tests.Content
@@ -74,6 +75,41 @@ namespace Echo.Tests.Content
             _popup.Confirm();
 
             Assert.Equal(1, _failed);
+            Assert.Equal(0, _loaded);
+        }
+
+        /// <summary>
+        /// The update fails, and says so, when the catalog can't be had or lacks the model's key (the size check fails),
+        /// or when a bundle can't be had (the download after the prompt fails).
+        /// </summary>
+        [Theory]
+        [InlineData("catalog.json", null, false)]
+        [InlineData("catalog.json", "{\"bundles\": {}, \"keys\": {}}", false)]
+        [InlineData("controlroom_scenes_model.bundle", null, true)]
+        public void AContentFileTheServerCantGiveFailsTheUpdate(string file, string replacement, bool promptedFirst)
+        {
+            StartGuide();
+            string path = Path.Combine(Server.DataFolder, "blob", "demo-organisation", "standalonewindows64", file);
+            if (replacement == null)
+            {
+                File.Delete(path);
+            }
+            else
+            {
+                File.WriteAllText(path, replacement);
+            }
+
+            _screen.LoadContent();
+            RunUntil(() => PopupText != "");
+            Assert.Equal(promptedFirst, PopupText != "contentPopupErrorText");
+            if (promptedFirst)
+            {
+                _popup.Confirm();
+                RunUntil(() => Status == "contentStatusLoadFail" || _loaded > 0);
+            }
+
+            Assert.Equal("contentStatusLoadFail", Status);
+            Assert.Equal("contentPopupErrorText", PopupText);
             Assert.Equal(0, _loaded);
         }
     }
