@@ -59,6 +59,20 @@ namespace Echo.Tests
             Assert.Equal(new[] { "Klep inregelen" }, Titles());
         }
 
+        [Fact]
+        public void AnEmptyDescriptionSavedWithoutTypingIsNotReplacedByItsPlaceholder()
+        {
+            ScenarioData[] scenarios = EchoCreate.scenarios.loadedScenarios;
+            scenarios[Array.FindIndex(scenarios, scenario => scenario.scenarioIdentifier == Draft)].scenarioContent.meta.description = "";
+            ListScenarios();
+            Select("Klep afstellen");
+
+            Browser.scenarioInfo.SaveDescription();
+
+            Assert.Equal("", Shown());
+            Assert.DoesNotContain(RequestsUpToAReload(), request => request.Contains("/UploadScenario "));
+        }
+
         [Theory]
         [InlineData("Pomp opstarten", "_popupWarningDuplicateScenarioText")]
         [InlineData("Basis controlekamer", "_popupWarningDuplicateTemplateText")]

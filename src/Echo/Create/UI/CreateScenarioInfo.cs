@@ -64,8 +64,8 @@ namespace Echo.Create.UI
             _scenarioTitleText.text = content.meta.title;
             _modelTitleText.text = DisplayedEntry.modelName;
             _descriptionText.text = content.meta.description;
-            // An empty description is replaced by the placeholder text; SaveDescription would then
-            // send that placeholder as the new description.
+            // An empty description is replaced by the placeholder text; SaveDescription keeps it
+            // empty when that text is saved unchanged.
             if (content.meta.description == "")
             {
                 _descriptionText.text = "Geen beschrijving beschikbaar.";
@@ -146,6 +146,10 @@ namespace Echo.Create.UI
         public void SaveDescription()
         {
             var newDescription = _descriptionText.text;
+            if (DisplayedEntry.data.scenarioContent.meta.description == "" && newDescription == "Geen beschrijving beschikbaar.")
+            {
+                newDescription = "";
+            }
             ScenarioDescriptionEdited?.Invoke(newDescription);
         }
 
