@@ -41,6 +41,19 @@ namespace Echo.Tests
         }
 
         [Fact]
+        public void AReloadedRowKeepsItsPrefabsHeightWithTheMargin()
+        {
+            RelationListEntry prefab = Kit.RelationRow();
+            prefab.GetComponent<LayoutElement>().minHeight = 100;
+            RelationListEntry row = Object.Instantiate(prefab);
+
+            row.Initialize(null, new[] { Link("r", Kit.Valve) }, Relation("r", $"[{Speed(1)},{Speed(2)}]"));
+            Engine.Tick();
+
+            Assert.Equal(164, row.GetComponent<LayoutElement>().minHeight);
+        }
+
+        [Fact]
         public void RemovingARelationRowRemovesItsOwnRelation()
         {
             // The pump owns a relation with the valve, then two with the display.

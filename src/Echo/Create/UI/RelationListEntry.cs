@@ -41,6 +41,9 @@ namespace Echo.Create.UI
         private void Awake()
         {
             _layoutElement = GetComponent<LayoutElement>();
+            // Read in Awake, so the prefab's configured min height is captured before Initialize
+            // first adjusts it.
+            _defaultMinHeight = _layoutElement.minHeight;
             // The prefab already holds one condition and one action entry; they are registered
             // first so they sit at index 0, matching the builder's first condition and action.
             _defaultConditionEntry = GetComponentInChildren<RelationConditionListEntry>();
@@ -51,10 +54,6 @@ namespace Echo.Create.UI
 
         private void Start()
         {
-            // Read in Start, not Awake, so the prefab's configured min height is captured before
-            // AdjustEntryHeight first changes it.
-            _defaultMinHeight = _layoutElement.minHeight;
-
             SetRelationTitle();
         }
         public void RemoveRelation()
