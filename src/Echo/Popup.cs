@@ -182,8 +182,8 @@ namespace Echo
             if (buttons != null)
                 buttons.SetActive(hasButtons);
 
-            // Stops a running close fade along with its Disable callback, so reopening mid-fade
-            // doesn't end with the popup hidden.
+            // Stops a running fade, and a close fade's Disable callback, so reopening mid-fade
+            // doesn't end with the popup hidden. The fade in below starts again each time.
             LeanTween.cancel(popupObject);
 
             if (!IsOpened)
@@ -196,10 +196,10 @@ namespace Echo
                     _canvasGroup.alpha = 0f;
                 }
 
-                LeanTween.alphaCanvas(_canvasGroup, 1f, fadeDuration);
-
                 IsOpened = true;
             }
+
+            LeanTween.alphaCanvas(_canvasGroup, 1f, fadeDuration);
         }
 
         public void Close()

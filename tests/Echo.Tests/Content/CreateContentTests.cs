@@ -1,4 +1,5 @@
 using Echo.Create.UI;
+using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
@@ -51,6 +52,23 @@ namespace Echo.Tests.Content
 
             Assert.Equal(1, _failed);
             Assert.Equal(0, _loaded);
+        }
+
+        [Fact]
+        public void APopupOpenedAgainWhileFadingInEndsFullyShown()
+        {
+            StartCreate();
+            // Shown once and closed, so it is hidden.
+            _popup.Open();
+            _popup.Close();
+            RunUntil(() => !_popup.gameObject.activeSelf);
+
+            _popup.OpenWithText("a", "b", false);
+            Engine.Tick();
+            _popup.OpenWithText("a", "c", false);
+            Engine.RunUntil(() => _popup.GetComponent<CanvasGroup>().alpha == 1f, 1);
+
+            Assert.Equal(1f, _popup.GetComponent<CanvasGroup>().alpha);
         }
     }
 }
