@@ -37,6 +37,23 @@ namespace Echo.Tests.ScenarioRuntime
             Assert.Equal("Pomp draait", Kit.Get<TMP_Text>(display.ParameterComponents[0], "_textMesh").text);
         }
 
+        [Fact]
+        public void AButtonDisabledWhilePressedFreesItsPriorityGroup()
+        {
+            ButtonInputPriorityGroup group = Kit.Add<ButtonInputPriorityGroup>(null, "Knoppen", false);
+            var buttons = new[] { Kit.Add<DeviceButtonInputProvider>(group, "A"), Kit.Add<DeviceButtonInputProvider>(group, "B") };
+            Kit.Set(group, "_inputProviders", buttons);
+            group.gameObject.SetActive(true);
+
+            Kit.Get<InputAction>(buttons[0], "_inputAction").Perform();
+            Engine.Tick();
+            buttons[0].gameObject.SetActive(false);
+            Kit.Get<InputAction>(buttons[1], "_inputAction").Perform();
+            Engine.Tick();
+
+            Assert.Equal(new[] { ButtonState.Released, ButtonState.Held }, buttons.Select(button => button.CurrentState));
+        }
+
         /// <summary>Each kind of input, moved as a participant moves it, reports its state as the participant's value.</summary>
         [Theory]
         [InlineData(typeof(ParameterPhysicalHandle), "AtMax")]

@@ -25,13 +25,13 @@ namespace Echo.Scenario.InputProviders
 
         private void OnDisable()
         {
+            // Disabling first cancels an ongoing press through these handlers, so the button is
+            // released and frees its priority group.
+            _inputAction.Disable();
+            
             _inputAction.started -= OnButtonPressed;
             _inputAction.performed -= OnButtonHeld;
             _inputAction.canceled -= OnButtonReleased;
-            
-            // Disabling stops the action, so an ongoing press gets no release event through these
-            // handlers.
-            _inputAction.Disable();
         }
 
         private void OnButtonPressed(InputAction.CallbackContext context)
