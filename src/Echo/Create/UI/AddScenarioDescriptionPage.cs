@@ -30,11 +30,18 @@ namespace Echo.Create.UI
             // available as the no-template default.
             _defaultTitle = _titleInput.text;
             _defaultDescription = _descriptionInput.text;
+            // Subscribed once for the page's life, so a reset while the page is disabled still
+            // clears it.
+            _wizard.OnResetWizard += ResetPage;
+        }
+
+        private void OnDestroy()
+        {
+            _wizard.OnResetWizard -= ResetPage;
         }
 
         private void OnEnable()
         {
-            _wizard.OnResetWizard += ResetPage;
             _titleInput.Select();
 
             // Fill only once per wizard run, so text the user typed survives the page being
