@@ -35,5 +35,21 @@ namespace Echo.Tests
 
             Assert.Equal(expected, Describe(builder.Build().conditions));
         }
+
+        [Fact]
+        public void SettingOrOnAGroupsFirstConditionAfterAnotherGroupJoinsTheirConditions()
+        {
+            var builder = new CreateRelationBuilder();
+            builder.Initialize(new RelationData
+            {
+                relationIdentifier = "r", ownerIdentifier = "X", actions = new List<ConditionActionData>(),
+                conditions = Group("and", Leaf("X"), Group("or", Leaf("B"), Leaf("C")), Group("or", Leaf("D"), Leaf("E")))
+            });
+
+            // Index 3 is D, the first of the second group.
+            builder.UpdateConditionalOperator(ConditionalOperator.OR, 3);
+
+            Assert.Equal("X|B,C,D,E", Describe(builder.Build().conditions));
+        }
     }
 }

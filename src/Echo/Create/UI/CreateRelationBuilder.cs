@@ -442,13 +442,20 @@ namespace Echo.Create.UI
                 var innerConditionsArray = (JArray)targetConditionObject["conditions"];
 
                 // The target heads its group, so the root item before it is pulled into the front:
-                // A AND OR(B,C), with B set to OR, becomes OR(A,B,C).
+                // A AND OR(B,C), with B set to OR, becomes OR(A,B,C). A group before it brings its
+                // conditions: OR(A,B) AND OR(C,D), with C set to OR, becomes OR(A,B,C,D).
                 if (indexInnerConditionsArray == 0)
                 {
                     var conditionToMergeOr = (JObject)conditionsArray[indexConditionToMergeOr];
                     conditionsArray.RemoveAt(indexConditionToMergeOr);
 
-                    innerConditionsArray.Insert(0, conditionToMergeOr);
+                    var conditionsToMergeOr = conditionToMergeOr.ContainsKey("conditional")
+                        ? (JArray)conditionToMergeOr["conditions"]
+                        : new JArray(conditionToMergeOr);
+                    for (var i = conditionsToMergeOr.Count - 1; i >= 0; i--)
+                    {
+                        innerConditionsArray.Insert(0, conditionsToMergeOr[i]);
+                    }
                 }
                 else
                 {
