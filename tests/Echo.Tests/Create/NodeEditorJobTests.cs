@@ -140,5 +140,18 @@ namespace Echo.Tests
             Assert.Equal(2, (int)Stored("scenarios", Draft)["scenarioContent"]["players"]);
             Assert.False(_nodes.builder.HasChanges);
         }
+
+        [Fact]
+        public void SavingWithoutAPopupUploadsAtOnce()
+        {
+            _nodes = Edit();
+            Drop(Editor.GetDataEntry(Kit.Pump));
+            Menu.defaultPopup = null;
+
+            Editor.SaveScenario();
+            RequestsUpToAReload();
+
+            Assert.Contains(Kit.Pump, Stored("scenarioCreationData", Draft)["scenarioContent"]["interactables"].Select(i => (string)i["interactableIdentifier"]));
+        }
     }
 }

@@ -51,15 +51,18 @@ namespace Echo.Tests
             EchoCreate.authentication.currentUser = Kit.DemoUser;
             EchoCreate.scenarios.loadedScenarioCreationData = new[] { ScenarioCreationData.CreateEmpty("s") };
             EchoCreate.scenarios.SetSelectedScenario(Scenario);
-            ScenarioEditorUIManager editor = Kit.ScenarioEditor(out CreateMenuManager menu);
+            ScenarioEditorUIManager editor = AppTestUtility.Keys(Kit.ScenarioEditor(out CreateMenuManager menu));
             editor.NodeEditor.builder.AddSpiderCreationData(new SpiderCreateData { spiderIdentifier = "spider" }, Vector2.zero);
             // The backend cannot be reached.
             Server.Stop();
 
             editor.SaveScenario();
             menu.defaultPopup.Confirm();
-            RunUntil(() => !menu.defaultPopup.IsOpened);
+            // The error stays up; no refresh follows to replace it.
+            Engine.RunUntil(() => !menu.defaultPopup.IsOpened, 3);
 
+            Assert.Equal("_popupSaveErrorTitle", AppTestUtility.Text(menu.defaultPopup, "titleText"));
+            Assert.True(menu.defaultPopup.IsOpened);
             Assert.True(editor.NodeEditor.builder.HasChanges);
         }
     }

@@ -141,6 +141,10 @@ namespace Echo.Create.UI
             {
                 popup.OpenForRoutineLocalized(_popupSaveTitle, _popupSavingText, routine, OnScenarioSaved);
             }
+            else
+            {
+                StartCoroutine(routine);
+            }
         }
 
         /// <summary>
@@ -155,10 +159,16 @@ namespace Echo.Create.UI
         }
 
         /// <summary>
-        /// After the uploads, the same popup is reused to show the refresh step.
+        /// After the uploads, the same popup is reused to show the refresh step. A failed upload
+        /// leaves its error on the popup instead.
         /// </summary>
         private void OnScenarioSaved(Popup popup)
         {
+            if (_saveFailed)
+            {
+                return;
+            }
+
             IEnumerator routine = RefreshScenariosRoutine();
             popup.OpenForRoutineLocalized(_popupRefreshTitle, _popupRefreshText, routine, OnScenariosRefreshedAfterSave);
         }
