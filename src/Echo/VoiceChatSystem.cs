@@ -342,6 +342,14 @@ namespace Echo
         {
             _disabled = value;
             _localVoice.Disable(value);
+            // The remote voices already heard follow too, as those created later do.
+            foreach (Voice voice in _voices)
+            {
+                if (voice is RemoteVoice)
+                {
+                    voice.Disable(value);
+                }
+            }
 
             Debug.Log($"[Voice] Toggled disability to {value}.");
         }

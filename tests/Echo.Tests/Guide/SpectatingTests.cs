@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Photon.Pun;
 using Photon.Voice.Unity;
@@ -109,6 +110,9 @@ namespace Echo.Tests.Guide
             // The voice room is named after the session; once it is up, Explores are told voice is ready.
             Assert.Equal(PhotonNetwork.CurrentRoom.CustomProperties["SessionId"], voice.Client.CurrentRoom.Name);
             Assert.True((bool)PhotonNetwork.CurrentRoom.CustomProperties["VoiceChatReady"]);
+            // Switching the voices off again reaches the voice the Guide already hears.
+            EchoGuide.voice.DisableVoiceChat(true);
+            RunUntil(() => Kit.Get<List<Voice>>(EchoGuide.voice, "_voices").All(v => v.IsDisabled));
         }
     }
 }
