@@ -16,7 +16,7 @@ namespace Echo.Scenario.OutputProviders
         
         [Header("Override Options")]
         [SerializeField]
-        [Tooltip("The text used when the value doesn't fall in any range.")]
+        [Tooltip("Whether the override entries below are applied.")]
         private bool _useOverride;
         [SerializeField] private OverrideData[] _overrideData;
         
@@ -146,8 +146,8 @@ namespace Echo.Scenario.OutputProviders
         /// </summary>
         private void DetermineComponentBasedOnOverrideOptions()
         {
-            // Perform the first check.
-            if (TryGetOverride(out var data))
+            // Perform the first check; overrides apply only when the flag is set.
+            if (_useOverride && TryGetOverride(out var data))
             {
                 OnOverrideConditionIsMet(data);
                 return;
