@@ -141,12 +141,11 @@ namespace Echo
             return null;
         }
 
-        public IEnumerator UploadUserImageRoutine(UserInOrganization user, string fileName, byte[] fileBytes)
+        public IEnumerator UploadUserImageRoutine(UserInOrganization user, string fileName, byte[] fileBytes, Action<RequestResult> callback = null)
         {
             UnityWebRequest request = AzureWebRequest.PostBlobFile(user, fileName, fileBytes);
-            // The result of the upload is not checked here. Callers only learn that the request
-            // finished.
             yield return request.SendWebRequest();
+            callback?.Invoke(request.result == UnityWebRequest.Result.Success ? RequestResult.CreateSuccess() : RequestResult.CreateError(request.error));
         }
         
         public void DownloadImage(UserInOrganization user, ImageType type, string imageName,

@@ -84,5 +84,19 @@ namespace Echo.Tests
             Assert.DoesNotContain(RequestsUpToAReload(), request => request.Contains("/UploadFile "));
             Assert.False(File.Exists(uploaded));
         }
+
+        [Fact]
+        public void AFailedUploadShowsTheError()
+        {
+            Pick("kaart.png");
+            // The backend cannot be reached.
+            Server.Stop();
+
+            _media.AddMediaFile();
+            RunUntil(() => Popup.IsOpened);
+            Engine.RunUntil(() => !Popup.IsOpened, 3);
+
+            Assert.Equal("_popupErrorTitle: _popupErrorText", Shown());
+        }
     }
 }

@@ -51,6 +51,7 @@ namespace Echo.Create.UI
         [SerializeField] private List<MediaBrowserEntryData> _mediaBrowserEntries;
 
         private bool isOpen = false;
+        private bool _uploadFailed;
 
         private static Action<Texture2D> _fileSelectionCallback;
 
@@ -328,16 +329,23 @@ namespace Echo.Create.UI
                     throw new Exception("Unsupported file type");
             }
 
-            IEnumerator uploadRoutine = EchoCreate.images.UploadUserImageRoutine(currentUser, filename, bytes);
+            _uploadFailed = false;
+            IEnumerator uploadRoutine = EchoCreate.images.UploadUserImageRoutine(currentUser, filename, bytes, result => _uploadFailed = !result.success);
             _uploadPopup.OpenForRoutineLocalized(_popupUploadTitle, _popupUploadText, uploadRoutine, OnImageUploadComplete);
         }
 
         /// <summary>
         /// The same popup stays open and moves on to re-downloading user images, so the cache holds
-        /// the new file before the list is rebuilt.
+        /// the new file before the list is rebuilt. A failed upload shows the error instead.
         /// </summary>
         private void OnImageUploadComplete(Popup popup)
         {
+            if (_uploadFailed)
+            {
+                popup.OpenWithLocalizedText(_popupErrorTitle, _popupErrorText, false);
+                return;
+            }
+
             UserInOrganization currentUser = EchoCreate.authentication.currentUser;
             var refreshRoutine = EchoCreate.images.DownloadRoutineParallel(currentUser, ImageType.UserUploadedImage, null);
             popup.OpenForRoutineLocalized(_popupRefreshTitle, _popupRefreshText, refreshRoutine, OnImageDownloadComplete);            
