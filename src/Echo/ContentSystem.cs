@@ -252,14 +252,13 @@ namespace Echo {
             
             var catalogHandle = LoadContentCatalog(downloadInfo);
             
-            var status = AsyncOperationStatus.None;
             while (!catalogHandle.IsDone)
             {
                 yield return null;
             }
             
             // The status is read once the load is done, then the handle is released.
-            status = catalogHandle.Status;
+            var status = catalogHandle.Status;
             Addressables.Release(catalogHandle);
 
             if (status == AsyncOperationStatus.Failed)
@@ -315,13 +314,12 @@ namespace Echo {
 
             var catalogHandle = LoadContentCatalog(downloadInfo);
             
-            var status = AsyncOperationStatus.None;
             while (!catalogHandle.IsDone)
             {
                 yield return null;
             }
             
-            status = catalogHandle.Status;
+            var status = catalogHandle.Status;
             Addressables.Release(catalogHandle);
 
             if (status == AsyncOperationStatus.Failed)

@@ -185,16 +185,13 @@ namespace Echo.Create.UI
 
         /// <summary>
         /// The change flag is cleared only once the refresh has completed, not when the upload
-        /// ends, and only when both uploads succeeded.
+        /// ends. The refresh follows only uploads that both succeeded.
         /// </summary>
         private void OnScenariosRefreshedAfterSave(Popup popup)
         {
             popup.Close();
 
-            if (!_saveFailed)
-            {
-                _createNodeEditor.builder.SetHasChanges(false);
-            }
+            _createNodeEditor.builder.SetHasChanges(false);
             EchoCreate.scenarios.RefreshSelectedScenario();
         }
 
